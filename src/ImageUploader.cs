@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ImageUploader : MonoBehaviour
+{
+    public Image image; // UI element to display the image
+}
