@@ -302,7 +302,7 @@ public class ShapeTool : MonoBehaviour
                         tb.border.SetActive(true);
                         tb.PlaceHolderMargins();
                         int textPixelSize = Mathf.RoundToInt(((tb.TextBoxField.placeholder as TMPro.TextMeshProUGUI)?.fontSize) ?? 0f);
-                        messagePrompt.SendPrompt("TextSize: " + textPixelSize.ToString() + "px", true, subMsg:true);
+                        messagePrompt.SendPrompt("TextSize: " + textPixelSize.ToString() + "px", true, isBold: false);
                     }
                     if (Input.GetMouseButtonUp(0) && isScaling)
                     {
@@ -336,7 +336,7 @@ public class ShapeTool : MonoBehaviour
                             
                             textboxscript.border.SetActive(true);
                             textboxscript.PlaceHolderMargins();
-                            messagePrompt.SendPrompt("Default TextSize: 16px", true, subMsg:true);
+                            messagePrompt.SendPrompt("Default TextSize: 16px", true, isBold: false);
                             
                             Debug.Log("Applied default size to TextBox");
                             

@@ -1,0 +1,28 @@
+using TMPro;
+using UnityEngine.UI;
+
+// A slider with a text showing its value.
+public class CustomSlider : Slider
+{
+    public TextMeshProUGUI ValueText;
+    public string Format = "0.0";
+
+    public void SetValueAndUpdateText(float newValue, bool notify = true)
+    {
+        if (notify)
+        {
+            value = newValue;
+        }
+        else
+        {
+            SetValueWithoutNotify(newValue);
+        }
+        UpdateText();
+    }
+
+    // Also the slider's value-changed handler, so dragging it updates the text.
+    public void UpdateText()
+    {
+        ValueText.text = value.ToString(Format);
+    }
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+// A tab toggle whose arrow points down while it is open.
+public class CustomToggle : MonoBehaviour
+{
+    [SerializeField] private bool on;
+    public RectTransform Arrow;
+    public float OpenAngle = 180f;
+    public float ClosedAngle = 0f;
+    public UnityEvent onValueChanged = new UnityEvent();
+
+    public bool isOn
+    {
+        get { return on; }
+        set
+        {
+            on = value;
+            UpdateArrowRotation();
+            onValueChanged.Invoke();
+        }
+    }
+
+    // Click handler.
+    public void OnClick()
+    {
+        isOn = !isOn;
+    }
+
+    // Sets the state only: no event, and the arrow is left for UpdateArrowRotation.
+    public void SetIsOnWithoutNotify(bool value)
+    {
+        on = value;
+    }
+
+    public void UpdateArrowRotation()
+    {
+        Arrow.localRotation = Quaternion.Euler(0f, 0f, on ? OpenAngle : ClosedAngle);
+    }
+}

@@ -1,0 +1,44 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// A defect label placed on a pipe: a text box whose background fits the text.
+public class DefectScript : MonoBehaviour
+{
+    [Header("Label")]
+    public GameObject Textbox; // the label's input field
+    public GameObject TextBoxFill; // the label's background
+    public float Padding = 6f;
+
+    [Header("Pipe")]
+    public LineRenderer Drainline;
+
+    public void Start()
+    {
+        Textbox.GetComponent<TMP_InputField>().onValueChanged.AddListener(OnTextChange);
+        UpdateSize();
+    }
+
+    private void OnTextChange(string text)
+    {
+        UpdateSize();
+    }
+
+    public void UpdateSize()
+    {
+        Vector2 textSize = Textbox.GetComponent<TMP_InputField>().textComponent.GetPreferredValues();
+        Vector2 size = new Vector2(textSize.x + Padding, textSize.y + Padding);
+        Textbox.GetComponent<RectTransform>().sizeDelta = size;
+        TextBoxFill.GetComponent<RectTransform>().sizeDelta = size;
+    }
+
+    public string GetBoxColourAsHex()
+    {
+        return "#" + ColorUtility.ToHtmlStringRGB(TextBoxFill.GetComponent<Image>().color);
+    }
+
+    public string GetTextColorAsHex()
+    {
+        return "#" + ColorUtility.ToHtmlStringRGB(Textbox.GetComponent<TMP_InputField>().textComponent.color);
+    }
+}

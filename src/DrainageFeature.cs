@@ -1,0 +1,31 @@
+using UnityEngine;
+
+// Places ACO channel drains: the next click on the drawing puts one down and starts a storm line from its connection point.
+public class DrainageFeature : MonoBehaviour
+{
+    [Header("Aco Drain")]
+    public GameObject AcoPrefab;
+
+    private DrainageTool draintool;
+
+    public void Start()
+    {
+        draintool = FindFirstObjectByType<DrainageTool>();
+    }
+
+    public void SelectAco()
+    {
+        draintool.AddFitting("Aco", true);
+    }
+
+    public ChamberProperties PlaceAco(Vector3 position, Transform parent)
+    {
+        GameObject aco = Instantiate(AcoPrefab, position, Quaternion.identity, parent);
+        aco.tag = "Aco";
+        DrainScript drain = aco.GetComponent<DrainScript>();
+        drain.Point.SetActive(true);
+        drain.Point.tag = "Aco";
+        drain.Dot.DrainPointStlye();
+        return drain.Dot;
+    }
+}

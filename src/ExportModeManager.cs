@@ -1,0 +1,72 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+// Export mode: the preview window of the page, the title block and legend around it, and the PDF export.
+public class ExportModeManager : MonoBehaviour
+{
+    [Header("Page")]
+    public Vector2 AspectRatio = new Vector2(297f, 210f); // A4 landscape
+    public RectTransform ExportWindow; // shows the camera's view at the page's aspect ratio
+    public float WindowMargin = 100f; // screen pixels kept free around the window
+
+    [Header("Overlay")]
+    public GameObject ExportOverlay; // border, title block and legend laid over the page
+    public GridLayoutGroup legendGLG;
+
+    [Header("Logo")]
+    public Image logoIcon;
+    public Image logoToggleIcon;
+
+    [Header("")]
+    public bool isHovering; // pointer over the preview (not over a legend key): the wheel zooms the drawing
+    public float ScrollZoomSpeed = 1f;
+
+    void Update()
+    {
+        float scroll = Input.GetAxis("Mouse ScrollWheel");
+        if (isHovering && scroll != 0f)
+        {
+            PanScript panner = FindFirstObjectByType<PanScript>();
+            panner.SetZoom(panner.CurrentZoom * (1f - scroll * ScrollZoomSpeed));
+        }
+    }
+
+    public void InitExportModeNavigation()
+    {
+        FindFirstObjectByType<MenuManager>().contextTitle.SetActive(true);
+        ConfigureExportWindow();
+        isHovering = true;
+    }
+
+    // Largest window of the page's aspect ratio that fits the screen.
+    public void ConfigureExportWindow()
+    {
+        float maxWidth = Screen.width - 2f * WindowMargin;
+        float maxHeight = Screen.height - 2f * WindowMargin;
+        float width = maxWidth;
+        float height = width * AspectRatio.y / AspectRatio.x;
+        if (height > maxHeight)
+        {
+            height = maxHeight;
+            width = height * AspectRatio.x / AspectRatio.y;
+        }
+        ExportWindow.sizeDelta = new Vector2(width, height);
+    }
+
+    // Copies the export overlay onto the drawing so the camera capture holds it;
+    // MenuManager.ExitExportMode removes the copy again.
+    public void TransferOverlay()
+    {
+        legendGLG.enabled = false;
+        MenuManager menuManager = FindFirstObjectByType<MenuManager>();
+        menuManager.DrawingOverlay.SetActive(true);
+        Instantiate(ExportOverlay, menuManager.DrawingOverlay.transform);
+    }
+
+    // The export button.
+    public void ExportPDF()
+    {
+        FindFirstObjectByType<MenuManager>().ExportName = FindFirstObjectByType<DrawingManager>().FileName;
+        FindFirstObjectByType<PDFExporter>().BeginPDF(AspectRatio);
+    }
+}

@@ -1,0 +1,85 @@
+using System.Collections;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+// Fetches a static map image of lat/lon/zoom from the map service and shows it under the drawing.
+public class GoogleMapsScript : MonoBehaviour
+{
+    public enum MapType { Roadmap, Satellite }
+
+    [Header("Location")]
+    public float lat = 51.5074f;
+    public float lon = -0.1278f;
+    public int zoom = 18;
+    public MapType mapType = MapType.Roadmap;
+
+    [Header("Service")]
+    public string serviceUrl = "https://maps.example/staticmap";
+    public int imageSize = 640; // pixels, width and height
+
+    [Header("")]
+    public RawImage Display; // the map image under the drawing
+
+    public bool IsEnabled()
+    {
+        return Display.gameObject.activeSelf;
+    }
+
+    public void SetRoadMap()
+    {
+        mapType = MapType.Roadmap;
+        RefreshMap();
+    }
+
+    // Satellite imagery with road names.
+    public void SetHybrid()
+    {
+        mapType = MapType.Satellite;
+        RefreshMap();
+    }
+
+    public void SetMapOpacity(float opacity)
+    {
+        Color color = Display.color;
+        color.a = opacity;
+        Display.color = color;
+    }
+
+    public Texture GetMapAsTexture()
+    {
+        return Display.texture;
+    }
+
+    public void RefreshMap()
+    {
+        StartCoroutine(LoadMap());
+    }
+
+    private IEnumerator LoadMap()
+    {
+        string url = serviceUrl
+            + "?center=" + lat.ToString(CultureInfo.InvariantCulture) + "," + lon.ToString(CultureInfo.InvariantCulture)
+            + "&zoom=" + zoom
+            + "&size=" + imageSize + "x" + imageSize
+            + "&maptype=" + (mapType == MapType.Roadmap ? "roadmap" : "hybrid");
+
+        using (UnityWebRequest request = UnityWebRequest.Get(url))
+        {
+            yield return request.SendWebRequest();
+
+            if (request.result != UnityWebRequest.Result.Success)
+            {
+                Debug.LogWarning("Map request failed: " + request.error);
+                FindFirstObjectByType<MapManager>().SetReconnectButton();
+                yield break;
+            }
+
+            Texture2D texture = new Texture2D(2, 2);
+            texture.LoadImage(request.downloadHandler.data);
+            Display.texture = texture;
+            FindFirstObjectByType<OverlayManager>().SetOverlayViewer(texture);
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Switches the map under the drawing on and off and keeps the map tab of the overlay panel in step.
+public class MapManager : MonoBehaviour
+{
+    [Header("State")]
+    public bool IsMap; // a map lies under the drawing
+    public bool isCustomMap; // a reference image lies under the drawing
+
+    [Header("UI")]
+    public GameObject GoogleMapsTab; // map settings: type buttons and opacity
+    public Slider OpacitySlider;
+    public Button MapButton; // adds or removes the map
+    public GameObject ReconnectButton; // shown when the map could not be fetched
+    public ColorBlock AddColor;
+    public ColorBlock RemoveColor;
+
+    public void ToggleMap()
+    {
+        GoogleMapsScript gmap = FindFirstObjectByType<GoogleMapsScript>();
+        IsMap = !IsMap;
+        gmap.Display.gameObject.SetActive(IsMap);
+        GoogleMapsTab.SetActive(IsMap);
+        ReconnectButton.SetActive(false);
+        MapButton.colors = IsMap ? RemoveColor : AddColor;
+
+        if (IsMap)
+        {
+            if (isCustomMap)
+            {
+                FindFirstObjectByType<Toolbar>().RemoveReferenceImage();
+            }
+            gmap.RefreshMap();
+        }
+
+        FindFirstObjectByType<SaveManager>().hasUnsavedChanges = true;
+    }
+
+    // The map could not be fetched: keep the map tab and offer to try again.
+    public void SetReconnectButton()
+    {
+        IsMap = true;
+        GoogleMapsTab.SetActive(true);
+        ReconnectButton.SetActive(true);
+        MapButton.colors = RemoveColor;
+    }
+
+    // The reconnect button.
+    public void Reconnect()
+    {
+        ReconnectButton.SetActive(false);
+        FindFirstObjectByType<GoogleMapsScript>().RefreshMap();
+    }
+
+    // A drawing without a map (waits a frame for the new drawing to replace the old one).
+    public IEnumerator DisableGoogleMapsTab()
+    {
+        yield return null;
+        IsMap = false;
+        FindFirstObjectByType<GoogleMapsScript>().Display.gameObject.SetActive(false);
+        GoogleMapsTab.SetActive(false);
+        ReconnectButton.SetActive(false);
+        MapButton.colors = AddColor;
+    }
+
+    // A loaded drawing with a map.
+    public IEnumerator InitGoogleMapsTab()
+    {
+        yield return null;
+        IsMap = true;
+        isCustomMap = false;
+        GoogleMapsTab.SetActive(true);
+        ReconnectButton.SetActive(false);
+        MapButton.colors = RemoveColor;
+    }
+
+    // A loaded drawing with a reference image.
+    public IEnumerator InitCustomMapTab()
+    {
+        yield return null;
+        isCustomMap = true;
+        FindFirstObjectByType<Toolbar>().SetCustomMapTab();
+    }
+}

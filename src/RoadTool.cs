@@ -1,0 +1,144 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+// Road building: the chosen piece follows the cursor, R turns it, each click on the canvas puts a copy
+// down and Return ends building. Placed pieces are named after piece and style ("Road_Straight_T"…) as SaveManager loads them.
+public class RoadTool : MonoBehaviour
+{
+    public GameObject RoadParent;
+    public float RotationStep = 45f;
+
+    [Header("Default Style")]
+    public GameObject Straight_Road_D;
+    public GameObject Bend_90_Road_D;
+    public GameObject T_Junction_Road_D;
+    public GameObject Cross_Intersection_Road_D;
+    public GameObject Bend_45_Road_D;
+
+    [Header("Brick Style")]
+    public GameObject Straight_Road_B;
+    public GameObject Bend_90_Road_B;
+    public GameObject T_Junction_Road_B;
+    public GameObject Cross_Intersection_Road_B;
+    public GameObject Bend_45_Road_B;
+
+    [Header("Tarmac Style")]
+    public GameObject Straight_Road_T;
+    public GameObject Bend_90_Road_T;
+    public GameObject T_Junction_Road_T;
+    public GameObject Cross_Intersection_Road_T;
+    public GameObject Bend_45_Road_T;
+
+    // Toolbar.RoadStyle order: Default, Brick, Tarmac
+    private static readonly string[] StyleSuffix = { "_D", "_B", "_T" };
+
+    private GameObject placing;
+    private GameObject placingPrefab;
+    private string placingName;
+    private GridManager grid;
+    private PenCanvas pencanvas;
+    private SaveManager saveManager;
+    private Toolbar toolbar;
+
+    public void Start()
+    {
+        grid = FindFirstObjectByType<GridManager>();
+        pencanvas = FindFirstObjectByType<PenCanvas>();
+        saveManager = FindFirstObjectByType<SaveManager>();
+        toolbar = FindFirstObjectByType<Toolbar>();
+        pencanvas.OnPenCanvasLeftClickEvent += Place;
+    }
+
+    private void OnDestroy()
+    {
+        if (pencanvas != null)
+        {
+            pencanvas.OnPenCanvasLeftClickEvent -= Place;
+        }
+    }
+
+    public void StraightRoad(int style)
+    {
+        StartPlacing(new[] { Straight_Road_D, Straight_Road_B, Straight_Road_T }[style], "Road_Straight" + StyleSuffix[style]);
+    }
+
+    public void T_Junction(int style)
+    {
+        StartPlacing(new[] { T_Junction_Road_D, T_Junction_Road_B, T_Junction_Road_T }[style], "Road_T_Junction" + StyleSuffix[style]);
+    }
+
+    public void Bend_90(int style)
+    {
+        StartPlacing(new[] { Bend_90_Road_D, Bend_90_Road_B, Bend_90_Road_T }[style], "Road_bend_90" + StyleSuffix[style]);
+    }
+
+    public void Bend_45(int style)
+    {
+        StartPlacing(new[] { Bend_45_Road_D, Bend_45_Road_B, Bend_45_Road_T }[style], "Road_bend_45" + StyleSuffix[style]);
+    }
+
+    public void Cross_Intersection(int style)
+    {
+        StartPlacing(new[] { Cross_Intersection_Road_D, Cross_Intersection_Road_B, Cross_Intersection_Road_T }[style], "Cross_Intersection_Road" + StyleSuffix[style]);
+    }
+
+    private void StartPlacing(GameObject prefab, string roadName)
+    {
+        Quaternion rotation = Quaternion.identity;
+        if (placing != null)
+        {
+            rotation = placing.transform.rotation;
+            Destroy(placing);
+        }
+        placingPrefab = prefab;
+        placingName = roadName;
+        placing = Instantiate(prefab, grid.cursor.transform.position, rotation, RoadParent.transform);
+        placing.name = roadName;
+        SetRaycast(placing, false);
+    }
+
+    public void Update()
+    {
+        if (placing == null)
+        {
+            return;
+        }
+        Vector3 position = grid.cursor.transform.position;
+        position.z = 0;
+        placing.transform.position = position;
+        if (Input.GetKeyDown(KeyCode.R))
+        {
+            placing.transform.rotation = Quaternion.Euler(0, 0, placing.transform.rotation.eulerAngles.z + RotationStep);
+        }
+        if (Input.GetKeyDown(KeyCode.Return))
+        {
+            Destroy(placing);
+            placing = null;
+            toolbar.EditFocusExit();
+        }
+    }
+
+    // The piece under the cursor goes down; the next one follows the cursor with the same turn
+    private void Place()
+    {
+        if (placing == null)
+        {
+            return;
+        }
+        SetRaycast(placing, true);
+        saveManager.hasUnsavedChanges = true;
+        Quaternion rotation = placing.transform.rotation;
+        placing = null;
+        StartPlacing(placingPrefab, placingName);
+        placing.transform.rotation = rotation;
+    }
+
+    // The piece being carried must not catch the click meant for the canvas under it
+    private static void SetRaycast(GameObject road, bool on)
+    {
+        foreach (Image image in road.GetComponentsInChildren<Image>())
+        {
+            image.raycastTarget = on;
+        }
+    }
+}

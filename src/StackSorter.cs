@@ -1,0 +1,21 @@
+using UnityEngine;
+
+// Keeps the active children of ContentParent stacked one under another.
+public class StackSorter : MonoBehaviour
+{
+    public GameObject ContentParent;
+
+    void Update()
+    {
+        float y = 0f;
+        foreach (Transform child in ContentParent.transform)
+        {
+            if (!child.gameObject.activeSelf)
+            {
+                continue;
+            }
+            child.localPosition = new Vector3(child.localPosition.x, -y, child.localPosition.z);
+            y += child.GetComponent<RectTransform>().sizeDelta.y;
+        }
+    }
+}

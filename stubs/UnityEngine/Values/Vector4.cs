@@ -1,0 +1,48 @@
+// Stand-in for the Unity engine: Vector4 (only the members DrainPlan calls).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public struct Vector4
+    {
+        // Unity's serialised members; the JSON stand-in reads and writes them by name.
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+
+        public static implicit operator Vector4(Vector2 v)
+        {
+            return new Vector4(v.x, v.y, 0f, 0f);
+        }
+
+        private bool SameAs(Vector4 other)
+        {
+            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Vector4 && SameAs((Vector4)other);
+        }
+
+        public override int GetHashCode()
+        {
+            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
+        }
+    }
+}
