@@ -18,6 +18,7 @@ public class MenuManager : MonoBehaviour
     private static MenuManager instance;
     private static bool quitPromptShown = false;
     private static bool quitNextFrame = false;
+    private static bool quitConfirmed = false; // the quit prompt was answered: the next quit goes through
 
     [Header("")]
     public Camera cam;
@@ -205,6 +206,8 @@ public class MenuManager : MonoBehaviour
             return true;
         }
 
+        if (quitConfirmed)
+            return true;
         if (quitPromptShown)
             return false;
 
@@ -214,7 +217,7 @@ public class MenuManager : MonoBehaviour
         SaveCheckScript saveChecker = FindFirstObjectByType<SaveCheckScript>();
         if (saveChecker != null)
         {
-            instance.saveCheckScript.SetSaveChecker((choice) =>
+            saveChecker.SetSaveChecker((choice) =>
             {
                 if (choice == true)
                 {
@@ -244,6 +247,7 @@ public class MenuManager : MonoBehaviour
     IEnumerator DelayQuit()
     {
         yield return null;
+        quitConfirmed = true;
         quitNextFrame = true;
     }
 

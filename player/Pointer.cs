@@ -1,0 +1,288 @@
+// The player's pointer: the UI raycast of the event system and the pointer events (enter, exit, down, click, drag) it sends.
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandIn;
+
+namespace DrainPlanPlayer
+{
+    // Sits on the EventSystem object, made before any other script so that its Update comes first in a frame,
+    // as Unity's input module does: it reads Input and sends the pointer events of the frame.
+    public sealed class PointerInputModule : MonoBehaviour
+    {
+        private readonly HashSet<GameObject> hovered = new HashSet<GameObject>();
+        private readonly GameObject[] pressed = new GameObject[3];
+        private readonly Vector2[] pressPositions = new Vector2[3];
+        private Vector2 lastPosition;
+
+        // The pointer is outside the window until the input first moves it.
+        internal static bool InWindow { get; set; }
+
+        internal static void Install()
+        {
+            EventSystem.Raycaster = (data, results) => results.AddRange(Raycast(data.position));
+            EventSystem.PointerOverUI = () => InWindow && Raycast(Input.mousePosition).Count > 0;
+            InWindow = false;
+        }
+
+        private void Update()
+        {
+            EventSystem es = EventSystem.current;
+            if (es == null || !InWindow)
+            {
+                return;
+            }
+            Vector2 position = Input.mousePosition;
+            List<RaycastResult> hits = Raycast(position);
+            GameObject top = hits.Count > 0 ? hits[0].gameObject : null;
+            UpdateHover(es, top, position);
+            for (int b = 0; b < 3; b++)
+            {
+                if (Input.GetMouseButtonDown(b))
+                {
+                    Down(es, b, top, position);
+                }
+                if (pressed[b] != null && Input.GetMouseButton(b) && position != lastPosition)
+                {
+                    IDragHandler drag = Find<IDragHandler>(pressed[b]);
+                    if (drag != null)
+                    {
+                        drag.OnDrag(Data(es, b, position, top));
+                    }
+                }
+                if (Input.GetMouseButtonUp(b))
+                {
+                    Up(es, b, top, position);
+                }
+            }
+            lastPosition = position;
+        }
+
+        private void UpdateHover(EventSystem es, GameObject top, Vector2 position)
+        {
+            HashSet<GameObject> now = new HashSet<GameObject>();
+            for (Transform t = top != null ? top.transform : null; t != null; t = t.parent)
+            {
+                now.Add(t.gameObject);
+            }
+            foreach (GameObject gone in new List<GameObject>(hovered))
+            {
+                if (!now.Contains(gone))
+                {
+                    hovered.Remove(gone);
+                    if (gone != null)
+                    {
+                        Fire(gone, EventTriggerType.PointerExit, Data(es, 0, position, top));
+                    }
+                }
+            }
+            foreach (GameObject go in now)
+            {
+                if (hovered.Add(go))
+                {
+                    Fire(go, EventTriggerType.PointerEnter, Data(es, 0, position, top));
+                }
+            }
+        }
+
+        private void Down(EventSystem es, int button, GameObject top, Vector2 position)
+        {
+            pressed[button] = top;
+            pressPositions[button] = position;
+            if (button == 0)
+            {
+                Selectable selectable = top != null ? top.GetComponentInParent<Selectable>() : null;
+                es.SetSelectedGameObject(selectable != null ? selectable.gameObject : null);
+            }
+            IPointerDownHandler handler = top != null ? Find<IPointerDownHandler>(top) : null;
+            if (handler != null)
+            {
+                handler.OnPointerDown(Data(es, button, position, top));
+            }
+        }
+
+        private void Up(EventSystem es, int button, GameObject top, Vector2 position)
+        {
+            GameObject press = pressed[button];
+            pressed[button] = null;
+            if (press == null || top == null || ClickTarget(press) != ClickTarget(top))
+            {
+                return;
+            }
+            GameObject target = ClickTarget(top);
+            if (target == null)
+            {
+                return;
+            }
+            PointerEventData data = Data(es, button, position, top);
+            data.pressPosition = pressPositions[button];
+            data.clickCount = 1;
+            if (button == 0)
+            {
+                Button b = target.GetComponent<Button>();
+                if (b != null)
+                {
+                    b.Press();
+                }
+                Toggle t = target.GetComponent<Toggle>();
+                if (t != null)
+                {
+                    t.Press();
+                }
+                TMP_InputField field = target.GetComponent<TMP_InputField>();
+                if (field != null)
+                {
+                    field.ActivateInputField();
+                }
+            }
+            foreach (IPointerClickHandler h in All<IPointerClickHandler>(target))
+            {
+                h.OnPointerClick(data);
+            }
+            Fire(target, EventTriggerType.PointerClick, data);
+        }
+
+        // The object that takes a click on go: the nearest one up the hierarchy that handles clicks.
+        private static GameObject ClickTarget(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                GameObject o = t.gameObject;
+                if (o.GetComponent<Button>() != null || o.GetComponent<Toggle>() != null || o.GetComponent<TMP_InputField>() != null
+                    || o.GetComponent<IPointerClickHandler>() != null || HasTrigger(o, EventTriggerType.PointerClick))
+                {
+                    return o;
+                }
+            }
+            return null;
+        }
+
+        private static bool HasTrigger(GameObject go, EventTriggerType type)
+        {
+            EventTrigger trigger = go.GetComponent<EventTrigger>();
+            return trigger != null && trigger.triggers.Exists(e => e != null && e.eventID == type);
+        }
+
+        private static void Fire(GameObject go, EventTriggerType type, BaseEventData data)
+        {
+            foreach (EventTrigger trigger in All<EventTrigger>(go))
+            {
+                if (trigger.isActiveAndEnabledInternal())
+                {
+                    trigger.Fire(type, data);
+                }
+            }
+        }
+
+        private static List<T> All<T>(GameObject go) where T : class
+        {
+            List<T> list = new List<T>();
+            foreach (Component c in go.components.ToArray())
+            {
+                if (c is T t)
+                {
+                    list.Add(t);
+                }
+            }
+            return list;
+        }
+
+        private static T Find<T>(GameObject go) where T : class
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                T found = t.gameObject.GetComponent<T>();
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        private static PointerEventData Data(EventSystem es, int button, Vector2 position, GameObject top)
+        {
+            PointerEventData data = new PointerEventData(es);
+            data.position = position;
+            data.button = button;
+            data.pressEventCamera = Camera.main;
+            data.pointerEnter = top;
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = top };
+            return data;
+        }
+
+        // The graphics under a screen point that take raycasts, topmost first: those of the screen-space canvas above
+        // those of the drawing under the camera; within each, the later in the hierarchy above the earlier.
+        internal static List<RaycastResult> Raycast(Vector2 screen)
+        {
+            List<KeyValuePair<int, GameObject>> found = new List<KeyValuePair<int, GameObject>>();
+            Camera cam = Camera.main;
+            Vector3 world = cam != null ? cam.ScreenToWorldPoint(new Vector3(screen.x, screen.y, 0f)) : new Vector3(screen.x, screen.y, 0f);
+            int order = 0;
+            foreach (GameObject go in Engine.objects.ToArray())
+            {
+                if (go.transform.parent == null && go.Findable)
+                {
+                    Collect(go, screen, world, cam, found, ref order);
+                }
+            }
+            found.Sort((a, b) => b.Key.CompareTo(a.Key));
+            List<RaycastResult> results = new List<RaycastResult>();
+            for (int i = 0; i < found.Count; i++)
+            {
+                results.Add(new RaycastResult { gameObject = found[i].Value, index = i });
+            }
+            return results;
+        }
+
+        private static void Collect(GameObject go, Vector2 screen, Vector3 world, Camera cam, List<KeyValuePair<int, GameObject>> found, ref int order)
+        {
+            if (!go.activeSelf)
+            {
+                return;
+            }
+            order++;
+            Graphic g = go.GetComponent<Graphic>();
+            RectTransform rt = go.transform as RectTransform;
+            if (g != null && g.enabled && g.raycastTarget && rt != null)
+            {
+                bool overlay = OnScreenCanvas(go);
+                Vector3 point = overlay ? new Vector3(screen.x, screen.y, 0f) : world;
+                Vector3 local = rt.InverseTransformPoint(point);
+                ICanvasRaycastFilter filter = go.GetComponent<ICanvasRaycastFilter>();
+                if (rt.rect.Contains(new Vector2(local.x, local.y)) && (filter == null || filter.IsRaycastLocationValid(screen, cam)))
+                {
+                    found.Add(new KeyValuePair<int, GameObject>((overlay ? 1000000 : 0) + order, go));
+                }
+            }
+            foreach (Transform child in go.transform)
+            {
+                Collect(child.gameObject, screen, world, cam, found, ref order);
+            }
+        }
+
+        private static bool OnScreenCanvas(GameObject go)
+        {
+            Canvas root = null;
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                Canvas c = t.GetComponent<Canvas>();
+                if (c != null)
+                {
+                    root = c;
+                }
+            }
+            return root != null && root.transform.parent == null && root.renderMode == RenderMode.ScreenSpaceOverlay;
+        }
+    }
+
+    internal static class BehaviourExtensions
+    {
+        internal static bool isActiveAndEnabledInternal(this Behaviour b)
+        {
+            return b != null && b.enabled && b.gameObject.activeInHierarchy;
+        }
+    }
+}

@@ -1,0 +1,371 @@
+// The prefabs the code instantiates, built in code (kept out of the scene): each with the components and children the code
+// gets from its clones. A prefab is named after the field that holds it; fields of several scripts with one name share it.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+using UnityStandIn;
+
+namespace DrainPlanPlayer
+{
+    internal static class Prefabs
+    {
+        // The scripts of the drawing (BlankDrawingPrefab): the drawing's own tools and managers. DrawingManager, SaveManager and
+        // PanScript sit on the drawing's root, GridManager on "Grid", PenCanvas on "PenCanvas", each tool on a child named after
+        // it. Scene scripts find them (FindFirstObjectByType) after each new drawing; a scene script's field of these types stays empty.
+        internal static readonly Type[] DrawingScripts =
+        {
+            typeof(DrawingManager), typeof(SaveManager), typeof(PanScript),
+            typeof(GridManager), typeof(PenCanvas), typeof(DrainageTool), typeof(DrainageFeature), typeof(GhostMH),
+            typeof(ShapeTool), typeof(PlotTool), typeof(DimensionTool), typeof(AssetTool), typeof(RoadTool),
+        };
+
+        // The parents the drawing's objects go under, in drawing order (later on top), with the fields that name each.
+        private static readonly string[][] DrawingParents =
+        {
+            new[] { "Roads", "SaveManager.RoadParent", "RoadTool.RoadParent" },
+            new[] { "Plots", "SaveManager.PlotParent", "PlotTool.ParentPlots" },
+            new[] { "Foliage", "SaveManager.FolageParent", "AssetTool.foliageParent" },
+            new[] { "Squares", "SaveManager.SquareParent", "ShapeTool.SquareParent" },
+            new[] { "Circles", "SaveManager.CircleParent", "ShapeTool.CircleParent" },
+            new[] { "LineShapes", "SaveManager.LineShapeParent", "ShapeTool.LineParent" },
+            new[] { "Lines", "SaveManager.LineParent", "DrainageTool.lineparent" },
+            new[] { "Dots", "SaveManager.DotParent", "DrainageTool.dotparent" },
+            new[] { "Defects", "SaveManager.DefectParent", "DrainageTool.DefectParent" },
+            new[] { "Dimensions", "SaveManager.DimensionParent", "DimensionTool.DimensionParent" },
+            new[] { "TextBoxes", "SaveManager.TextBoxParent", "ShapeTool.TextParent" },
+        };
+
+        // Prefab fields whose names do not say "prefab", and fields that name a prefab by another name.
+        private static readonly Dictionary<string, string> PrefabFields = new Dictionary<string, string>
+        {
+            ["ShapeTool.PointPrefab"] = "LinePointPrefab",
+            ["ExportModeManager.ExportOverlay"] = "ExportOverlay",
+        };
+
+        // Types whose every GameObject field is a prefab (RoadTool's road pieces; its RoadParent is a place).
+        private static readonly HashSet<Type> PrefabHolders = new HashSet<Type> { typeof(RoadTool) };
+
+        // Root components (and tag) of each prefab; the children come from the components' fields (Builder's rule)
+        // and the places below.
+        private static readonly Dictionary<string, Spec> Specs = new Dictionary<string, Spec>
+        {
+            ["DotPrefab"] = new Spec("Chamber", typeof(ChamberProperties)),
+            ["AcoPrefab"] = new Spec("Aco", typeof(DrainScript), typeof(Image)),
+            ["BlindPoint_Prefab"] = new Spec("Chamber", typeof(ChamberProperties)),
+            ["LinePrefab"] = new Spec(null, typeof(LineRenderer), typeof(lineController)),
+            ["refprefab"] = new Spec(null, typeof(ReferenceScript)),
+            ["OverlayPrefab"] = new Spec(null, typeof(OverlayLine)),
+            ["ArrowPrefab"] = new Spec(null, typeof(Image)),
+            ["DefectPrefab"] = new Spec(null, typeof(DefectScript)),
+            // ShapeScript.ApplySorting sets the sorting order of the shape's own Canvas.
+            ["SquarePrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(ShapeScript)),
+            ["CirclePrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(ShapeScript)),
+            ["LineBasePrefab"] = new Spec(null, typeof(LineRenderer), typeof(LineDrawController)),
+            ["LinePointPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(LinePointScript)),
+            ["SegmentPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(LineSegmentScript)),
+            // A plot: its outline (LineRenderer), its sorting group, and the filled mesh's renderer in a child.
+            ["PlotBasePrefab"] = new Spec(null, typeof(LineRenderer), typeof(SortingGroup), typeof(LineGenerator), typeof(MeshClickHandler))
+                .Child("Fill", typeof(MeshRenderer)),
+            ["PointPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(PlotPointScript), typeof(MoveWithGridScript)),
+            ["TextBoxPrefab"] = new Spec(null, typeof(TextBoxScript)),
+            // A bush or tree: its image is the shape's infill.
+            ["AssetPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ObjEditScript))
+                .Place("ShapeScript.Infil", "."),
+            ["BracketPrefab"] = new Spec(null, typeof(Image)),
+            ["TextPrefab_Dim"] = new Spec(null, typeof(TextInputScript)),
+            ["KeyPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(LegendKeyScript)),
+            ["RDFieldPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(RDFieldBttn)),
+            ["HelpTextPrefab"] = new Spec(null).Child("Icon", typeof(Image)).Child("Text", typeof(TextMeshProUGUI)),
+            ["BlockPrefab"] = new Spec(null, typeof(BlockScript)),
+            ["ExportOverlay"] = new Spec(null, typeof(Image)),
+        };
+
+        // Where a prefab component's field points inside its prefab ("." the prefab's root, "a/b" under it).
+        internal static readonly Dictionary<string, string> Places = new Dictionary<string, string>
+        {
+            ["DrawingManager.Drawing"] = ".",
+            ["DrawingManager.overlayImage"] = "ReferenceImage",
+            ["GridManager.overlayImage"] = "ReferenceImage",
+            ["GridManager.cursor"] = "Cursor",
+            ["GridManager.mshrenderer"] = "Grid",
+            // The ACO's chamber sits on its connection point.
+            ["DrainScript.Point"] = "Point",
+            ["DrainScript.Dot"] = "Point",
+            ["lineController.ThisLineRenderer"] = ".",
+            ["LineDrawController.lr"] = ".",
+            ["LineGenerator.LR"] = ".",
+            ["LinePointScript.bttn"] = ".",
+            ["PlotPointScript.bttn"] = ".",
+            ["LineSegmentScript.Image"] = ".",
+            // OverlayLine.Start takes its button from OverlayGlow.
+            ["OverlayLine.OverlayGlow"] = "OverlayGlow",
+            ["OverlayLine.OverlayBttn"] = "OverlayGlow",
+            ["MeshClickHandler.lineGenerator"] = ".",
+            ["BlockScript.rect"] = ".",
+        };
+
+        private static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
+
+        internal static void Clear()
+        {
+            built.Clear();
+        }
+
+        internal static bool InDrawing(Type t)
+        {
+            foreach (Type d in DrawingScripts)
+            {
+                if (t.IsAssignableFrom(d))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        internal static bool IsPrefabField(string key, string name)
+        {
+            string declaring = key.Substring(0, key.IndexOf('.'));
+            foreach (Type holder in PrefabHolders)
+            {
+                if (holder.Name == declaring && !IsPlace(key))
+                {
+                    return true;
+                }
+            }
+            return PrefabFields.ContainsKey(key) || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        private static bool IsPlace(string key)
+        {
+            foreach (string[] row in DrawingParents)
+            {
+                if (Array.IndexOf(row, key, 1) > 0)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        internal static string NameFor(string key, string name)
+        {
+            string mapped;
+            return PrefabFields.TryGetValue(key, out mapped) ? mapped : name;
+        }
+
+        // The prefab of that name, built the first time it is asked for.
+        internal static GameObject Get(string name)
+        {
+            GameObject prefab;
+            if (built.TryGetValue(name, out prefab))
+            {
+                return prefab;
+            }
+            prefab = Engine.NewUIObject(name);
+            Engine.MakePrefab(prefab);
+            built[name] = prefab;
+            if (name == "BlankDrawingPrefab")
+            {
+                BuildDrawing(prefab);
+                return prefab;
+            }
+            Spec spec;
+            if (!Specs.TryGetValue(name, out spec))
+            {
+                // RoadTool's pieces (Straight_Road_D, Bend_90_Road_T, …) are roads; other prefabs are plain objects.
+                spec = name.Contains("_Road_") ? new Spec("Road", typeof(Image), typeof(RoadScript)) : new Spec(null);
+            }
+            if (spec.Tag != null)
+            {
+                prefab.tag = spec.Tag;
+            }
+            Dictionary<Type, Component> local = new Dictionary<Type, Component>();
+            Dictionary<string, string> places = new Dictionary<string, string>(Places);
+            foreach (KeyValuePair<string, string> place in spec.Places)
+            {
+                places[place.Key] = place.Value;
+            }
+            Builder b = new Builder(prefab, true, local, places);
+            List<Component> made = new List<Component>();
+            foreach (Type t in spec.Components)
+            {
+                Component c = prefab.AddComponentInternal(t);
+                if (t.Assembly == typeof(MenuManager).Assembly)
+                {
+                    // A field of a script type the prefab's root holds names that script.
+                    local[t] = c;
+                }
+                made.Add(c);
+            }
+            foreach (KeyValuePair<string, Type[]> child in spec.Children)
+            {
+                GameObject go = b.At(child.Key);
+                foreach (Type t in child.Value)
+                {
+                    made.Add(b.Add(go, t, 0));
+                }
+            }
+            foreach (Component c in made)
+            {
+                if (c.GetType().Assembly == typeof(MenuManager).Assembly)
+                {
+                    b.Fill(c, 0);
+                }
+            }
+            PointerOnBody(prefab);
+            return prefab;
+        }
+
+        // The pointer hits a drawn object's body (its root) and its controls; the decorations inside let it through.
+        private static void PointerOnBody(GameObject prefab)
+        {
+            foreach (Graphic g in prefab.GetComponentsInChildrenAll<Graphic>())
+            {
+                if (g.gameObject != prefab && g.GetComponent<Selectable>() == null)
+                {
+                    g.raycastTarget = false;
+                }
+            }
+        }
+
+        // BlankDrawingPrefab: a 2000 x 2000 drawing, 10 units in front of the camera it is made under.
+        private static void BuildDrawing(GameObject root)
+        {
+            RectTransform rt = (RectTransform)root.transform;
+            rt.sizeDelta = new Vector2(2000f, 2000f);
+            rt.localPosition = new Vector3(0f, 0f, 10f);
+
+            Dictionary<Type, Component> local = new Dictionary<Type, Component>();
+            Dictionary<string, string> places = new Dictionary<string, string>(Places);
+            foreach (string[] row in DrawingParents)
+            {
+                for (int i = 1; i < row.Length; i++)
+                {
+                    places[row[i]] = row[0];
+                }
+            }
+            Builder b = new Builder(root, true, local, places);
+
+            // The grid: a quad as large as the drawing, behind everything.
+            GameObject grid = new GameObject("Grid");
+            grid.transform.SetParent(root.transform, false);
+            grid.transform.localScale = new Vector3(2000f, 2000f, 1f);
+            grid.AddComponentInternal(typeof(MeshRenderer));
+            ((Renderer)grid.GetComponentOfType(typeof(Renderer))).sharedMaterial = Assets.NewMaterial("Grid");
+
+            GameObject image = b.At("ReferenceImage");
+            ((RectTransform)image.transform).sizeDelta = new Vector2(2000f, 2000f);
+            b.Add(image, typeof(RawImage), 0);
+            // Drags and zooms the reference image in the overlay editor (OverlaySettings finds it there).
+            b.Add(image, typeof(RawImageInput), 0);
+            image.SetActive(false);
+
+            // The empty canvas: takes the pointer where no drawn object does (its event trigger calls Hover/HoverExit).
+            GameObject pen = b.At("PenCanvas");
+            ((RectTransform)pen.transform).sizeDelta = new Vector2(2000f, 2000f);
+            b.Add(pen, typeof(Image), 0);
+
+            foreach (string[] row in DrawingParents)
+            {
+                b.At(row[0]);
+            }
+
+            List<Component> made = new List<Component>();
+            foreach (Type t in DrawingScripts)
+            {
+                GameObject at = t == typeof(GridManager) ? grid : t == typeof(PenCanvas) ? pen
+                    : t == typeof(DrawingManager) || t == typeof(SaveManager) || t == typeof(PanScript) ? root : b.At(t.Name);
+                Component c = at.AddComponentInternal(t);
+                local[t] = c;
+                made.Add(c);
+            }
+            EventRelay.Bind(pen, EventTriggerType.PointerEnter, local[typeof(PenCanvas)], "Hover");
+            EventRelay.Bind(pen, EventTriggerType.PointerExit, local[typeof(PenCanvas)], "HoverExit");
+
+            foreach (Component c in made)
+            {
+                b.Fill(c, 0);
+            }
+        }
+
+        private sealed class Spec
+        {
+            internal readonly string Tag;
+            internal readonly Type[] Components;
+            internal readonly List<KeyValuePair<string, Type[]>> Children = new List<KeyValuePair<string, Type[]>>();
+            internal readonly Dictionary<string, string> Places = new Dictionary<string, string>();
+
+            internal Spec(string tag, params Type[] components)
+            {
+                Tag = tag;
+                Components = components;
+            }
+
+            // Where a field points in this prefab, over the common places.
+            internal Spec Place(string field, string path)
+            {
+                Places[field] = path;
+                return this;
+            }
+
+            internal Spec Child(string path, params Type[] components)
+            {
+                Children.Add(new KeyValuePair<string, Type[]>(path, components));
+                return this;
+            }
+        }
+    }
+
+    internal static class HierarchyExtensions
+    {
+        // Every component of the type in the hierarchy, active or not (a prefab's objects are out of the scene).
+        internal static List<T> GetComponentsInChildrenAll<T>(this GameObject go) where T : class
+        {
+            List<T> list = new List<T>();
+            foreach (Component c in go.components)
+            {
+                if (c is T t)
+                {
+                    list.Add(t);
+                }
+            }
+            foreach (Transform child in go.transform)
+            {
+                list.AddRange(child.gameObject.GetComponentsInChildrenAll<T>());
+            }
+            return list;
+        }
+    }
+
+    // An event trigger's persistent call, as the editor stores one: the handler is named, so that a clone calls its own copy.
+    public sealed class EventRelay : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+
+        internal static void Bind(GameObject go, EventTriggerType type, Component target, string method)
+        {
+            EventTrigger trigger = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
+            EventRelay relay = go.AddComponent<EventRelay>();
+            relay.target = target;
+            relay.method = method;
+            EventTrigger.Entry entry = new EventTrigger.Entry();
+            entry.eventID = type;
+            entry.callback.AddPersistentListener(relay.Call);
+            trigger.triggers.Add(entry);
+        }
+
+        public void Call(BaseEventData data)
+        {
+            if (target != null)
+            {
+                Player.Invoke(target, method, null);
+            }
+        }
+    }
+}
