@@ -159,6 +159,17 @@ namespace DrainPlanPlayer
                 value = Enum.Parse(type, text);
                 return true;
             }
+            // An object argument, as a button's persistent call holds one: that component on the active object of that name.
+            if (typeof(Component).IsAssignableFrom(type) && (value = FindTarget(type.Name, text)) != null)
+            {
+                return true;
+            }
+            // A GameObject argument (a title block row): the active object of that name.
+            if (type == typeof(GameObject) && FindTarget("Transform", text) is Component named)
+            {
+                value = named.gameObject;
+                return true;
+            }
             return false;
         }
 

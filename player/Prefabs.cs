@@ -28,9 +28,10 @@ namespace DrainPlanPlayer
         {
             new[] { "Roads", "SaveManager.RoadParent", "RoadTool.RoadParent" },
             new[] { "Plots", "SaveManager.PlotParent", "PlotTool.ParentPlots" },
-            new[] { "Foliage", "SaveManager.FolageParent", "AssetTool.foliageParent" },
-            new[] { "Squares", "SaveManager.SquareParent", "ShapeTool.SquareParent" },
-            new[] { "Circles", "SaveManager.CircleParent", "ShapeTool.CircleParent" },
+            // LayerScript shows and hides the shapes and the foliage through these parents' common parent.
+            new[] { "Shapes/Foliage", "SaveManager.FolageParent", "AssetTool.foliageParent" },
+            new[] { "Shapes/Squares", "SaveManager.SquareParent", "ShapeTool.SquareParent" },
+            new[] { "Shapes/Circles", "SaveManager.CircleParent", "ShapeTool.CircleParent" },
             new[] { "LineShapes", "SaveManager.LineShapeParent", "ShapeTool.LineParent" },
             new[] { "Lines", "SaveManager.LineParent", "DrainageTool.lineparent" },
             new[] { "Dots", "SaveManager.DotParent", "DrainageTool.dotparent" },
@@ -53,34 +54,73 @@ namespace DrainPlanPlayer
         // and the places below.
         private static readonly Dictionary<string, Spec> Specs = new Dictionary<string, Spec>
         {
-            ["DotPrefab"] = new Spec("Chamber", typeof(ChamberProperties)),
-            ["AcoPrefab"] = new Spec("Aco", typeof(DrainScript), typeof(Image)),
+            // A chamber: its label (PropertiesScript, its two fields a level down) above the symbol, whose button selects it.
+            ["DotPrefab"] = new Spec("Chamber", typeof(ChamberProperties)).Child("ReferenceText", typeof(PropertiesScript))
+                .Place("ChamberProperties.ReferenceInputField", "ReferenceText/Fields/Ref").Place("PropertiesScript.RefInputField", "ReferenceText/Fields/Ref")
+                .Place("ChamberProperties.ILInputField", "ReferenceText/Fields/IL").Place("PropertiesScript.ILInputField", "ReferenceText/Fields/IL")
+                .Place("PropertiesScript.cmproperties", ".").Place("PropertiesScript.Selected", "TextSelected").Then(Chamber),
+            ["AcoPrefab"] = new Spec("Aco", typeof(DrainScript), typeof(Image)).Child("Point", typeof(ChamberProperties)).Then(Chamber),
             ["BlindPoint_Prefab"] = new Spec("Chamber", typeof(ChamberProperties)),
             ["LinePrefab"] = new Spec(null, typeof(LineRenderer), typeof(lineController)),
-            ["refprefab"] = new Spec(null, typeof(ReferenceScript)),
-            ["OverlayPrefab"] = new Spec(null, typeof(OverlayLine)),
-            ["ArrowPrefab"] = new Spec(null, typeof(Image)),
+            // A pipe's label: its text is dragged within the label's area; empty, it lets the pointer through.
+            // The overlay: a thin band along the pipe, pressed and hovered.
+            ["refprefab"] = new Spec(null, typeof(ReferenceScript)).Place("ReferenceScript.dragscript", "Reference").Place("DragScriptWorld.Area", "Area").Then(p => p.GetComponent<ReferenceScript>().PipeReference.GetComponent<Image>().enabled = false),
+            ["OverlayPrefab"] = new Spec(null, typeof(OverlayLine)).On(EventTriggerType.PointerEnter, typeof(OverlayLine), "PipeHover")
+                .On(EventTriggerType.PointerExit, typeof(OverlayLine), "ExitPipeHover").Then(Overlay),
+            ["ArrowPrefab"] = new Spec(null, typeof(Image)).Then(p => p.GetComponent<Image>().raycastTarget = false),
             ["DefectPrefab"] = new Spec(null, typeof(DefectScript)),
             // ShapeScript.ApplySorting sets the sorting order of the shape's own Canvas.
-            ["SquarePrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(ShapeScript)),
-            ["CirclePrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(ShapeScript)),
-            ["LineBasePrefab"] = new Spec(null, typeof(LineRenderer), typeof(LineDrawController)),
-            ["LinePointPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(LinePointScript)),
-            ["SegmentPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(LineSegmentScript)),
+            // A click selects the shape; its handles (press ScalePointScaler.On*Drag / StopDrag) scale it, the rotate handle turns it.
+            ["SquarePrefab"] = new Spec("Shape", typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ScalePointScaler), typeof(RotationScript))
+                .On(EventTriggerType.PointerClick, typeof(ShapeScript), "Select"),
+            ["CirclePrefab"] = new Spec("Shape", typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ScalePointScaler), typeof(RotationScript))
+                .On(EventTriggerType.PointerClick, typeof(ShapeScript), "Select"),
+            ["LineBasePrefab"] = new Spec("LineShape", typeof(LineRenderer), typeof(LineDrawController)),
+            // A press on a point selects it (a right press makes it a curve point); drags are pressed: Drag, move, Drop.
+            ["LinePointPrefab"] = new Spec("LineShapePoint", typeof(Image), typeof(Button), typeof(LinePointScript))
+                .Then(p => Point(p, typeof(LinePointScript), "Select")),
+            ["SegmentPrefab"] = new Spec("LineSegmentE", typeof(Image), typeof(Button), typeof(LineSegmentScript))
+                .On(EventTriggerType.PointerClick, typeof(LineSegmentScript), "SelectLine"),
             // A plot: its outline (LineRenderer), its sorting group, and the filled mesh's renderer in a child.
-            ["PlotBasePrefab"] = new Spec(null, typeof(LineRenderer), typeof(SortingGroup), typeof(LineGenerator), typeof(MeshClickHandler))
-                .Child("Fill", typeof(MeshRenderer)),
-            ["PointPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(PlotPointScript), typeof(MoveWithGridScript)),
-            ["TextBoxPrefab"] = new Spec(null, typeof(TextBoxScript)),
+            ["PlotBasePrefab"] = new Spec("Plot", typeof(LineRenderer), typeof(SortingGroup), typeof(LineGenerator), typeof(MeshClickHandler))
+                .Child("Fill", typeof(MeshRenderer)).Then(p => p.GetComponent<LineRenderer>().sharedMaterial = p.GetComponent<LineGenerator>().DefaultLine),
+            ["PointPrefab"] = new Spec("PlotPoint", typeof(Image), typeof(Button), typeof(PlotPointScript), typeof(MoveWithGridScript))
+                .Then(p => Point(p, typeof(PlotPointScript), "SelectPoint")),
+            // Opening a drawing clears the normal colour of the text box's own button.
+            // A click in its field selects the box (field and box tagged "TextBox", as TextEditorScript looks for); handles scale it.
+            ["TextBoxPrefab"] = new Spec("TextBox", typeof(Button), typeof(TextBoxScript), typeof(ScalePointScaler)).Then(p =>
+            {
+                TextBoxScript box = p.GetComponent<TextBoxScript>();
+                box.TextBoxField.gameObject.tag = "TextBox";
+                // No highlight: the field's image starts clear (a drawing opened with an unhighlighted box keeps it so).
+                box.TextBoxField.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
+                RectTransform field = (RectTransform)box.TextBoxField.transform;
+                field.anchorMin = Vector2.zero;
+                field.anchorMax = Vector2.one;
+                field.sizeDelta = Vector2.zero;
+                EventRelay.Bind(box.TextBoxField.gameObject, EventTriggerType.PointerClick, box, "TextBoxClick");
+            }),
             // A bush or tree: its image is the shape's infill.
-            ["AssetPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ObjEditScript))
-                .Place("ShapeScript.Infil", "."),
+            // A click selects it (Delete removes it); drags and its scale handle are pressed: Drag / ScaleDrag, move, Drop / ScaleDrop.
+            ["AssetPrefab"] = new Spec("Asset", typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ObjEditScript))
+                .Place("ShapeScript.Infil", ".").On(EventTriggerType.PointerClick, typeof(ObjEditScript), "Select")
+                .On(EventTriggerType.PointerEnter, typeof(ObjEditScript), "Hover").On(EventTriggerType.PointerExit, typeof(ObjEditScript), "HoverExit"),
             ["BracketPrefab"] = new Spec(null, typeof(Image)),
-            ["TextPrefab_Dim"] = new Spec(null, typeof(TextInputScript)),
+            // A dimension's label: its field and its mover on the root, tagged as SaveManager and TextEditorScript look for.
+            ["TextPrefab_Dim"] = new Spec("Dimension", typeof(TextInputScript)).Place("TextInputScript.inputField", ".").Place("TextInputScript.moveobj", "."),
             ["KeyPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(LegendKeyScript)),
             ["RDFieldPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(RDFieldBttn)),
             ["HelpTextPrefab"] = new Spec(null).Child("Icon", typeof(Image)).Child("Text", typeof(TextMeshProUGUI)),
-            ["BlockPrefab"] = new Spec(null, typeof(BlockScript)),
+            // A title block row, 80 x 30: its header field over its content field.
+            ["BlockPrefab"] = new Spec(null, typeof(BlockScript)).Then(p =>
+            {
+                BlockScript row = p.GetComponent<BlockScript>();
+                row.rect.sizeDelta = new Vector2(80f, 30f);
+                row.HeaderText.GetComponent<RectTransform>().sizeDelta = new Vector2(80f, 14f);
+                row.HeaderText.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 8f);
+                row.ContentText.GetComponent<RectTransform>().sizeDelta = new Vector2(80f, 16f);
+                row.ContentText.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -7f);
+            }),
             ["ExportOverlay"] = new Spec(null, typeof(Image)),
         };
 
@@ -217,6 +257,11 @@ namespace DrainPlanPlayer
                     b.Fill(c, 0);
                 }
             }
+            foreach ((EventTriggerType type, Type script, string method) in spec.Events)
+            {
+                EventRelay.Bind(prefab, type, prefab.GetComponentOfType(script), method);
+            }
+            spec.Done?.Invoke(prefab);
             PointerOnBody(prefab);
             return prefab;
         }
@@ -233,9 +278,54 @@ namespace DrainPlanPlayer
             }
         }
 
+        // A chamber's symbol takes the pointer and the click; its label sits above it.
+        private static void Chamber(GameObject prefab)
+        {
+            ChamberProperties c = prefab.GetComponentInChildren<ChamberProperties>();
+            c.Chamber.GetComponent<Button>().onClick.AddPersistentListener(c.Click);
+            EventRelay.Bind(c.Chamber, EventTriggerType.PointerEnter, c, "Hover");
+            EventRelay.Bind(c.Chamber, EventTriggerType.PointerExit, c, "ExitHover");
+            if (c.ReferenceText.GetComponent<PropertiesScript>() != null)
+            {
+                ((RectTransform)c.ReferenceText.transform).anchoredPosition = new Vector2(0f, 75f);
+                c.ReferenceInputField.gameObject.tag = c.ILInputField.gameObject.tag = "ChamberText";
+                ((TMP_Text)c.ReferenceInputField.placeholder).text = "Ref";
+                ((TMP_Text)c.ILInputField.placeholder).text = "IL";
+                c.ReferenceInputField.textComponent.textWrappingMode = c.ILInputField.textComponent.textWrappingMode = TextWrappingModes.NoWrap;
+            }
+            // The pipes of tanks and rectangular chambers join at their sides.
+            ((RectTransform)c.AttachPointA.transform).anchoredPosition = new Vector2(-40f, 0f);
+            ((RectTransform)c.AttachPointB.transform).anchoredPosition = new Vector2(40f, 0f);
+        }
+
+        // The overlay's glow fills its thin band; a press on it goes to OverlayLine.Click.
+        private static void Overlay(GameObject prefab)
+        {
+            OverlayLine o = prefab.GetComponent<OverlayLine>();
+            ((RectTransform)prefab.transform).sizeDelta = new Vector2(100f, 12f);
+            RectTransform glow = (RectTransform)o.OverlayGlow.transform;
+            glow.anchorMin = Vector2.zero;
+            glow.anchorMax = Vector2.one;
+            glow.sizeDelta = Vector2.zero;
+            PointerDownRelay press = prefab.AddComponent<PointerDownRelay>();
+            press.target = o;
+            press.method = "Click";
+        }
+
+        // A point of a line or plot, 20 units wide: a press on it calls a handler of one of its scripts.
+        private static void Point(GameObject prefab, Type script, string method)
+        {
+            ((RectTransform)prefab.transform).sizeDelta = new Vector2(20f, 20f);
+            PointerDownRelay press = prefab.AddComponent<PointerDownRelay>();
+            press.target = prefab.GetComponentOfType(script);
+            press.method = method;
+        }
+
         // BlankDrawingPrefab: a 2000 x 2000 drawing, 10 units in front of the camera it is made under.
         private static void BuildDrawing(GameObject root)
         {
+            // A world-space canvas (RenderMode 2): the drawn objects' own canvases nest in it.
+            ((Canvas)root.AddComponentInternal(typeof(Canvas))).renderMode = (RenderMode)2;
             RectTransform rt = (RectTransform)root.transform;
             rt.sizeDelta = new Vector2(2000f, 2000f);
             rt.localPosition = new Vector3(0f, 0f, 10f);
@@ -318,6 +408,24 @@ namespace DrainPlanPlayer
                 Children.Add(new KeyValuePair<string, Type[]>(path, components));
                 return this;
             }
+
+            // An event trigger on the root calling a handler of one of its scripts.
+            internal readonly List<(EventTriggerType, Type, string)> Events = new List<(EventTriggerType, Type, string)>();
+
+            // What the editor set by hand on the prefab, done once it is built.
+            internal Action<GameObject> Done;
+
+            internal Spec Then(Action<GameObject> done)
+            {
+                Done = done;
+                return this;
+            }
+
+            internal Spec On(EventTriggerType type, Type script, string method)
+            {
+                Events.Add((type, script, method));
+                return this;
+            }
         }
     }
 
@@ -339,6 +447,21 @@ namespace DrainPlanPlayer
                 list.AddRange(child.gameObject.GetComponentsInChildrenAll<T>());
             }
             return list;
+        }
+    }
+
+    // An event trigger's Pointer Down entry (an entry the stand-in's EventTriggerType does not list).
+    public sealed class PointerDownRelay : MonoBehaviour, IPointerDownHandler
+    {
+        public Component target;
+        public string method;
+
+        public void OnPointerDown(PointerEventData data)
+        {
+            if (target != null)
+            {
+                Player.Invoke(target, method, null);
+            }
         }
     }
 

@@ -67,16 +67,25 @@ namespace DrainPlanPlayer
             ["MenuScript.FileMenu"] = "@MenuManager/FileMenu",
             ["SelectModeScript.DrainTools"] = "@Toolbar/DrainTools",
             ["SelectModeScript.Environmenttools"] = "@Toolbar/EnvironmentTools",
-            ["SelectModeScript.CreateDrawingMenu"] = "@MenuManager/NewDrawingUI",
-            ["NewDrawingManager.NewDrawingUI"] = "@MenuManager/NewDrawingUI",
+            // The new-drawing dialog is NewDrawingManager's object: Return creates a drawing only while the dialog is open.
+            ["SelectModeScript.CreateDrawingMenu"] = "@NewDrawingManager",
+            ["MenuManager.NewDrawingUI"] = "@NewDrawingManager",
             ["OverlaySettings.MainToolsContent"] = "@MenuManager/MainToolsContent",
             ["RealTimeResizeHandler.contextTitle"] = "@MenuManager/contextTitle",
             ["LegendScript.TitleBlock"] = "@MenuManager/TittleBlock",
+            // The legend is the title block's last row; its keys' parent lays them out.
+            ["TitleBlockScript.LegendBlock"] = "@LegendScript",
+            ["ExportModeManager.legendGLG"] = "@LegendScript/LegendParent",
             // The line type options are buttons holding their label or preview (ShapeEditorScript reads label.parent's Button).
             ["ShapeEditorScript.NoLineText"] = "@ShapeEditorScript/no_Line_type/NoLineText",
             ["ShapeEditorScript.DefaultLineImage"] = "@ShapeEditorScript/default_line_type/DefaultLineImage",
             ["ShapeEditorScript.DashedImage"] = "@ShapeEditorScript/dashed_line_type/DashedImage",
             ["ShapeEditorScript.DottedImage"] = "@ShapeEditorScript/dotted_line_type/DottedImage",
+            // The line properties' line type preview (a part of the panel, though its name says "current").
+            ["LineTypeScript.CurrentLineType"] = "@LinePropertiesManager/LineProperiesUI/CurrentLineType",
+            // The activation menu is the key prompt: the key field is in it, and Return validates while it shows.
+            ["LicenseManager.LicenseKeyPrompt"] = "@LicenseManager/ActivateMenu",
+            ["LicenseManager.licenseKeyInput"] = "@LicenseManager/ActivateMenu/licenseKeyInput",
         };
 
         // Components the code reads from particular objects, beyond the field's own type (for the scene and the prefabs).
@@ -97,8 +106,8 @@ namespace DrainPlanPlayer
             ["PlotManager.LockPlotOption"] = new[] { typeof(Button) },
             ["UpdateManager.gearIcon"] = new[] { typeof(Animator), typeof(Button) },
             ["GridManager.GridLines"] = new[] { typeof(MeshRenderer) },
-            // CursorManager.SetGridCursor shows its texture on the grid cursor.
-            ["GridManager.cursor"] = new[] { typeof(RawImage) },
+            // CursorManager.SetGridCursor shows its texture on the grid cursor; MouseScaler sizes it with the zoom.
+            ["GridManager.cursor"] = new[] { typeof(RawImage), typeof(MouseScaler) },
             ["OverlayLine.OverlayGlow"] = new[] { typeof(Image), typeof(Button) },
             ["ChamberProperties.Chamber"] = new[] { typeof(Image), typeof(Button) },
             ["ChamberProperties.TextSelected"] = new[] { typeof(Image) },
@@ -125,6 +134,11 @@ namespace DrainPlanPlayer
             ["GridSettings.GridsnapToggle"] = new[] { ("On", (Type)null), ("Off", (Type)null) },
             ["GridSettings.GridGuideToggle"] = new[] { ("On", (Type)null), ("Off", (Type)null) },
             ["TextEditorScript.Highlightcol"] = new[] { ("Colour", typeof(Image)) },
+            // The pipe properties' line type options, named as LineTypeScript.SetLineType tells them apart.
+            ["LinePropertiesManager.LineProperiesUI"] = new[]
+            {
+                ("Default.Line", typeof(Image)), ("Dashed.Line", typeof(Image)), ("Dotted.Line", typeof(Image)), ("DashDot.Line", typeof(Image)),
+            },
             // The outline thickness options, named by their thickness (ShapeEditorScript parses the names).
             ["ShapeEditorScript.lineThicknessOptions"] = new[]
             {
@@ -145,6 +159,8 @@ namespace DrainPlanPlayer
             // A saved bush or tree is its sprite's name, and opening a drawing looks for "Bush" and "Tree".
             ["SaveManager.BushSprite"] = "Bush",
             ["SaveManager.TreeSprite"] = "Tree",
+            // The plot outline's materials, as ShapeEditorScript tells them apart (sic).
+            ["LineGenerator.DefaultLine"] = "DeafultLine",
         };
 
         // Objects that show something but let the pointer through (the cursor that follows it).
@@ -159,6 +175,18 @@ namespace DrainPlanPlayer
             "SaveCheckScript.SavePrompt",
             "ProgressPrompt.Panel",
             "DrawingManager.overlayImage",
+            "Toolbar.ImageEditor",
+            // The colour pickers of the chamber and pipe properties open on their colour buttons.
+            "ChamberPropertiesManager.colorSelector",
+            "LinePropertiesManager.colorSelector",
+            // A chamber's label highlight and border show only when set or selected.
+            "ChamberProperties.TextSelected",
+            "ChamberProperties.Borders",
+            "MenuManager.ExportModeMenu",
+            // A legend key's drop marks and its icon button show while it is dragged or hovered.
+            "LegendKeyScript.AbovePrompt",
+            "LegendKeyScript.BelowPrompt",
+            "LegendKeyScript.ChangeIconButton",
         };
 
         internal static Camera MainCamera { get; private set; }
@@ -207,6 +235,25 @@ namespace DrainPlanPlayer
             {
                 scene.Fill(c, 0);
             }
+
+            // The overlay editor's sliders (range, On Value Changed) and the map image's size, as the inspector sets them.
+            OverlayManager overlay = (OverlayManager)Objects[typeof(OverlayManager)];
+            overlay.ImageScaleSlider.minValue = 0.1f;
+            overlay.ImageScaleSlider.maxValue = 5f;
+            overlay.ImageScaleSlider.SetValueWithoutNotify(1f);
+            overlay.ImageOpacitySlider.SetValueWithoutNotify(overlay.ImageOpacity = 1f);
+            overlay.ImageScaleSlider.onValueChanged.AddListener(v => ((OverlaySettings)Objects[typeof(OverlaySettings)]).SetScale(overlay.ImageScaleSlider));
+            overlay.ImageOpacitySlider.onValueChanged.AddListener(v => overlay.UpdateImageOpacity(overlay.ImageOpacitySlider));
+            ((GoogleMapsScript)Objects[typeof(GoogleMapsScript)]).Display.rectTransform.sizeDelta = new Vector2(1440f, 1440f);
+            // The title block is a part of the export menu, at the page's bottom right; the legend is its last row, tagged
+            // "Legend". The export menu's page shapes: A4 landscape, A4 portrait.
+            MenuManager menu = (MenuManager)Objects[typeof(MenuManager)];
+            TitleBlockScript titleBlock = (TitleBlockScript)Objects[typeof(TitleBlockScript)];
+            titleBlock.transform.SetParent(menu.ExportModeMenu.transform, false);
+            ((RectTransform)titleBlock.transform).anchoredPosition = new Vector2(800f, -400f);
+            Objects[typeof(LegendScript)].gameObject.tag = "Legend";
+            Objects[typeof(LegendScript)].transform.SetParent(titleBlock.TitleblockParent.transform, false);
+            menu.exportMenuOptions1.AspectRatios.AddRange(new[] { new Vector2(297f, 210f), new Vector2(210f, 297f) });
         }
     }
 
@@ -291,7 +338,7 @@ namespace DrainPlanPlayer
                         }
                         continue;
                     }
-                    if ((UnityEngine.Object)value != null || f.IsDefined(typeof(HideInInspector), false) || IsState(key, f.Name))
+                    if ((UnityEngine.Object)value != null || f.IsDefined(typeof(HideInInspector), false) || (IsState(key, f.Name) && !places.ContainsKey(key)))
                     {
                         continue;
                     }

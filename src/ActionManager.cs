@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Keeps the history of edits made to the drawing.
+// Keeps the history of edits made to the drawing; each one marks the drawing changed.
 public class ActionManager : MonoBehaviour
 {
     public class DrawingAction
@@ -32,13 +32,20 @@ public class ActionManager : MonoBehaviour
 
     private void Record(string kind, GameObject target, string text)
     {
+        RectTransform rect = target.transform as RectTransform;
         Actions.Add(new DrawingAction
         {
             Kind = kind,
             Target = target,
             Text = text,
             Position = target.transform.localPosition,
-            Size = target.GetComponent<RectTransform>().sizeDelta
+            Size = rect != null ? rect.sizeDelta : Vector2.zero
         });
+
+        SaveManager saveManager = FindFirstObjectByType<SaveManager>();
+        if (saveManager != null)
+        {
+            saveManager.hasUnsavedChanges = true;
+        }
     }
 }

@@ -2,35 +2,41 @@ using System;
 using System.IO;
 using UnityEngine;
 
-// Writes the drawing to AutoSaveBackUp/AutoSave_#.drainage before it is replaced and on quit.
-// Each drawing keeps one numbered file; when all numbers are used the oldest file is reused.
+// Writes the drawing to AutoSaveBackUp/AutoSave_#.drainage under the persistent data folder before it is replaced
+// and on quit. Each drawing keeps one number: the first free one, or else the one written longest ago.
 public class AutoSaveManager : MonoBehaviour
 {
     public int MaxAutoSaves = 10;
 
-    private string folder;
-    private string slotPath;
-    private DrawingManager slotOwner; // drawing that slotPath belongs to
+    private string slotPath; // the file of the current drawing, once it has been autosaved
+    private DrawingManager slotOwner; // the drawing slotPath belongs to
 
-    // Called for each new drawing.
+    public string Folder
+    {
+        get { return Path.Combine(Application.persistentDataPath, "AutoSaveBackUp"); }
+    }
+
+    // Called for each new drawing: it gets its own number at its first autosave.
     public void Initialize()
     {
-        folder = Path.Combine(Application.persistentDataPath, "AutoSaveBackUp");
-        Directory.CreateDirectory(folder);
+        Directory.CreateDirectory(Folder);
+        slotPath = null;
         slotOwner = null;
     }
 
+    // Autosaves the current drawing if it has unsaved changes made since its last autosave and is not empty.
     public void CreateAutoSaveFile(bool showPrompt = true)
     {
         SaveManager saveManager = FindFirstObjectByType<SaveManager>();
-        if (!saveManager.HasChangesSinceLastAutoSave || saveManager.IsDrawingEmpty())
+        if (saveManager == null || !saveManager.hasUnsavedChanges || !saveManager.HasChangesSinceLastAutoSave || saveManager.IsDrawingEmpty())
         {
             return;
         }
 
         DrawingManager drawing = FindFirstObjectByType<DrawingManager>();
-        if (drawing != slotOwner)
+        if (slotPath == null || drawing != slotOwner)
         {
+            Directory.CreateDirectory(Folder);
             slotPath = NextSlot();
             slotOwner = drawing;
         }
@@ -39,19 +45,20 @@ public class AutoSaveManager : MonoBehaviour
         saveManager.ClearAutoSaveFlag();
     }
 
-    private string NextSlot()
+    // AutoSave_1 … AutoSave_<MaxAutoSaves>: the first number not on disk, else the file written longest ago.
+    public string NextSlot()
     {
         string oldest = null;
         DateTime oldestTime = DateTime.MaxValue;
         for (int i = 1; i <= MaxAutoSaves; i++)
         {
-            string path = Path.Combine(folder, "AutoSave_" + i + ".drainage");
+            string path = Path.Combine(Folder, "AutoSave_" + i + ".drainage");
             if (!File.Exists(path))
             {
                 return path;
             }
 
-            DateTime written = File.GetLastWriteTime(path);
+            DateTime written = File.GetLastWriteTimeUtc(path);
             if (written < oldestTime)
             {
                 oldestTime = written;

@@ -10,7 +10,10 @@ public class CursorManager : MonoBehaviour
     public Texture2D ZoomTexture;
     public Texture2D CircleTexture;
     public Texture2D bluePoint;
-    public Texture2D[] ScaleTextures = new Texture2D[4]; // 0°, 45°, 90° and 135° resize arrows
+    public Texture2D Scale0; // resize arrows at 0°, 45°, 90° and 135°
+    public Texture2D Scale45;
+    public Texture2D Scale90;
+    public Texture2D Scale135;
 
     [Header("")]
     public bool isDefault = true; // the pointer is the system arrow
@@ -48,7 +51,7 @@ public class CursorManager : MonoBehaviour
         {
             index += 4;
         }
-        SetPointer(ScaleTextures[index]);
+        SetPointer(new[] { Scale0, Scale45, Scale90, Scale135 }[index]);
     }
 
     // Shows the texture on the grid cursor at the given size; the pointer goes back to the arrow

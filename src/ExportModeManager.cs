@@ -1,3 +1,5 @@
+using System.IO;
+using SFB;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -21,13 +23,19 @@ public class ExportModeManager : MonoBehaviour
     public bool isHovering; // pointer over the preview (not over a legend key): the wheel zooms the drawing
     public float ScrollZoomSpeed = 1f;
 
+    private MenuManager menuManager;
+
     void Update()
     {
+        if (menuManager == null)
+        {
+            menuManager = FindFirstObjectByType<MenuManager>();
+        }
         float scroll = Input.GetAxis("Mouse ScrollWheel");
-        if (isHovering && scroll != 0f)
+        if (isHovering && scroll != 0f && menuManager != null && menuManager.ExportModeMenu.activeSelf)
         {
             PanScript panner = FindFirstObjectByType<PanScript>();
-            panner.SetZoom(panner.CurrentZoom * (1f - scroll * ScrollZoomSpeed));
+            panner.SetZoom(panner.CurrentZoom * (float)System.Math.Exp(-scroll * ScrollZoomSpeed));
         }
     }
 
@@ -53,20 +61,44 @@ public class ExportModeManager : MonoBehaviour
         ExportWindow.sizeDelta = new Vector2(width, height);
     }
 
-    // Copies the export overlay onto the drawing so the camera capture holds it;
-    // MenuManager.ExitExportMode removes the copy again.
+    // Copies the export overlay onto the drawing so the camera capture holds it (a copy left by a cancelled
+    // export is replaced); MenuManager.ExitExportMode removes the copy again.
     public void TransferOverlay()
     {
         legendGLG.enabled = false;
-        MenuManager menuManager = FindFirstObjectByType<MenuManager>();
+        menuManager = FindFirstObjectByType<MenuManager>();
+        foreach (Transform old in menuManager.DrawingOverlay.transform)
+        {
+            Destroy(old.gameObject);
+        }
         menuManager.DrawingOverlay.SetActive(true);
         Instantiate(ExportOverlay, menuManager.DrawingOverlay.transform);
     }
 
-    // The export button.
+    // The export button: the PDF is named after the drawing.
     public void ExportPDF()
     {
         FindFirstObjectByType<MenuManager>().ExportName = FindFirstObjectByType<DrawingManager>().FileName;
         FindFirstObjectByType<PDFExporter>().BeginPDF(AspectRatio);
+    }
+
+    // The logo button: a PNG or JPEG picture becomes the title block's logo and is kept for the next sessions.
+    public void ChooseLogo()
+    {
+        string[] paths = StandaloneFileBrowser.OpenFilePanel("Select a Logo", "", "png,jpg,jpeg", false);
+        if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]) || !File.Exists(paths[0]))
+        {
+            return;
+        }
+        Texture2D texture = new Texture2D(2, 2);
+        if (!texture.LoadImage(File.ReadAllBytes(paths[0])))
+        {
+            return;
+        }
+        Sprite logo = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
+        logo.name = Path.GetFileNameWithoutExtension(paths[0]);
+        logoIcon.sprite = logo;
+        logoToggleIcon.sprite = logo;
+        FindFirstObjectByType<MenuManager>().SaveLogo();
     }
 }

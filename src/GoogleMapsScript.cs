@@ -17,7 +17,7 @@ public class GoogleMapsScript : MonoBehaviour
 
     [Header("Service")]
     public string serviceUrl = "https://maps.example/staticmap";
-    public int imageSize = 640; // pixels, width and height
+    public int imageSize = 640; // pixels, width and height, while Display has no size
 
     [Header("")]
     public RawImage Display; // the map image under the drawing
@@ -40,6 +40,26 @@ public class GoogleMapsScript : MonoBehaviour
         RefreshMap();
     }
 
+    // The location input's handler: "LAT,LON" in decimal degrees; a shown map is fetched again.
+    public void SetLocation(string latLon)
+    {
+        string[] parts = latLon.Split(',');
+        float newLat, newLon;
+        if (parts.Length != 2
+            || !float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out newLat)
+            || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out newLon)
+            || Mathf.Abs(newLat) > 90f || Mathf.Abs(newLon) > 180f)
+        {
+            return;
+        }
+        lat = newLat;
+        lon = newLon;
+        if (IsEnabled())
+        {
+            RefreshMap();
+        }
+    }
+
     public void SetMapOpacity(float opacity)
     {
         Color color = Display.color;
@@ -52,17 +72,23 @@ public class GoogleMapsScript : MonoBehaviour
         return Display.texture;
     }
 
+    // The latest request wins: a fetch still under way is dropped.
     public void RefreshMap()
     {
+        StopAllCoroutines();
         StartCoroutine(LoadMap());
     }
 
     private IEnumerator LoadMap()
     {
+        // The image is asked at Display's size, so one image pixel is one unit under the drawing.
+        Rect rect = Display.rectTransform.rect;
+        int width = rect.width >= 1f ? Mathf.RoundToInt(rect.width) : imageSize;
+        int height = rect.height >= 1f ? Mathf.RoundToInt(rect.height) : imageSize;
         string url = serviceUrl
             + "?center=" + lat.ToString(CultureInfo.InvariantCulture) + "," + lon.ToString(CultureInfo.InvariantCulture)
             + "&zoom=" + zoom
-            + "&size=" + imageSize + "x" + imageSize
+            + "&size=" + width + "x" + height
             + "&maptype=" + (mapType == MapType.Roadmap ? "roadmap" : "hybrid");
 
         using (UnityWebRequest request = UnityWebRequest.Get(url))

@@ -102,7 +102,7 @@ public class GridManager : MonoBehaviour
     public void LoadSettings()
     {
         mshrenderer.enabled = GridState;
-        GridLines.SetActive(GridState && GridGuide);
+        GridLines.SetActive(GridState && GridGuide && isSqaure);
     }
 
     public void SetGridSquares()

@@ -84,6 +84,7 @@ public class GridSettings : MonoBehaviour
 
     public void SnapToggle()
     {
+        grid = FindFirstObjectByType<GridManager>();
         if (GridSnap) // TURN OFF SNAP
         {
             grid.SnapOFF();
@@ -97,6 +98,7 @@ public class GridSettings : MonoBehaviour
 
     public void ToggleGrid()
     {
+        grid = FindFirstObjectByType<GridManager>();
         if (GridStatus)
         {
             grid.GridState = false;
@@ -136,6 +138,7 @@ public class GridSettings : MonoBehaviour
 
     public void ToggleGuide()
     {
+        grid = FindFirstObjectByType<GridManager>();
         if (GridGuide)
         {
             grid.GridGuide = false;

@@ -152,7 +152,7 @@ public class LegendKeyScript : MonoBehaviour
             var gameobjchild = legendscript.LegendList[i];
             if (child.gameObject != gameobjchild)
             {
-                child.SetSiblingIndex(gameobjchild.transform.GetSiblingIndex());
+                gameobjchild.transform.SetSiblingIndex(i);
             }
         }
     }

@@ -431,9 +431,9 @@ public class LegendScript : MonoBehaviour
             LegendKeyScript legendKeyscript = item.GetComponent<LegendKeyScript>();
             
             
-            string sprite = GetKeyForLineStyle(legendKeyscript.Icon.sprite.name, linecol);
+            string sprite = GetKeyForLineStyle(legendKeyscript.Icon.sprite.name, legendKeyscript.Icon.color);
             
-            if (legendKeyscript.Icon.color == linecol && sprite == linetype)
+            if (sprite == linetype)
             {
                 KeysToRemove.Add(item);
                 totalheightadjustMentU += item.GetComponent<RectTransform>().sizeDelta.y;

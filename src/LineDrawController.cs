@@ -31,6 +31,13 @@ public class LineDrawController : MonoBehaviour
     private ShapeTool shapetool;
     private PenCanvas pencanvas;
     private SaveManager saveManager;
+    private float lineWidth;
+
+    // The prefab's width: ShapeTool hides a spline's line (width 0) while the preview draws it
+    public void Awake()
+    {
+        lineWidth = lr.startWidth;
+    }
 
     public void Start()
     {
@@ -98,6 +105,11 @@ public class LineDrawController : MonoBehaviour
         }
         addMode = false;
         previewLine.positionCount = 0;
+        if (splineMode && lr.startWidth == 0)
+        {
+            lr.startWidth = lineWidth;
+            lr.endWidth = lineWidth;
+        }
         SetAllPoints(false);
         linebttnParent.SetActive(true);
         UpdateButtonsToLineRenderer();

@@ -65,12 +65,13 @@ public class MapManager : MonoBehaviour
         MapButton.colors = AddColor;
     }
 
-    // A loaded drawing with a map.
+    // A loaded drawing with a map (after the new drawing's DisableGoogleMapsTab, which hid the map).
     public IEnumerator InitGoogleMapsTab()
     {
         yield return null;
         IsMap = true;
         isCustomMap = false;
+        FindFirstObjectByType<GoogleMapsScript>().Display.gameObject.SetActive(true);
         GoogleMapsTab.SetActive(true);
         ReconnectButton.SetActive(false);
         MapButton.colors = RemoveColor;

@@ -47,7 +47,7 @@ public class MessagePromptScript : MonoBehaviour
             // If no message is currently being displayed, start the queue processing
             if (!isDisplayingMessage)
             {
-                currentCoroutine = StartCoroutine(DisplayNextMessage());
+                StartCoroutine(DisplayNextMessage());
             }
         }
     }

@@ -44,6 +44,7 @@ public class ObjectSelectManager : MonoBehaviour
     
     public void DuplicateObject()
     {
+        grid = FindFirstObjectByType<GridManager>();
         // Check if the currently selected object is a Chamber - if so, don't allow duplication
         if (Selected != null && !Selected.CompareTag("Chamber"))
         {

@@ -189,7 +189,7 @@ public class PDFImporter
 
         yield return null;
         ProgressPrompt.Instance.UpdateProgress(0.65f, "Rendering PDF to image... <b>65%</b>");
-        FPDF_RenderPageBitmap(bitmap, pdfPage, 0, 0, renderWidth, renderHeight, rotationDegrees, 0);
+        FPDF_RenderPageBitmap(bitmap, pdfPage, 0, 0, renderWidth, renderHeight, 0, 0); // pdfium applies the page's own rotation
 
         yield return null;
         ProgressPrompt.Instance.UpdateProgress(0.7f, "Rendering complete. <b>70%</b>");

@@ -7,7 +7,7 @@ public class PanScript : MonoBehaviour
     public float CurrentZoom = 300f; // the camera's orthographic size
     public float MinZoom = 50f;
     public float MaxZoom = 2000f;
-    public float ScrollSpeed = 1f; // share of the zoom changed per unit of scroll
+    public float ScrollSpeed = 1f; // the zoom is divided by e^(scroll x ScrollSpeed): 0.1 (one notch) is about 10%
     public float DrawingZoom = 300f; // base level drawing zoom
 
     [Header("State")]
@@ -39,9 +39,10 @@ public class PanScript : MonoBehaviour
 
     void Start()
     {
-        penCanvas = FindFirstObjectByType<PenCanvas>();
+        penCanvas = GetComponentInChildren<PenCanvas>();
         selectionManager = FindFirstObjectByType<SelectionManager>();
-        shapeTool = FindFirstObjectByType<ShapeTool>();
+        shapeTool = GetComponentInChildren<ShapeTool>();
+        zoomSelect.SetActive(false);
     }
 
     void Update()
@@ -63,7 +64,7 @@ public class PanScript : MonoBehaviour
 
         if (dragArmed && Input.GetMouseButton(0))
         {
-            if (!isPanning && (Input.mousePosition - pressPosition).magnitude > DragThreshold)
+            if (!isPanning && InteractingObj == null && (Input.mousePosition - pressPosition).magnitude > DragThreshold)
             {
                 isPanning = true;
             }
@@ -88,7 +89,7 @@ public class PanScript : MonoBehaviour
         {
             // Zoom about the pointer: the drawing point under it stays under it.
             Vector3 before = cam.ScreenToWorldPoint(Input.mousePosition);
-            SetZoom(CurrentZoom * (1f - scroll * ScrollSpeed));
+            SetZoom(CurrentZoom * (float)System.Math.Exp(-scroll * ScrollSpeed));
             Vector3 shift = cam.ScreenToWorldPoint(Input.mousePosition) - before;
             shift.z = 0f;
             transform.position += shift;

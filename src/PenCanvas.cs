@@ -3,18 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // The empty drawing area behind the drawn objects: tells the tools when the pointer is over it
-// and reports left clicks on it.
+// and reports left presses on it.
 public class PenCanvas : MonoBehaviour
 {
     public bool ishovering;
     public event Action OnPenCanvasLeftClickEvent;
-
-    private HelperTextScript helperText;
-
-    void Start()
-    {
-        helperText = FindFirstObjectByType<HelperTextScript>();
-    }
 
     void Update()
     {
@@ -31,17 +24,21 @@ public class PenCanvas : MonoBehaviour
         SetHelpTexts();
     }
 
-    // Pointer exit (event trigger of the canvas).
+    // Pointer exit (event trigger of the canvas): the canvas's help goes.
     public void HoverExit()
     {
         ishovering = false;
-        helperText.ClearHelpTexts();
+        if (FindFirstObjectByType<SelectionManager>().is_selecttool)
+        {
+            FindFirstObjectByType<HelperTextScript>().ClearHelpTexts();
+        }
     }
 
-    // Help shown while the pointer rests on the empty canvas, unless a tool holds the help texts.
+    // Help shown while the pointer rests on the empty canvas with the select tool, unless a tool holds the help texts.
     public void SetHelpTexts()
     {
-        if (helperText.active)
+        HelperTextScript helperText = FindFirstObjectByType<HelperTextScript>();
+        if (helperText.active && FindFirstObjectByType<SelectionManager>().is_selecttool)
         {
             helperText.AddHelpText(new KeyValuePair<Sprite, string>(helperText.LeftMouseButton, "[Hold] Pan"));
         }

@@ -45,7 +45,11 @@ public class TextBoxScript : MonoBehaviour
 
     private void OnTextChanged(string text)
     {
-        UpdateSize();
+        // Opening a drawing sets the text before the font size, then sizes the box itself.
+        if (!FindFirstObjectByType<SaveManager>().isLoading)
+        {
+            UpdateSize();
+        }
     }
 
     // Clicked (or just drawn): select the box, start typing and show its format in the text editor

@@ -13,7 +13,7 @@ public class TitleBlockScript : MonoBehaviour
     public List<GameObject> blocks = new List<GameObject>();
     public bool isEditing; // a row's field is being edited
 
-    // Adds an empty row under the given one.
+    // Adds an empty row next to the given one (above it on the page).
     public void AddBlock(GameObject block)
     {
         GameObject newBlock = Instantiate(BlockPrefab, TitleblockParent.transform);
@@ -76,16 +76,17 @@ public class TitleBlockScript : MonoBehaviour
         }
     }
 
-    // Stacks the rows from the top in list order.
+    // Stacks the rows upward from the bottom of the page in list order, so the legend (last) is on top and
+    // a new row goes just above the one it was added from (BlockScript's Tab goes down the list).
     public void Repositionblocks()
     {
         float y = 0f;
         for (int i = 0; i < blocks.Count; i++)
         {
-            Transform block = blocks[i].transform;
+            RectTransform block = blocks[i].GetComponent<RectTransform>();
             block.SetSiblingIndex(i);
-            block.localPosition = new Vector3(block.localPosition.x, -y, block.localPosition.z);
-            y += blocks[i].GetComponent<RectTransform>().sizeDelta.y;
+            block.localPosition = new Vector3(block.localPosition.x, y + block.sizeDelta.y * block.pivot.y, block.localPosition.z);
+            y += block.sizeDelta.y;
         }
     }
 }

@@ -45,7 +45,7 @@ public sealed class PlayerRun
         return folder;
     }
 
-    public static PlayerRun Start(string input, Action atEndOfInput = null, string dataRoot = null, string[] args = null)
+    public static PlayerRun Start(string input, Action atEndOfInput = null, string dataRoot = null, string[] args = null, bool realTime = false)
     {
         PlayerRun run = new PlayerRun();
         run.DataRoot = dataRoot ?? NewFolder();
@@ -56,7 +56,7 @@ public sealed class PlayerRun
         Console.SetError(captured);
         try
         {
-            PlayerOptions options = new PlayerOptions { DataRoot = run.DataRoot, AtEndOfInput = atEndOfInput };
+            PlayerOptions options = new PlayerOptions { DataRoot = run.DataRoot, AtEndOfInput = atEndOfInput, RealTime = realTime };
             run.ExitCode = Player.Run(new StringReader(input), args, options);
         }
         finally

@@ -160,7 +160,7 @@ namespace UnityEngine
         // A root Screen Space Overlay canvas covers the screen: world units are screen pixels, (0,0) the bottom-left corner.
         internal void Sync()
         {
-            if (owner == null || destroyed || mode != RenderMode.ScreenSpaceOverlay || !(owner.transform is RectTransform rt))
+            if (owner == null || destroyed || !owner.InScene || mode != RenderMode.ScreenSpaceOverlay || !(owner.transform is RectTransform rt))
             {
                 return;
             }

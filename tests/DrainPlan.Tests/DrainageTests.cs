@@ -1,0 +1,324 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The drainage jobs (J9-J13) through the player's scene, and the rules they rest on. Clicks at screen x = 300, 700, 1100,
+// 1500, y = 300 place chambers at x = -370, -140, 80, 300, y = -130 (screen x 294, 708, 1104, 1500, y 306; pipe middles at
+// x 501, 906, 1302; chamber labels 135 px above).
+[Collection("Player")]
+public class DrainageTests
+{
+    private const string FoulLineOf3 = "press Toolbar.FoulLine\nclick 0 300 300\nwait 0.5\nclick 0 700 300\nwait 0.5\nclick 0 1100 300\nwait 0.5\n";
+
+    private static T Find<T>() where T : Object => Object.FindFirstObjectByType<T>();
+
+    private static List<ChamberProperties> Chambers()
+    {
+        return Find<DrainageTool>().dotparent.GetComponentsInChildren<ChamberProperties>().ToList();
+    }
+
+    private static List<lineController> Lines()
+    {
+        return Find<DrainageTool>().lineparent.GetComponentsInChildren<lineController>().ToList();
+    }
+
+    private static string Names(lineController line) => string.Join(",", line.dots.Select(d => d.name));
+
+    private static ChamberProperties NewChamber(DrainageTool dt, float x, string style = "FMH.Circle")
+    {
+        GameObject go = Object.Instantiate(dt.DotPrefab, new Vector3(x, 0f, 0f), Quaternion.identity, dt.dotparent.transform);
+        ChamberProperties chamber = go.GetComponent<ChamberProperties>();
+        chamber.SetStyle(style);
+        return chamber;
+    }
+
+    private static lineController NewLine(DrainageTool dt)
+    {
+        return Object.Instantiate(dt.LinePrefab, Vector3.zero, Quaternion.identity, dt.lineparent.transform).GetComponent<lineController>();
+    }
+
+    [Fact]
+    public void J9_ClicksPlaceAFoulLineReturnEndsItAndABranchLeavesTheMiddleChamber()
+    {
+        string line = null, branch = null;
+        bool lineModeAfter = true, branched = false, flowsIn = false, savePrompt = true;
+        Vector3[] path = null, chambers = null;
+        int chamberCount = 0;
+        // Return, a click that places nothing, then a branch from FW1.
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 0 1500 700\nwait 0.3\nclick 0 708 306\nwait 0.3\n"
+            + "press Toolbar.StartBranch\nclick 0 700 700\nwait 0.5\nkey Return\nwait 0.3\n", () =>
+        {
+            List<lineController> lines = Lines();
+            line = Names(lines[0]);
+            branch = Names(lines[1]);
+            branched = lines[1].isbranched;
+            flowsIn = lines[1].arrowlinerenderer.flipDirection;
+            LineRenderer lr = lines[0].ThisLineRenderer;
+            path = Enumerable.Range(0, lr.positionCount).Select(i => lr.GetPosition(i)).ToArray();
+            chambers = lines[0].dots.Select(d => new Vector3(d.transform.position.x, d.transform.position.y, 0f)).ToArray();
+            chamberCount = Chambers().Count;
+            lineModeAfter = Find<Toolbar>().linemode;
+            savePrompt = Find<SaveCheckScript>().SavePrompt.activeSelf;
+        });
+
+        Assert.Equal("FW0,FW1,FW2", line);
+        Assert.Equal(chambers, path);
+        Assert.Equal("FW1,FW1", branch);
+        Assert.True(branched && flowsIn);
+        Assert.Equal(4, chamberCount);
+        Assert.False(lineModeAfter);
+        Assert.False(savePrompt);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void J10_PressingAnotherPipeWhileDrawingJoinsItThroughABlindPoint()
+    {
+        string foul = null, storm = null;
+        Vector3 blind = Vector3.zero;
+        PlayerRun run = PlayerRun.Start("press Toolbar.FoulLine\nclick 0 300 300\nwait 0.5\nclick 0 700 300\nwait 0.5\nkey Return\nwait 0.3\n"
+            + "press Toolbar.StormLine\nclick 0 500 700\nwait 0.5\nmove 520 306\ndown 0 520 306\nwait 0.5\nup 0 520 306\nwait 0.5\n", () =>
+        {
+            List<lineController> lines = Lines();
+            foul = Names(lines[0]);
+            storm = Names(lines[1]);
+            blind = lines[0].dots[1].transform.position;
+        });
+
+        Assert.Equal("FW0,B-SW1,FW1", foul);
+        Assert.Equal("SW0,B-SW1", storm);
+        Assert.Equal(-130f, blind.y);
+        Assert.InRange(blind.x, -370f, -140f);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void J11_EachFittingButtonPlacesItsFittingWithItsStyleAndTag()
+    {
+        List<string> placed = null;
+        int lines = -1;
+        bool tankPiped = false;
+        PlayerRun run = PlayerRun.Start("press Toolbar.AddGully\nclick 0 300 300\nwait 0.3\nkey Return\npress Toolbar.AddAco\nclick 0 700 300\nwait 0.3\nkey Return\n"
+            + "press Toolbar.AddSepticTank\nclick 0 1100 300\nwait 0.3\nkey Return\nwait 0.3\n", () =>
+        {
+            placed = Chambers().Select(c => c.name + ":" + c.GetChamberType() + ":" + c.gameObject.tag + ":" + c.GetSewerType()).ToList();
+            tankPiped = Chambers()[2].AttachPointA.activeSelf && Chambers()[2].AttachPointB.activeSelf;
+            lines = Lines().Count;
+        });
+
+        Assert.Equal(new[] { "SW0:Gully:Chamber:Storm", "SW0:DrainPoint:Aco:Storm", "FW0:SepticTank:Chamber:Foul" }, placed);
+        Assert.True(tankPiped);
+        // A line left with one chamber when it ends is dropped.
+        Assert.Equal(0, lines);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void J12_ThePanelSetsTheChamberStyleAndColourAndTheLabelTakesTheReferenceAndInvertLevel()
+    {
+        ChamberProperties fw1 = null;
+        string type = null, colour = null, reference = null, invert = null;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 0 708 306\nwait 0.3\npress Toolbar.OpenChamberProperties\n"
+            + "press ChamberPropertiesManager.SetChamberStyle SIC.Rect\npress ChamberPropertiesManager.ChangeChamberColour\n"
+            + "press ColorSelector.OnHexInput 00FF00 @colorSelector\nwait 0.2\npress ChamberPropertiesManager.CloseChamberProperties\n"
+            + "click 0 708 441\ntype MH1\nkey Tab\nwait 0.2\ntype 12.50\nwait 0.2\n", () =>
+        {
+            fw1 = Chambers()[1];
+            type = fw1.GetChamberType();
+            colour = fw1.GetChamberColorAsHexCode();
+            reference = fw1.ReferenceInputField.text;
+            invert = fw1.ILInputField.text;
+        });
+
+        Assert.Equal(("SIC.Rect", "#00FF00", "MH1", "12.50"), (type, colour, reference, invert));
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void J13_SegmentPropertiesLabelThePipeDeleteSplitsTheLineAndADefectGoesOnThePipe()
+    {
+        string label = null, first = null, second = null;
+        Vector3 defect = Vector3.one;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "click 0 1500 300\nwait 0.5\nkey Return\nwait 0.3\nclick 1 501 306\nwait 0.3\ntype 150\n"
+            + "press TMP_InputField.ActivateInputField @MaterialField\ntype PVC\npress TMP_InputField.ActivateInputField @LengthField\ntype 12.5m\n"
+            + "press LinePropertiesManager.CloseLineProperties\nclick 1 906 306\nwait 0.3\npress LinePropertiesManager.DeleteLine\nwait 1.5\n"
+            + "click 1 501 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\nmove 540 330\nwait 0.2\nclick 0 540 330\nwait 0.3\n", () =>
+        {
+            List<lineController> lines = Lines();
+            first = Names(lines[0]);
+            second = Names(lines[1]);
+            label = lines[0].ReferenceParent.GetComponentInChildren<ReferenceScript>().PipeReference.text;
+            defect = Find<DrainageTool>().DefectParent.transform.GetChild(0).position;
+        });
+
+        Assert.Equal("150Ø  PVC  12.5m", label);
+        Assert.Equal("FW0,FW1", first);
+        Assert.Equal("FW2,FW3", second);
+        Assert.Equal(-130f, defect.y);
+        Assert.InRange(defect.x, -370f, -140f);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void ClickingALinesLastChamberContinuesTheLineUnlessANewLineIsAsked()
+    {
+        string continued = null, fresh = null;
+        PlayerRun run = PlayerRun.Start("press Toolbar.FoulLine\nclick 0 300 300\nwait 0.5\nclick 0 700 300\nwait 0.5\nkey Return\nwait 0.3\n"
+            + "press Toolbar.FoulLine\nclick 0 708 306\nwait 0.3\nclick 0 1100 300\nwait 0.5\nkey Return\nwait 0.3\n"
+            + "press Toolbar.createLineSet true\npress Toolbar.FoulLine\nclick 0 1104 306\nwait 0.3\nclick 0 1100 700\nwait 0.5\nkey Return\nwait 0.3\n", () =>
+        {
+            List<lineController> lines = Lines();
+            continued = Names(lines[0]);
+            fresh = string.Join(",", lines[1].dots.Select(d => d.transform.position.y));
+        });
+
+        Assert.Equal("FW0,FW1,FW2", continued);
+        Assert.Equal("-130,90", fresh);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void AddpointNamesTheChamberAfterTheSewerAndMarksBlindPointsAndBranches()
+    {
+        string[] names = null;
+        bool stormLine = false, combinedLine = false, branchLine = false, branchModeLeft = true;
+        PlayerRun.Start("wait 0.1\n", () =>
+        {
+            DrainageTool dt = Find<DrainageTool>();
+            lineController storm = NewLine(dt), combined = NewLine(dt), branch = NewLine(dt);
+            ChamberProperties s0 = NewChamber(dt, 0f), s1 = NewChamber(dt, 200f), c0 = NewChamber(dt, 400f), b0 = NewChamber(dt, 600f);
+            dt.StormlineON = true;
+            storm.Addpoint(s0);
+            dt.Blind = true;
+            storm.Addpoint(s1);
+            dt.Blind = dt.StormlineON = false;
+            dt.CombinedlineOn = true;
+            combined.Addpoint(c0);
+            dt.CombinedlineOn = false;
+            dt.FoullineON = dt.BranchMode = true;
+            branch.Addpoint(b0);
+            names = new[] { s0.name, s1.name, c0.name, b0.name };
+            stormLine = storm.Storm && !storm.Foul && s1.ChamberStorm && storm.ThisLineRenderer.positionCount == 2;
+            combinedLine = combined.Combined && !combined.Storm && c0.ChamberCombined;
+            branchLine = branch.isbranched && branch.arrowlinerenderer.flipDirection && branch.Foul && b0.ChamberFoul;
+            branchModeLeft = dt.BranchMode;
+        });
+
+        Assert.Equal(new[] { "SW0", "B-SW1", "Combined0", "FW0" }, names);
+        Assert.True(stormLine);
+        Assert.True(combinedLine);
+        Assert.True(branchLine);
+        Assert.False(branchModeLeft);
+    }
+
+    [Fact]
+    public void TheLineRendererRunsThroughTheAttachPointsOfRectangularChambersTanksAndInterceptors()
+    {
+        Vector3[] path = null, expected = null, flipped = null, flippedExpected = null;
+        PlayerRun.Start("wait 0.1\n", () =>
+        {
+            DrainageTool dt = Find<DrainageTool>();
+            lineController line = NewLine(dt);
+            ChamberProperties rect = NewChamber(dt, 0f, "FIC.Rect"), interceptor = NewChamber(dt, 200f, "Interceptor");
+            ChamberProperties tank = NewChamber(dt, 400f, "SepticTank"), last = NewChamber(dt, 600f, "SIC.Rect");
+            foreach (ChamberProperties c in new[] { rect, interceptor, tank, last })
+            {
+                c.SetLine(line);
+                line.dots.Add(c);
+            }
+            System.Func<GameObject, Vector3> at = go => new Vector3(go.transform.position.x, go.transform.position.y, 0f);
+            System.Func<Vector3[]> read = () =>
+            {
+                line.LateUpdate();
+                return Enumerable.Range(0, line.ThisLineRenderer.positionCount).Select(i => line.ThisLineRenderer.GetPosition(i)).ToArray();
+            };
+            // Rectangle first: centre, outlet; interceptor: inlet, centre, outlet; tank: inlet; rectangle last: inlet, centre.
+            path = read();
+            expected = new[]
+            {
+                at(rect.gameObject), at(rect.AttachPointB), at(interceptor.AttachPointA), at(interceptor.gameObject), at(interceptor.AttachPointB),
+                at(tank.AttachPointA), at(last.AttachPointA), at(last.gameObject),
+            };
+            // Flowing the other way, the interceptor and the tank swap inlet and outlet; rectangles do not.
+            line.arrowlinerenderer.flipDirection = true;
+            flipped = read();
+            flippedExpected = new[]
+            {
+                at(rect.gameObject), at(rect.AttachPointB), at(interceptor.AttachPointB), at(interceptor.gameObject), at(interceptor.AttachPointA),
+                at(tank.AttachPointB), at(last.AttachPointA), at(last.gameObject),
+            };
+        });
+
+        Assert.Equal(expected, path);
+        Assert.Equal(flippedExpected, flipped);
+        Assert.NotEqual(path[0], path[1]);
+    }
+
+    [Fact]
+    public void RemovingAMiddleSegmentSplitsTheLineAndTheLaterLabelsGoWithTheLaterPart()
+    {
+        string before = null, after = null, movedLabel = null;
+        bool sameKind = false;
+        PlayerRun.Start("wait 0.1\n", () =>
+        {
+            DrainageTool dt = Find<DrainageTool>();
+            dt.StormlineON = true;
+            lineController line = NewLine(dt);
+            for (int i = 0; i < 4; i++)
+            {
+                line.Addpoint(NewChamber(dt, i * 200f));
+            }
+            dt.StormlineON = false;
+            line.AddOverlaysScript.UpdateOverlays();
+            ReferenceScript last = line.FindReferenceBetweenDots(line.dots[2].gameObject, line.dots[3].gameObject).GetComponent<ReferenceScript>();
+            last.Size = "100";
+            last.UpdateReferences();
+            GameObject middle = line.FindReferenceBetweenDots(line.dots[1].gameObject, line.dots[2].gameObject).GetComponent<ReferenceScript>().BindedOverlay;
+
+            line.RemoveLineSegment(middle);
+
+            lineController later = Lines().First(l => l != line);
+            before = Names(line);
+            after = Names(later);
+            movedLabel = later.ReferenceParent.GetComponentInChildren<ReferenceScript>().PipeReference.text;
+            sameKind = later.Storm && later.ThisLineRenderer.startColor == line.ThisLineRenderer.startColor;
+        });
+
+        Assert.Equal("SW0,SW1", before);
+        Assert.Equal("SW2,SW3", after);
+        Assert.Equal("100Ø", movedLabel);
+        Assert.True(sameKind);
+    }
+
+    [Fact]
+    public void ThePipeLabelJoinsSizeMaterialAndLengthAndTakesThePointerOnlyWhenItSaysSomething()
+    {
+        string full = null, partial = null, empty = null;
+        bool fullTakesPointer = false, emptyTakesPointer = true;
+        PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.5\n", () =>
+        {
+            ReferenceScript label = Lines()[0].ReferenceParent.GetComponentInChildren<ReferenceScript>();
+            UnityEngine.UI.Image background = label.Reference.GetComponent<UnityEngine.UI.Image>();
+            label.Size = "150";
+            label.Material = "PVC";
+            label.Length = "12.5m";
+            label.UpdateReferences();
+            full = label.PipeReference.text;
+            fullTakesPointer = background.raycastTarget;
+            label.Size = "";
+            label.UpdateReferences();
+            partial = label.PipeReference.text;
+            label.Material = label.Length = "";
+            label.UpdateReferences();
+            empty = label.PipeReference.text;
+            emptyTakesPointer = background.raycastTarget;
+        });
+
+        Assert.Equal("150Ø  PVC  12.5m", full);
+        Assert.Equal("  PVC  12.5m", partial);
+        Assert.Equal("", empty);
+        Assert.True(fullTakesPointer);
+        Assert.False(emptyTakesPointer);
+    }
+}

@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+// The environment tools (J14-J20) through the player's scene, and the rules they rest on. Screen to drawing: 1.8 pixels a
+// unit from the middle (960, 540), snapped to the 10-unit grid.
+[Collection("Player")]
+public class EnvironmentTests
+{
+    private static PlayerRun Run(string input, Action atEnd)
+    {
+        PlayerRun run = PlayerRun.Start(input, atEnd);
+        Assert.Empty(run.Exceptions);
+        return run;
+    }
+
+    private static T Tool<T>() where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.FindFirstObjectByType<T>();
+    }
+
+    // Clicks at screen points, each a frame apart.
+    private static string Clicks(params int[] xy)
+    {
+        string s = "";
+        for (int i = 0; i < xy.Length; i += 2)
+        {
+            s += "move " + xy[i] + " " + xy[i + 1] + "\nclick 0 " + xy[i] + " " + xy[i + 1] + "\nwait 0.1\n";
+        }
+        return s;
+    }
+
+    // A rectangle dragged from (100,100) to (300,200): drawing corners (-480,-240) and (-370,-190).
+    private const string Rectangle = "press Toolbar.Square\nmove 100 100\ndown 0 100 100\nmove 300 200\nup 0 300 200\nwait 0.2\n"
+        + "click 0 200 150\nwait 0.2\n";
+
+    // A plot of four points: (-200,-130), (-90,-130), (-90,-20), (-200,-20).
+    private static readonly string Plot = "press Toolbar.Plottool\n" + Clicks(600, 306, 798, 306, 798, 504, 600, 504) + "key Return\nwait 0.3\n";
+
+    [Fact]
+    public void J14RectangleIsDrawnFilledRedLockedAndDuplicated()
+    {
+        List<ShapeScript> shapes = new List<ShapeScript>();
+        Run(Rectangle + "press ShapeEditorScript.SetInfilColour\npress ColorSelector.OnHexInput FF0000 @ColourPicker\nwait 0.2\n"
+            + "press ShapeEditorScript.SetNoLine\npress ShapeEditorScript.ToggleLockPosition\npress ShapeEditorScript.DuplicateShape\nwait 0.2\n"
+            + "press ShapeScript.Drag @Square\nmove 500 100\nwait 0.1\npress ShapeScript.Drop @Square\n", () =>
+        {
+            foreach (Transform t in Tool<ShapeTool>().SquareParent)
+            {
+                shapes.Add(t.GetComponent<ShapeScript>());
+            }
+        });
+
+        Assert.Equal(2, shapes.Count);
+        ShapeScript square = shapes[0];
+        Assert.Equal("Shape", square.gameObject.tag);
+        Assert.Equal(new Vector2(110, 50), ((RectTransform)square.transform).sizeDelta);
+        // Locked: the drag left it where it was drawn.
+        Assert.Equal(new Vector3(-425, -215, 0), square.transform.localPosition);
+        Assert.Equal(Color.red, square.GetInfilColour());
+        Assert.False(square.IsOutLine());
+        Assert.True(square.isLocked);
+        // The copy: same size, its top left corner at the cursor (200,150 → -420,-220).
+        Assert.Equal(new Vector2(110, 50), ((RectTransform)shapes[1].transform).sizeDelta);
+        Assert.Equal(new Vector3(-365, -245, 0), shapes[1].transform.localPosition);
+    }
+
+    [Theory]
+    // Dragged out: the top left corner stays, the box grows to the cursor.
+    [InlineData(400, 100, 220f, 70f)]
+    // Dragged past the opposite corner: the box keeps its minimum size, still hanging from the top left corner.
+    [InlineData(0, 600, 7.2f, 7.2f)]
+    public void ScalePointKeepsTheOppositeCornerAndAMinimumSize(int x, int y, float width, float height)
+    {
+        RectTransform rect = null;
+        Run(Rectangle + "press ScalePointScaler.OnBottomRightDrag @Square\nmove " + x + " " + y + "\nwait 0.1\npress ScalePointScaler.StopDrag @Square\n",
+            () => rect = (RectTransform)Tool<ShapeScript>().transform);
+
+        Assert.Equal(new Vector2(width, height), rect.sizeDelta);
+        Vector3 topLeft = rect.localPosition + new Vector3(-width / 2, height / 2, 0);
+        Assert.True(Vector3.Distance(new Vector3(-480, -190, 0), topLeft) < 0.01f, topLeft.ToString());
+    }
+
+    [Fact]
+    public void J15LineOfFourPointsGetsACurvePointOnARightClick()
+    {
+        LineDrawController line = null;
+        // Return ends the line; a click on its first segment selects it and shows the points; a right click on the third curves it.
+        Run("press Toolbar.Line false\n" + Clicks(600, 600, 800, 600, 800, 800, 1000, 700) + "key Return\nwait 0.2\n"
+            + Clicks(633, 594) + "move 798 792\nclick 1 798 792\nwait 0.2\n", () => line = Tool<LineDrawController>());
+
+        Assert.Equal("LineShape", line.gameObject.tag);
+        Assert.Equal(4, line.Points.Count);
+        Assert.Equal(new Vector3(-90, 140, 0), line.Points[2].transform.localPosition);
+        Assert.True(line.Points[2].GetComponent<LinePointScript>().IsCurvePoint);
+        // Straight: 4 points and 2 between each; the curve replaces the two segments around it with 21 samples.
+        Assert.Equal(25, line.lr.positionCount);
+        Assert.Equal(24, line.linebttnParent.transform.childCount);
+    }
+
+    [Fact]
+    public void J16PlotOfFourPointsIsFilledAndLocked()
+    {
+        LineGenerator plot = null;
+        Run(Plot + Clicks(700, 400) + "wait 0.2\npress ShapeEditorScript.ToggleLockPosition\nwait 0.2\n"
+            + "move 700 400\ndown 0 700 400\nwait 0.3\nmove 750 400\nwait 0.1\nup 0 750 400\n", () => plot = Tool<LineGenerator>());
+
+        Assert.Equal("Plot", plot.gameObject.tag);
+        Assert.Equal(4, plot.Points.Count);
+        Assert.Equal(4, plot.mesh.vertices.Length);
+        Assert.Equal(6, plot.mesh.triangles.Length);
+        Assert.True(plot.GetComponent<MeshClickHandler>().islocked);
+        Assert.False(plot.Points[0].GetComponent<PlotPointScript>().enabled);
+        Assert.Equal(Vector3.zero, plot.transform.localPosition);
+    }
+
+    [Fact]
+    public void J17TextBoxTakesTextBoldAndALargerSize()
+    {
+        TextBoxScript box = null;
+        Run("press Toolbar.TextBox\nmove 600 600\ndown 0 600 600\nmove 800 700\nup 0 800 700\nwait 0.3\ntype Hello\nwait 0.1\n"
+            + "press TextEditorScript.BoldClick\npress TextEditorScript.IncreaseSize\nwait 0.1\n", () => box = Tool<TextBoxScript>());
+
+        Assert.Equal("TextBox", box.gameObject.tag);
+        Assert.Equal("Hello", box.TextBoxField.text);
+        Assert.True(box.HasBold());
+        Assert.Equal(12f, box.GetFontSize());
+        Assert.Equal(new Vector3(-145, 60, 0), box.transform.localPosition);
+    }
+
+    [Fact]
+    public void J18DimensionJoinsTwoPlotPointsWithItsLength()
+    {
+        DimensionScript dimension = null;
+        Run(Plot + "press Toolbar.DimensionTool\nwait 0.1\n" + Clicks(600, 306, 798, 306) + "press Toolbar.DimensionTool\n",
+            () => dimension = Tool<DimensionScript>());
+
+        Assert.Equal(new Vector3(-145, -130, 0), dimension.transform.localPosition);
+        Assert.Equal(new Vector3(-200, -130, 0), dimension.B1.transform.position);
+        Assert.Equal(new Vector3(-90, -130, 0), dimension.B2.transform.position);
+        Assert.Equal(new Vector2(110, 2), ((RectTransform)dimension.Line.transform).sizeDelta);
+        Assert.Equal("110", dimension.Text.GetComponent<TextInputScript>().inputField.text);
+        Assert.False(dimension.Area.GetComponent<Image>().enabled);
+    }
+
+    [Fact]
+    public void J19RoadIsPlacedTurnedWithItsStyle()
+    {
+        List<Transform> roads = new List<Transform>();
+        Run("press Toolbar.Road_Straight Tarmac\nmove 700 400\nwait 0.1\nkey R\nclick 0 700 400\nwait 0.1\nmove 900 400\nwait 0.1\nkey Return\nwait 0.1\n",
+            () =>
+            {
+                foreach (Transform t in Tool<RoadTool>().RoadParent.transform)
+                {
+                    roads.Add(t);
+                }
+            });
+
+        Transform road = Assert.Single(roads);
+        Assert.Equal("Road_Straight_T", road.name);
+        Assert.Equal("Road", road.gameObject.tag);
+        Assert.Equal(new Vector3(-140, -80, 0), road.localPosition);
+        Assert.Equal(45f, road.eulerAngles.z, 3);
+    }
+
+    [Fact]
+    public void J20TreeIsPlantedAndMovedABushPlantedAndDeleted()
+    {
+        List<Transform> plants = new List<Transform>();
+        Run("press Toolbar.AddTree\n" + Clicks(700, 400, 700, 400) + "press ObjEditScript.Drag @Tree\nmove 800 400\nwait 0.1\npress ObjEditScript.Drop @Tree\n"
+            + "press Toolbar.AddBush\n" + Clicks(1000, 700, 1000, 700) + "key Delete\nwait 0.1\n", () =>
+        {
+            foreach (Transform t in Tool<AssetTool>().foliageParent.transform)
+            {
+                plants.Add(t);
+            }
+        });
+
+        Transform tree = Assert.Single(plants);
+        Assert.Equal("Tree", tree.GetComponent<Image>().sprite.name);
+        Assert.Equal("Asset", tree.gameObject.tag);
+        Assert.Equal(new Vector3(-90, -80, 0), tree.localPosition);
+    }
+
+    // A plot made in code: its points at the positions given (the first ones curve points if asked).
+    private static LineGenerator NewPlot(int curvePoints, params Vector3[] positions)
+    {
+        Engine.Reset();
+        GameObject plot = new GameObject("Plot");
+        plot.AddComponent<LineRenderer>();
+        plot.AddComponent<SortingGroup>();
+        GameObject fill = new GameObject("Fill");
+        fill.transform.SetParent(plot.transform);
+        fill.AddComponent<MeshRenderer>().material = new Material("Standard", new[] { "_Color" });
+        LineGenerator generator = plot.AddComponent<LineGenerator>();
+        generator.LR = plot.GetComponent<LineRenderer>();
+        for (int i = 0; i < positions.Length; i++)
+        {
+            GameObject point = new GameObject("Point");
+            point.transform.SetParent(plot.transform);
+            point.transform.position = positions[i];
+            point.AddComponent<PlotPointScript>().IsCurvePoint = i < curvePoints;
+            generator.Points.Add(point);
+        }
+        return generator;
+    }
+
+    private static readonly Vector3[] LShape =
+    {
+        new Vector3(0, 0, 0), new Vector3(100, 0, 0), new Vector3(100, 50, 0), new Vector3(50, 50, 0), new Vector3(50, 100, 0), new Vector3(0, 100, 0),
+    };
+
+    [Fact]
+    public void ConcavePlotIsFilledWithTrianglesInsideItsOutline()
+    {
+        LineGenerator plot = NewPlot(0, LShape);
+        plot.GenerateMesh();
+        PlotManager plots = new GameObject("Plots").AddComponent<PlotManager>();
+        List<Vector3> outline = new List<Vector3>(LShape);
+
+        // n - 2 triangles covering the area (7500), each one inside the L, none across its notch.
+        Assert.Equal(12, plot.mesh.triangles.Length);
+        float area = 0;
+        for (int i = 0; i < plot.mesh.triangles.Length; i += 3)
+        {
+            Vector3 a = plot.mesh.vertices[plot.mesh.triangles[i]];
+            Vector3 b = plot.mesh.vertices[plot.mesh.triangles[i + 1]];
+            Vector3 c = plot.mesh.vertices[plot.mesh.triangles[i + 2]];
+            area += Mathf.Abs((b.x - a.x) * (c.y - a.y) - (c.x - a.x) * (b.y - a.y)) / 2;
+            Assert.True(plots.IsPointInPolygon((a + b + c) / 3, outline));
+        }
+        Assert.Equal(7500f, area, 2);
+        Assert.True(plots.IsPointInPolygon(new Vector3(25, 75, 0), outline));
+        Assert.False(plots.IsPointInPolygon(new Vector3(75, 75, 0), outline));
+        Assert.False(plots.IsPointInPolygon(new Vector3(150, 25, 0), outline));
+    }
+
+    [Fact]
+    public void PlotCurvePointIsRefusedNextToAnotherAtTheEnds()
+    {
+        LineGenerator plot = NewPlot(1, LShape);
+        Func<int, bool> allowed = i => plot.Points[i].GetComponent<PlotPointScript>().setBezierCheck();
+
+        // The first point curves: its follower may not; points away from the ends may.
+        Assert.False(allowed(1));
+        Assert.True(allowed(2));
+        Assert.True(allowed(3));
+        // The last point curves: the one before it may not.
+        plot.Points[5].GetComponent<PlotPointScript>().IsCurvePoint = true;
+        Assert.False(allowed(4));
+        // Three points: no check.
+        LineGenerator triangle = NewPlot(1, new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(0, 10, 0));
+        Assert.True(triangle.Points[1].GetComponent<PlotPointScript>().setBezierCheck());
+    }
+
+    [Theory]
+    [InlineData("10px", true, "12px")]
+    // From an odd size the next even size up is taken (15 → 16).
+    [InlineData("13px", true, "16px")]
+    // Down from 1px: not below 0.
+    [InlineData("1px", false, "0px")]
+    public void TextSizeStepsByTwoToEvenSizes(string size, bool up, string expected)
+    {
+        Engine.Reset();
+        TextEditorScript editor = new GameObject("Editor").AddComponent<TextEditorScript>();
+        editor.TextSize = new GameObject("Size").AddComponent<TMP_InputField>();
+        editor.TextSize.text = size;
+
+        if (up)
+        {
+            editor.IncreaseSize();
+        }
+        else
+        {
+            editor.DecreaseSize();
+        }
+
+        // With no text selected the step sets the global default.
+        Assert.Equal(expected, editor.TextSize.text);
+        Assert.Equal(expected, editor.globalFontSize);
+    }
+}
