@@ -11,7 +11,7 @@ public class AutoSaveManager : MonoBehaviour
     private string slotPath; // the file of the current drawing, once it has been autosaved
     private DrawingManager slotOwner; // the drawing slotPath belongs to
 
-    public string Folder
+    private string Folder
     {
         get { return Path.Combine(Application.persistentDataPath, "AutoSaveBackUp"); }
     }
