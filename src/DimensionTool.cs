@@ -28,6 +28,8 @@ public class DimensionTool : MonoBehaviour
 
     public void AddDimension(GameObject point)
     {
+        // A line point's selection hides the line's other points: keep them all pickable
+        ShowAllPoints();
         if (firstPoint == null)
         {
             firstPoint = point;

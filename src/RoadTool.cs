@@ -110,7 +110,8 @@ public class RoadTool : MonoBehaviour
         {
             placing.transform.rotation = Quaternion.Euler(0, 0, placing.transform.rotation.eulerAngles.z + RotationStep);
         }
-        if (Input.GetKeyDown(KeyCode.Return))
+        // Return, or Edit Mode left another way (the Enter button), ends building: the carried piece is not a road
+        if (Input.GetKeyDown(KeyCode.Return) || !toolbar.EditPrompt.activeSelf)
         {
             Destroy(placing);
             placing = null;

@@ -149,6 +149,18 @@ public class EnvironmentTests
     }
 
     [Fact]
+    public void DimensionJoinsTwoPointsOfALineShape()
+    {
+        // Picking a line point hides the line's other points: the second one must still take the click.
+        DimensionScript dimension = null;
+        Run("press Toolbar.Line false\n" + Clicks(600, 600, 800, 600) + "key Return\nwait 0.2\npress Toolbar.DimensionTool\nwait 0.1\n"
+            + Clicks(600, 600, 800, 600), () => dimension = Tool<DimensionScript>());
+
+        Assert.Equal(new Vector3(-145, 30, 0), dimension.transform.localPosition);
+        Assert.Equal("110", dimension.Text.GetComponent<TextInputScript>().inputField.text);
+    }
+
+    [Fact]
     public void J19RoadIsPlacedTurnedWithItsStyle()
     {
         List<Transform> roads = new List<Transform>();
@@ -166,6 +178,16 @@ public class EnvironmentTests
         Assert.Equal("Road", road.gameObject.tag);
         Assert.Equal(new Vector3(-140, -80, 0), road.localPosition);
         Assert.Equal(45f, road.eulerAngles.z, 3);
+    }
+
+    [Fact]
+    public void RoadBuildingLeftByTheEnterButtonLeavesOnlyThePlacedRoad()
+    {
+        int roads = -1;
+        Run("press Toolbar.Road_Straight Default\n" + Clicks(1500, 500) + "press Toolbar.EnterKeyButton\nwait 0.1\n",
+            () => roads = Tool<RoadTool>().RoadParent.transform.childCount);
+
+        Assert.Equal(1, roads);
     }
 
     [Fact]
