@@ -33,7 +33,7 @@ namespace DrainPlanPlayer
             "wait SECONDS            frames go on for that much game time\n" +
             "press TYPE.METHOD [ARGUMENT] [@OBJECT]\n" +
             "                        the press of a scene button or event trigger: calls that public handler on the first\n" +
-            "                        active TYPE, or on the one on the object named OBJECT\n" +
+            "                        active TYPE, or on the one on the object named OBJECT (TYPE GameObject: that object itself)\n" +
             "close                   close the window (Application.Quit), as its close button does\n" +
             "# comment               (and blank lines) skipped\n" +
             "A file dialog takes the next line as its answer (an empty line cancels). The end of the input closes the window too.";

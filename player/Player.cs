@@ -66,7 +66,7 @@ namespace DrainPlanPlayer
 
         // Calls a public handler on a component, the argument converted to its parameter type; what it throws is logged
         // as Unity logs an exception of a UI event.
-        internal static bool Invoke(Component target, string method, string argument)
+        internal static bool Invoke(UnityEngine.Object target, string method, string argument)
         {
             MethodInfo chosen = null;
             object[] values = null;
@@ -194,6 +194,13 @@ namespace DrainPlanPlayer
                 }
             }
             return null;
+        }
+
+        // A call on an object itself (GameObject.SetActive): the scene object of that name under a shown parent, shown or hidden.
+        internal static GameObject FindObject(string name)
+        {
+            return Array.Find(Engine.objects.ToArray(),
+                go => go.name == name && go.InScene && (go.transform.parent == null || go.transform.parent.gameObject.activeInHierarchy));
         }
 
         internal static Type FindType(string name)
@@ -434,7 +441,7 @@ namespace DrainPlanPlayer
                         Quit();
                         break;
                     case CommandKind.Press:
-                        Component target = FindTarget(c.TypeName, c.ObjectName);
+                        UnityEngine.Object target = c.TypeName == "GameObject" ? FindObject(c.ObjectName) : FindTarget(c.TypeName, c.ObjectName);
                         if (target == null)
                         {
                             Console.Out.WriteLine("[player] press: no active " + c.TypeName + (c.ObjectName != null ? " on an object named " + c.ObjectName : ""));

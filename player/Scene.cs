@@ -254,6 +254,20 @@ namespace DrainPlanPlayer
             Objects[typeof(LegendScript)].gameObject.tag = "Legend";
             Objects[typeof(LegendScript)].transform.SetParent(titleBlock.TitleblockParent.transform, false);
             menu.exportMenuOptions1.AspectRatios.AddRange(new[] { new Vector2(297f, 210f), new Vector2(210f, 297f) });
+            // Tab and Shift+Tab go between the custom grid size's fields.
+            GridSettings grid = (GridSettings)Objects[typeof(GridSettings)];
+            ((InputTabNavigation)Objects[typeof(InputTabNavigation)]).inputFields = new[] { grid.Height, grid.Width };
+            // Each layer toggle's On Value Changed calls the LayerScript handler for it.
+            LayerScript layers = (LayerScript)Objects[typeof(LayerScript)];
+            foreach (string pair in new[] { "DrainageToggle ToggleAllDrainage", "ChamberToggle ToggleChambers", "LineToggle ToggleLines",
+                "EnvironmentToggle ToggleAllEnvironment", "PlotsToggle TogglePlots", "RoadsToggle ToggleRoads", "ShapesToggle ToggleShapes",
+                "LinesShapeToggle ToggleShapeLines", "BackgroundRefToggle ToggleReferenceImage", "TextToggle ToggleAllText",
+                "ChamberReferencesToggle ToggleChamberRefs", "LineReferencesToggle ToggleLineRefs", "LineLabelsToggle ToggleLineLabels",
+                "TextBoxToggle TextBox", "DimensionToggle Dimensions" })
+            {
+                string[] names = pair.Split(' ');
+                ((Toggle)typeof(LayerScript).GetField(names[0]).GetValue(layers)).onValueChanged.AddListener(on => Player.Invoke(layers, names[1], null));
+            }
         }
     }
 
@@ -444,11 +458,6 @@ namespace DrainPlanPlayer
                 return null;
             }
             GameObject child = ChildNamed(owner.gameObject, name) ?? NewChild(owner.gameObject, name);
-            if (!inPrefab && child.transform is RectTransform rect)
-            {
-                // Not laid out: the scene's panels take no room, so the pointer reaches the drawing wherever they are.
-                rect.sizeDelta = Vector2.zero;
-            }
             UnityEngine.Object made = As(child, ft, depth);
             Dress(child, key);
             return made;
@@ -670,11 +679,17 @@ namespace DrainPlanPlayer
             return null;
         }
 
-        internal static GameObject NewChild(GameObject parent, string name)
+        // Not laid out: the scene's panels and their parts take no room, so the pointer reaches the drawing wherever they are.
+        internal GameObject NewChild(GameObject parent, string name)
         {
             if (parent.transform is RectTransform)
             {
-                return Engine.NewUIObject(name, parent.transform);
+                GameObject ui = Engine.NewUIObject(name, parent.transform);
+                if (!inPrefab)
+                {
+                    ((RectTransform)ui.transform).sizeDelta = Vector2.zero;
+                }
+                return ui;
             }
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);

@@ -20,6 +20,7 @@ public class SaveCheckScript : MonoBehaviour
 
         onChoice = callback;
         SavePrompt.SetActive(true);
+        Debug.Log("Save changes? (press SaveCheckScript.Save / SaveCheckScript.DontSave / SaveCheckScript.Cancel)");
     }
 
     public void Save()

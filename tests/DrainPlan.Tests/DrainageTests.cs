@@ -141,7 +141,7 @@ public class DrainageTests
         string label = null, first = null, second = null;
         Vector3 defect = Vector3.one;
         PlayerRun run = PlayerRun.Start(FoulLineOf3 + "click 0 1500 300\nwait 0.5\nkey Return\nwait 0.3\nclick 1 501 306\nwait 0.3\ntype 150\n"
-            + "press TMP_InputField.ActivateInputField @MaterialField\ntype PVC\npress TMP_InputField.ActivateInputField @LengthField\ntype 12.5m\n"
+            + "key Tab\ntype PVC\nkey Tab\ntype 12.5m\n"
             + "press LinePropertiesManager.CloseLineProperties\nclick 1 906 306\nwait 0.3\npress LinePropertiesManager.DeleteLine\nwait 1.5\n"
             + "click 1 501 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\nmove 540 330\nwait 0.2\nclick 0 540 330\nwait 0.3\n", () =>
         {

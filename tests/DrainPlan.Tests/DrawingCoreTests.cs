@@ -55,16 +55,16 @@ public class DrawingCoreTests
     {
         Vector3 drawing = Vector3.zero, underPointer = Vector3.one;
         float zoom = 0;
-        PlayerRun run = PlayerRun.Start("move 700 300\ndown 0 700 300\nmove 750 350\nmove 800 400\nup 0 800 400\nwait 0.1\nscroll 0.5\nwait 0.1\n", () =>
+        PlayerRun run = PlayerRun.Start("move 960 540\ndown 0 960 540\nmove 1010 590\nmove 1060 640\nup 0 1060 640\nwait 0.1\nscroll 0.5\nwait 0.1\n", () =>
         {
             drawing = Find<PanScript>().transform.position;
-            underPointer = Camera.main.ScreenToWorldPoint(new Vector3(800, 400, 0));
+            underPointer = Camera.main.ScreenToWorldPoint(new Vector3(1060, 640, 0));
             zoom = Find<PanScript>().CurrentZoom;
         });
 
-        // The drawing point pressed at (700, 300), (-260, -240) pixels from the origin, stays under the pointer at (800, 400).
+        // The drawing's origin, pressed at the screen's middle (no panel there), stays under the pointer at (1060, 640).
         Assert.Equal(300 * System.Math.Exp(-0.5), zoom, 1);
-        AssertNear(new Vector3(underPointer.x + 260 * Unit, underPointer.y + 240 * Unit, 0), drawing);
+        AssertNear(new Vector3(underPointer.x, underPointer.y, 0), drawing);
         Assert.Empty(run.Exceptions);
     }
 
@@ -95,9 +95,9 @@ public class DrawingCoreTests
     public void LayerTogglesHideTheirParentsOnly()
     {
         bool shapes = true, dots = true, text = true, lines = false, drawing = false;
-        PlayerRun run = PlayerRun.Start("press Toggle.set_isOn false @ShapesToggle\npress LayerScript.ToggleShapes\n"
-            + "press Toggle.set_isOn false @ChamberToggle\npress LayerScript.ToggleChambers\n"
-            + "press Toggle.set_isOn false @TextBoxToggle\npress LayerScript.TextBox\n", () =>
+        // Each toggle's On Value Changed calls its handler.
+        PlayerRun run = PlayerRun.Start("press Toggle.set_isOn false @ShapesToggle\npress Toggle.set_isOn false @ChamberToggle\n"
+            + "press Toggle.set_isOn false @TextBoxToggle\n", () =>
         {
             shapes = Find<ShapeTool>().SquareParent.parent.gameObject.activeSelf;
             text = Find<ShapeTool>().TextParent.gameObject.activeSelf;

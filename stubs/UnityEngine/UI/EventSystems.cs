@@ -140,7 +140,7 @@ namespace UnityEngine.EventSystems
             if (old != null)
             {
                 TMP_InputField oldField = old.GetComponent<TMP_InputField>();
-                if (oldField != null && oldField.isFocused)
+                if (oldField != null)
                     oldField.DeactivateInputField();
             }
             if (selected != null)

@@ -36,6 +36,7 @@ namespace TMPro
         private string m_Text = "";
         private int m_Anchor;
         private int m_Focus;
+        private bool activateNext;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
@@ -123,9 +124,19 @@ namespace TMPro
             ActivateInputField();
         }
 
-        // Gives the field keyboard focus (taking it from any other field) and selects its object.
+        // Gives the field keyboard focus (taking it from any other field) and selects its object, as Unity does: at the end
+        // of the frame (LateUpdate), so a key this frame's handlers read does not reach the field focused because of it.
         public void ActivateInputField()
         {
+            if (!isFocused && IsInteractable())
+                activateNext = true;
+        }
+
+        private void LateUpdate()
+        {
+            if (!activateNext)
+                return;
+            activateNext = false;
             if (isFocused || !IsInteractable())
                 return;
             TMP_InputField old = Focused;
@@ -147,8 +158,10 @@ namespace TMPro
             onSelect?.Invoke(m_Text);
         }
 
+        // Also drops a focus still to come.
         public void DeactivateInputField(bool clearSelection = false)
         {
+            activateNext = false;
             if (!isFocused)
                 return;
             Focused = null;
