@@ -81,6 +81,10 @@ namespace DrainPlanPlayer
             ["ShapeEditorScript.DefaultLineImage"] = "@ShapeEditorScript/default_line_type/DefaultLineImage",
             ["ShapeEditorScript.DashedImage"] = "@ShapeEditorScript/dashed_line_type/DashedImage",
             ["ShapeEditorScript.DottedImage"] = "@ShapeEditorScript/dotted_line_type/DottedImage",
+            ["TextEditorScript.BoldOption"] = "@TextEditorScript/Content/Bold/BoldOption",
+            ["TextEditorScript.ItalicOption"] = "@TextEditorScript/Content/Italic/ItalicOption",
+            ["TextEditorScript.UnderlineOption"] = "@TextEditorScript/Content/Underline/UnderlineOption",
+            ["TextEditorScript.HighlightOption"] = "@TextEditorScript/Content/Highlight/HighlightOption",
             // The line properties' line type preview (a part of the panel, though its name says "current").
             ["LineTypeScript.CurrentLineType"] = "@LinePropertiesManager/LineProperiesUI/CurrentLineType",
             // The activation menu is the key prompt: the key field is in it, and Return validates while it shows.
@@ -134,6 +138,8 @@ namespace DrainPlanPlayer
             ["GridSettings.GridsnapToggle"] = new[] { ("On", (Type)null), ("Off", (Type)null) },
             ["GridSettings.GridGuideToggle"] = new[] { ("On", (Type)null), ("Off", (Type)null) },
             ["TextEditorScript.Highlightcol"] = new[] { ("Colour", typeof(Image)) },
+            // The text style options are buttons holding their label (TextEditorScript.SetOption reads the label's parent Button).
+            ["TextEditorScript.Content"] = new[] { ("Bold", typeof(Button)), ("Italic", typeof(Button)), ("Underline", typeof(Button)), ("Highlight", typeof(Button)) },
             // The pipe properties' line type options, named as LineTypeScript.SetLineType tells them apart.
             ["LinePropertiesManager.LineProperiesUI"] = new[]
             {
