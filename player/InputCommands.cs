@@ -17,7 +17,8 @@ namespace DrainPlanPlayer
         Scroll,
         Wait,
         Press,
-        Close
+        Close,
+        Resize
     }
 
     // One line of input, parsed.
@@ -34,6 +35,7 @@ namespace DrainPlanPlayer
             "press TYPE.METHOD [ARGUMENT] [@OBJECT]\n" +
             "                        the press of a scene button or event trigger: calls that public handler on the first\n" +
             "                        active TYPE, or on the one on the object named OBJECT (TYPE GameObject: that object itself)\n" +
+            "resize W H              resize the window to W x H pixels\n" +
             "close                   close the window (Application.Quit), as its close button does\n" +
             "# comment               (and blank lines) skipped\n" +
             "A file dialog takes the next line as its answer (an empty line cancels). The end of the input closes the window too.";
@@ -155,6 +157,12 @@ namespace DrainPlanPlayer
                     break;
                 case "press":
                     ParsePress(c, rest);
+                    break;
+                case "resize":
+                    Expect(args.Length == 2, "resize W H");
+                    c.Kind = CommandKind.Resize;
+                    c.X = Number(args[0]);
+                    c.Y = Number(args[1]);
                     break;
                 case "close":
                     Expect(args.Length == 0, "close");

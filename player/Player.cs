@@ -440,6 +440,9 @@ namespace DrainPlanPlayer
                     case CommandKind.Close:
                         Quit();
                         break;
+                    case CommandKind.Resize:
+                        Engine.SetScreenSize((int)c.X, (int)c.Y);
+                        break;
                     case CommandKind.Press:
                         UnityEngine.Object target = c.TypeName == "GameObject" ? FindObject(c.ObjectName) : FindTarget(c.TypeName, c.ObjectName);
                         if (target == null)

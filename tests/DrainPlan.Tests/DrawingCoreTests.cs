@@ -117,10 +117,12 @@ public class DrawingCoreTests
         bool file = true, view = false, drain = true, env = false, editPrompt = true, toolsUI = false, defaultCursor = true;
         List<string> help = new List<string>();
         string toast = null;
+        float exportWidth = 0;
         PlayerRun run = PlayerRun.Start("press MenuScript.File\npress MenuScript.View\npress SelectModeScript.EnvironmentTool\n"
             + "press SelectionManager.SelectionMode\npress Toolbar.EditFocus\npress Toolbar.EnterKeyButton\npress SelectionManager.ZoomTool\n"
-            + "move 700 300\nwait 5.5\n", () =>
+            + "move 700 300\nresize 1280 720\nwait 5.5\n", () =>
         {
+            exportWidth = Find<ExportModeManager>().ExportWindow.sizeDelta.x;
             MenuScript menus = Find<MenuScript>();
             Toolbar bar = Find<Toolbar>();
             (file, view, drain, env) = (menus.FileMenu.activeSelf, menus.ViewMenu.activeSelf, bar.DrainTools.activeSelf, bar.EnvironmentTools.activeSelf);
@@ -139,6 +141,8 @@ public class DrawingCoreTests
         Assert.Equal(new[] { "[Hold] Select Area", "[Reset Zoom]" }, help);
         // The selection tool's toast (4.6 s) came first, then the edit mode's.
         Assert.Equal("<b>[Edit Mode]</b>", toast);
+        // The window resize refitted the export window to the smaller screen.
+        Assert.InRange(exportWidth, 1f, 1280f);
         Assert.Empty(run.Exceptions);
     }
 
