@@ -270,6 +270,7 @@ namespace DrainPlanPlayer
             private bool closing;
             private float closeStart;
             private long frames;
+            private string shownToast = "";
 
             internal Session(TextReader input, PlayerOptions options)
             {
@@ -328,6 +329,7 @@ namespace DrainPlanPlayer
             private bool Feed()
             {
                 Graphic.RebuildDirty();
+                ShowToast();
                 Pace();
                 foreach (KeyCode k in releaseKeys)
                 {
@@ -387,6 +389,18 @@ namespace DrainPlanPlayer
                     Apply(command);
                     return true;
                 }
+            }
+
+            // The screen in words: each toast (MessagePromptScript) as it appears.
+            private void ShowToast()
+            {
+                MessagePromptScript prompts = (MessagePromptScript)Scene.Objects[typeof(MessagePromptScript)];
+                string toast = prompts.MessagePrompt.activeSelf ? prompts.prompt.text : "";
+                if (toast != shownToast && toast.Length > 0)
+                {
+                    Console.Out.WriteLine("[toast] " + toast.Replace("<b>", "").Replace("</b>", ""));
+                }
+                shownToast = toast;
             }
 
             private void Apply(InputCommand c)
