@@ -81,29 +81,6 @@ namespace DrainPlanPlayer
 
         public string ObjectName { get; private set; }
 
-        public override string ToString()
-        {
-            switch (Kind)
-            {
-                case CommandKind.Key:
-                    return "key " + string.Join("+", Keys);
-                case CommandKind.Type:
-                    return "type " + Text;
-                case CommandKind.Move:
-                    return Invariant("move {0} {1}", X, Y);
-                case CommandKind.Scroll:
-                    return Invariant("scroll {0}", Amount);
-                case CommandKind.Wait:
-                    return Invariant("wait {0}", Amount);
-                case CommandKind.Close:
-                    return "close";
-                case CommandKind.Press:
-                    return "press " + TypeName + "." + Method + (Text != null ? " " + Text : "") + (ObjectName != null ? " @" + ObjectName : "");
-                default:
-                    return Invariant("{0} {1} {2} {3}", Kind.ToString().ToLowerInvariant(), Button, X, Y);
-            }
-        }
-
         // Null for a blank line or a comment; a FormatException says what is wrong with any other line.
         public static InputCommand Parse(string line)
         {
@@ -268,11 +245,6 @@ namespace DrainPlanPlayer
             {
                 throw new FormatException("usage: " + usage);
             }
-        }
-
-        private static string Invariant(string format, params object[] args)
-        {
-            return string.Format(CultureInfo.InvariantCulture, format, args);
         }
     }
 }

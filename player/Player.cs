@@ -27,13 +27,6 @@ namespace DrainPlanPlayer
         // Print each command as it is applied.
         public bool Echo { get; set; } = true;
 
-        // Game time the frames go on after the input has ended and the window was closed, for the quit to go through.
-        public float CloseSeconds { get; set; } = 5f;
-
-        // Game time from the start before the first input line is applied: the window is up and the start-up settled
-        // (MenuManager clears the unsaved-changes flag half a second after it makes the drawing).
-        public float StartSeconds { get; set; } = 1f;
-
         // Called when the input has ended, before the window is closed (the tests look at the scene there).
         public Action AtEndOfInput { get; set; }
 
@@ -47,26 +40,27 @@ namespace DrainPlanPlayer
     {
         private const float FramesPerSecond = 60f;
 
+        // Game time the frames go on after the input has ended and the window was closed, for the quit to go through.
+        private const float CloseSeconds = 5f;
+
+        // Game time from the start before the first input line is applied: the window is up and the start-up settled
+        // (MenuManager clears the unsaved-changes flag half a second after it makes the drawing).
+        private const float StartSeconds = 1f;
+
         private static Dictionary<FieldInfo, object> programStatics;
 
         // Runs the player until the application has quit (0) or the input has ended with the quit not gone through (1).
-        public static int Run(TextReader input, string[] args = null, PlayerOptions options = null)
+        public static int Run(TextReader input, string[] args, PlayerOptions options)
         {
-            options = options ?? new PlayerOptions();
-            Session session = new Session(input, options);
-            try
+            using (Session session = new Session(input, options))
             {
                 return session.Run(args ?? new string[0]);
-            }
-            finally
-            {
-                session.Dispose();
             }
         }
 
         // Calls a public handler on a component, the argument converted to its parameter type; what it throws is logged
         // as Unity logs an exception of a UI event.
-        internal static bool Invoke(UnityEngine.Object target, string method, string argument)
+        internal static void Invoke(UnityEngine.Object target, string method, string argument)
         {
             MethodInfo chosen = null;
             object[] values = null;
@@ -87,7 +81,7 @@ namespace DrainPlanPlayer
             if (chosen == null)
             {
                 Console.Out.WriteLine("[player] " + target.GetType().Name + " has no public " + method + "(" + (argument == null ? "" : "with argument '" + argument + "'") + ")");
-                return false;
+                return;
             }
             try
             {
@@ -97,7 +91,6 @@ namespace DrainPlanPlayer
             {
                 Engine.LogException(e);
             }
-            return true;
         }
 
         // The values for a handler's parameters from the one argument given (none: parameters with defaults only).
@@ -344,10 +337,10 @@ namespace DrainPlanPlayer
 
                 if (closing)
                 {
-                    return Time.time - closeStart < options.CloseSeconds;
+                    return Time.time - closeStart < CloseSeconds;
                 }
                 // The window takes input once it is up and its start-up has settled.
-                if (Time.time < options.StartSeconds - 1e-5f || Time.time < waitUntil - 1e-5f)
+                if (Time.time < StartSeconds - 1e-5f || Time.time < waitUntil - 1e-5f)
                 {
                     return true;
                 }
@@ -408,6 +401,7 @@ namespace DrainPlanPlayer
                 if (c.Kind == CommandKind.Move || c.Kind == CommandKind.Down || c.Kind == CommandKind.Up || c.Kind == CommandKind.Click)
                 {
                     PointerInputModule.InWindow = true;
+                    InputDevice.SetMousePosition(c.X, c.Y);
                 }
                 switch (c.Kind)
                 {
@@ -429,19 +423,13 @@ namespace DrainPlanPlayer
                             Console.Out.WriteLine("[player] type: no input field has the focus");
                         }
                         break;
-                    case CommandKind.Move:
-                        InputDevice.SetMousePosition(c.X, c.Y);
-                        break;
                     case CommandKind.Down:
-                        InputDevice.SetMousePosition(c.X, c.Y);
                         InputDevice.PressMouseButton(c.Button);
                         break;
                     case CommandKind.Up:
-                        InputDevice.SetMousePosition(c.X, c.Y);
                         InputDevice.ReleaseMouseButton(c.Button);
                         break;
                     case CommandKind.Click:
-                        InputDevice.SetMousePosition(c.X, c.Y);
                         InputDevice.PressMouseButton(c.Button);
                         releaseButtons.Add(c.Button);
                         break;
@@ -528,14 +516,13 @@ namespace DrainPlanPlayer
             public void Dispose()
             {
                 SFB.StandaloneFileBrowser.AnswerSource = null;
-                lines.Dispose();
             }
         }
     }
 
     // The input's lines. A console's lines are read on a background thread, so frames go on while the user types;
     // other readers (a test's text) are read as the frames ask.
-    internal sealed class LineQueue : IDisposable
+    internal sealed class LineQueue
     {
         private readonly TextReader reader;
         private readonly BlockingCollection<string> queue;
@@ -617,10 +604,6 @@ namespace DrainPlanPlayer
             }
             string line;
             return TryNext(out line) ? line : null;
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

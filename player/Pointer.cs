@@ -107,12 +107,8 @@ namespace DrainPlanPlayer
         {
             GameObject press = pressed[button];
             pressed[button] = null;
-            if (press == null || top == null || ClickTarget(press) != ClickTarget(top))
-            {
-                return;
-            }
-            GameObject target = ClickTarget(top);
-            if (target == null)
+            GameObject target = top != null ? ClickTarget(top) : null;
+            if (press == null || target == null || ClickTarget(press) != target)
             {
                 return;
             }
@@ -169,7 +165,7 @@ namespace DrainPlanPlayer
         {
             foreach (EventTrigger trigger in All<EventTrigger>(go))
             {
-                if (trigger.isActiveAndEnabledInternal())
+                if (trigger != null && trigger.enabled && trigger.gameObject.activeInHierarchy)
                 {
                     trigger.Fire(type, data);
                 }
@@ -275,14 +271,6 @@ namespace DrainPlanPlayer
                 }
             }
             return root != null && root.transform.parent == null && root.renderMode == RenderMode.ScreenSpaceOverlay;
-        }
-    }
-
-    internal static class BehaviourExtensions
-    {
-        internal static bool isActiveAndEnabledInternal(this Behaviour b)
-        {
-            return b != null && b.enabled && b.gameObject.activeInHierarchy;
         }
     }
 }

@@ -47,9 +47,6 @@ namespace DrainPlanPlayer
             ["ExportModeManager.ExportOverlay"] = "ExportOverlay",
         };
 
-        // Types whose every GameObject field is a prefab (RoadTool's road pieces; its RoadParent is a place).
-        private static readonly HashSet<Type> PrefabHolders = new HashSet<Type> { typeof(RoadTool) };
-
         // Root components (and tag) of each prefab; the children come from the components' fields (Builder's rule)
         // and the places below.
         private static readonly Dictionary<string, Spec> Specs = new Dictionary<string, Spec>
@@ -167,29 +164,12 @@ namespace DrainPlanPlayer
             return false;
         }
 
+        // Asked of a field with no place (Builder looks the places up first): every GameObject field of RoadTool is a prefab
+        // (its road pieces; its RoadParent is a place).
         internal static bool IsPrefabField(string key, string name)
         {
-            string declaring = key.Substring(0, key.IndexOf('.'));
-            foreach (Type holder in PrefabHolders)
-            {
-                if (holder.Name == declaring && !IsPlace(key))
-                {
-                    return true;
-                }
-            }
-            return PrefabFields.ContainsKey(key) || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
-        }
-
-        private static bool IsPlace(string key)
-        {
-            foreach (string[] row in DrawingParents)
-            {
-                if (Array.IndexOf(row, key, 1) > 0)
-                {
-                    return true;
-                }
-            }
-            return false;
+            return key.StartsWith("RoadTool.", StringComparison.Ordinal) || PrefabFields.ContainsKey(key)
+                || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         internal static string NameFor(string key, string name)
@@ -451,22 +431,16 @@ namespace DrainPlanPlayer
     }
 
     // An event trigger's Pointer Down entry (an entry the stand-in's EventTriggerType does not list).
-    public sealed class PointerDownRelay : MonoBehaviour, IPointerDownHandler
+    public sealed class PointerDownRelay : EventRelay, IPointerDownHandler
     {
-        public Component target;
-        public string method;
-
         public void OnPointerDown(PointerEventData data)
         {
-            if (target != null)
-            {
-                Player.Invoke(target, method, null);
-            }
+            Call(data);
         }
     }
 
     // An event trigger's persistent call, as the editor stores one: the handler is named, so that a clone calls its own copy.
-    public sealed class EventRelay : MonoBehaviour
+    public class EventRelay : MonoBehaviour
     {
         public Component target;
         public string method;

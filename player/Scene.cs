@@ -180,7 +180,6 @@ namespace DrainPlanPlayer
         {
             "SaveCheckScript.SavePrompt",
             "ProgressPrompt.Panel",
-            "DrawingManager.overlayImage",
             "Toolbar.ImageEditor",
             // The colour pickers of the chamber and pipe properties open on their colour buttons.
             "ChamberPropertiesManager.colorSelector",
@@ -196,8 +195,6 @@ namespace DrainPlanPlayer
         };
 
         internal static Camera MainCamera { get; private set; }
-
-        internal static GameObject Canvas { get; private set; }
 
         // The objects of the scene-level scripts, by script type.
         internal static readonly Dictionary<Type, Component> Objects = new Dictionary<Type, Component>();
@@ -220,14 +217,14 @@ namespace DrainPlanPlayer
             MainCamera.orthographicSize = 300f;
             MainCamera.backgroundColor = Color.white;
 
-            Canvas = Engine.NewUIObject("Canvas");
-            Canvas.AddComponent<Canvas>();
-            Canvas.AddComponent<GraphicRaycaster>();
+            GameObject canvas = Engine.NewUIObject("Canvas");
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<GraphicRaycaster>();
 
             List<Component> made = new List<Component>();
             foreach (Type[] row in Scripts)
             {
-                GameObject go = Engine.NewUIObject(row[0].Name, Canvas.transform);
+                GameObject go = Engine.NewUIObject(row[0].Name, canvas.transform);
                 foreach (Type t in row)
                 {
                     Component c = go.AddComponentInternal(t);
@@ -236,7 +233,7 @@ namespace DrainPlanPlayer
                 }
             }
 
-            Builder scene = new Builder(Canvas, false);
+            Builder scene = new Builder(canvas, false);
             foreach (Component c in made)
             {
                 scene.Fill(c, 0);
@@ -319,18 +316,13 @@ namespace DrainPlanPlayer
         private readonly bool inPrefab;
         private readonly Dictionary<Type, Component> local;
         private readonly Dictionary<string, string> places;
-        private readonly Dictionary<string, Type[]> extras;
-        private readonly HashSet<string> hidden;
 
-        internal Builder(GameObject root, bool inPrefab, Dictionary<Type, Component> local = null, Dictionary<string, string> places = null,
-            Dictionary<string, Type[]> extras = null, HashSet<string> hidden = null)
+        internal Builder(GameObject root, bool inPrefab, Dictionary<Type, Component> local = null, Dictionary<string, string> places = null)
         {
             this.root = root;
             this.inPrefab = inPrefab;
             this.local = local ?? new Dictionary<Type, Component>();
             this.places = places ?? Scene.Places;
-            this.extras = extras ?? Scene.Extras;
-            this.hidden = hidden ?? Scene.Hidden;
         }
 
         internal void Fill(Component c, int depth)
@@ -596,7 +588,7 @@ namespace DrainPlanPlayer
         private void Dress(GameObject go, string key)
         {
             Type[] more;
-            if (extras.TryGetValue(key, out more))
+            if (Scene.Extras.TryGetValue(key, out more))
             {
                 foreach (Type t in more)
                 {
@@ -634,7 +626,7 @@ namespace DrainPlanPlayer
                     }
                 }
             }
-            if (hidden.Contains(key))
+            if (Scene.Hidden.Contains(key))
             {
                 go.SetActive(false);
             }
