@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Application, NetworkReachability and RuntimePlatform (only the members DrainPlan calls).
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -19,7 +18,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        private static readonly object gate = new object();
         private static string dataRoot;
 
         // Folder that holds dataPath, persistentDataPath and temporaryCachePath.
@@ -28,29 +26,17 @@ namespace UnityEngine
         {
             get
             {
-                lock (gate)
+                if (string.IsNullOrEmpty(dataRoot))
                 {
-                    if (string.IsNullOrEmpty(dataRoot))
-                    {
-                        dataRoot = DefaultDataRoot();
-                    }
-                    return dataRoot;
+                    dataRoot = DefaultDataRoot();
                 }
+                return dataRoot;
             }
             set
             {
-                lock (gate)
-                {
-                    dataRoot = string.IsNullOrEmpty(value) ? null : Path.GetFullPath(value);
-                }
+                dataRoot = string.IsNullOrEmpty(value) ? null : Path.GetFullPath(value);
             }
         }
-
-        // What internetReachability reports; set it to NotReachable to play an offline machine.
-        internal static NetworkReachability InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-
-        // Every URL given to OpenURL, in order (nothing is opened).
-        internal static readonly List<string> OpenedUrls = new List<string>();
 
         internal static string DefaultDataRoot()
         {
@@ -101,17 +87,14 @@ namespace UnityEngine
 
         public static NetworkReachability internetReachability
         {
-            get { return InternetReachability; }
+            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
         }
 
         public static event Func<bool> wantsToQuit;
 
+        // Nothing is opened; the URL is printed.
         public static void OpenURL(string url)
         {
-            lock (gate)
-            {
-                OpenedUrls.Add(url);
-            }
             Console.Out.WriteLine("OpenURL: " + url);
         }
 
@@ -128,7 +111,7 @@ namespace UnityEngine
                     }
                 }
             }
-            UnityStandIn.Engine.RequestQuit();
+            UnityStandIn.Engine.QuitRequested = true;
         }
     }
 }

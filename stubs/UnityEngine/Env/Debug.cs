@@ -5,8 +5,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        private static readonly object gate = new object();
-
         private static string Text(object message)
         {
             return message == null ? "Null" : message.ToString();
@@ -14,26 +12,17 @@ namespace UnityEngine
 
         public static void Log(object message)
         {
-            lock (gate)
-            {
-                Console.Out.WriteLine(Text(message));
-            }
+            Console.Out.WriteLine(Text(message));
         }
 
         public static void LogWarning(object message)
         {
-            lock (gate)
-            {
-                Console.Out.WriteLine("Warning: " + Text(message));
-            }
+            Console.Out.WriteLine("Warning: " + Text(message));
         }
 
         public static void LogError(object message)
         {
-            lock (gate)
-            {
-                Console.Error.WriteLine("Error: " + Text(message));
-            }
+            Console.Error.WriteLine("Error: " + Text(message));
         }
     }
 

@@ -51,8 +51,6 @@ namespace UnityEngine
             { "UnityEngine.Vector2", new[] { "x", "y" } },
             { "UnityEngine.Vector3", new[] { "x", "y", "z" } },
             { "UnityEngine.Vector4", new[] { "x", "y", "z", "w" } },
-            { "UnityEngine.Vector2Int", new[] { "x", "y" } },
-            { "UnityEngine.Vector3Int", new[] { "x", "y", "z" } },
             { "UnityEngine.Quaternion", new[] { "x", "y", "z", "w" } },
             { "UnityEngine.Color", new[] { "r", "g", "b", "a" } },
             { "UnityEngine.Color32", new[] { "r", "g", "b", "a" } },
@@ -160,8 +158,8 @@ namespace UnityEngine
             {
                 return;
             }
-            string[] members;
-            if (builtInMembers.TryGetValue(type.FullName ?? "", out members))
+            string[] members = BuiltInMembers(type);
+            if (members != null)
             {
                 foreach (JProperty property in obj.Properties().ToList())
                 {
@@ -497,6 +495,7 @@ namespace UnityEngine
                 return BuiltInMembers(objectType) != null;
             }
 
+            // The engine types keep these members in fields or in properties with a setter.
             private static MemberInfo Member(Type type, string name)
             {
                 BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -510,7 +509,7 @@ namespace UnityEngine
                 foreach (string name in members)
                 {
                     MemberInfo member = Member(type, name);
-                    object memberValue = member is FieldInfo ? ((FieldInfo)member).GetValue(value) : ((PropertyInfo)member)?.GetValue(value);
+                    object memberValue = member is FieldInfo field ? field.GetValue(value) : ((PropertyInfo)member)?.GetValue(value);
                     writer.WritePropertyName(name);
                     if (memberValue is float)
                     {
@@ -524,58 +523,31 @@ namespace UnityEngine
                 writer.WriteEndObject();
             }
 
+            // A member missing from the JSON or not a number keeps its value.
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
-                Type type = Nullable.GetUnderlyingType(objectType) ?? objectType;
                 JToken token = JToken.Load(reader);
-                object boxed = existingValue ?? Activator.CreateInstance(type);
+                object boxed = existingValue ?? Activator.CreateInstance(objectType);
                 JObject obj = token as JObject;
                 if (obj == null)
                 {
                     return boxed;
                 }
-                object[] values = new object[members.Length];
-                bool settable = true;
-                for (int i = 0; i < members.Length; i++)
+                foreach (string name in members)
                 {
-                    MemberInfo member = Member(type, members[i]);
-                    Type memberType = member is FieldInfo ? ((FieldInfo)member).FieldType : ((PropertyInfo)member)?.PropertyType ?? typeof(float);
-                    object current = member is FieldInfo ? ((FieldInfo)member).GetValue(boxed) : ((PropertyInfo)member)?.GetValue(boxed);
-                    JToken item = obj[members[i]];
-                    values[i] = current;
-                    if (item != null && (item.Type == JTokenType.Integer || item.Type == JTokenType.Float))
+                    JToken item = obj[name];
+                    if (item == null || (item.Type != JTokenType.Integer && item.Type != JTokenType.Float))
                     {
-                        values[i] = Convert.ChangeType((double)item, memberType, System.Globalization.CultureInfo.InvariantCulture);
+                        continue;
                     }
-                    if (!(member is FieldInfo) && (!(member is PropertyInfo) || !((PropertyInfo)member).CanWrite))
+                    MemberInfo member = Member(objectType, name);
+                    if (member is FieldInfo field)
                     {
-                        settable = false;
+                        field.SetValue(boxed, Convert.ChangeType((double)item, field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
                     }
-                }
-                if (!settable)
-                {
-                    ConstructorInfo constructor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == members.Length);
-                    if (constructor != null)
+                    else if (member is PropertyInfo property)
                     {
-                        object[] arguments = new object[members.Length];
-                        ParameterInfo[] parameters = constructor.GetParameters();
-                        for (int i = 0; i < members.Length; i++)
-                        {
-                            arguments[i] = Convert.ChangeType(values[i], parameters[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
-                        }
-                        return constructor.Invoke(arguments);
-                    }
-                }
-                for (int i = 0; i < members.Length; i++)
-                {
-                    MemberInfo member = Member(type, members[i]);
-                    if (member is FieldInfo)
-                    {
-                        ((FieldInfo)member).SetValue(boxed, values[i]);
-                    }
-                    else if (member is PropertyInfo && ((PropertyInfo)member).CanWrite)
-                    {
-                        ((PropertyInfo)member).SetValue(boxed, values[i]);
+                        property.SetValue(boxed, Convert.ChangeType((double)item, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
                     }
                 }
                 return boxed;

@@ -9,43 +9,27 @@ namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        private static readonly object gate = new object();
         private static Dictionary<string, object> values;
-        private static string loadedFrom;
 
-        internal static string FilePath
+        private static string FilePath
         {
             get { return Path.Combine(Application.persistentDataPath, "playerprefs.json"); }
         }
 
-        // Forgets the values in memory; the next call reads the file again.
+        // Forgets the values in memory (call it when the data folder changes); the next call reads the file again.
         internal static void Reload()
         {
-            lock (gate)
-            {
-                values = null;
-                loadedFrom = null;
-            }
-        }
-
-        internal static void DeleteAll()
-        {
-            lock (gate)
-            {
-                Values().Clear();
-                Write();
-            }
+            values = null;
         }
 
         private static Dictionary<string, object> Values()
         {
-            string path = FilePath;
-            if (values != null && loadedFrom == path)
+            if (values != null)
             {
                 return values;
             }
+            string path = FilePath;
             values = new Dictionary<string, object>();
-            loadedFrom = path;
             if (!File.Exists(path))
             {
                 return values;
@@ -95,11 +79,8 @@ namespace UnityEngine
             {
                 throw new ArgumentNullException(nameof(key));
             }
-            lock (gate)
-            {
-                Values()[key] = value;
-                Write();
-            }
+            Values()[key] = value;
+            Write();
         }
 
         private static T Get<T>(string key, T defaultValue)
@@ -108,15 +89,12 @@ namespace UnityEngine
             {
                 return defaultValue;
             }
-            lock (gate)
+            object value;
+            if (Values().TryGetValue(key, out value) && value is T)
             {
-                object value;
-                if (Values().TryGetValue(key, out value) && value is T)
-                {
-                    return (T)value;
-                }
-                return defaultValue;
+                return (T)value;
             }
+            return defaultValue;
         }
 
         public static void SetString(string key, string value)
@@ -144,26 +122,13 @@ namespace UnityEngine
             return Get(key, defaultValue);
         }
 
-        internal static void SetFloat(string key, float value)
-        {
-            Set(key, value);
-        }
-
-        internal static float GetFloat(string key, float defaultValue)
-        {
-            return Get(key, defaultValue);
-        }
-
         public static bool HasKey(string key)
         {
             if (key == null)
             {
                 return false;
             }
-            lock (gate)
-            {
-                return Values().ContainsKey(key);
-            }
+            return Values().ContainsKey(key);
         }
 
         public static void DeleteKey(string key)
@@ -172,21 +137,15 @@ namespace UnityEngine
             {
                 return;
             }
-            lock (gate)
+            if (Values().Remove(key))
             {
-                if (Values().Remove(key))
-                {
-                    Write();
-                }
+                Write();
             }
         }
 
         public static void Save()
         {
-            lock (gate)
-            {
-                Write();
-            }
+            Write();
         }
     }
 }

@@ -8,12 +8,11 @@ namespace SFB
 {
     public struct ExtensionFilter
     {
-        internal string Name;
         internal string[] Extensions;
 
+        // The filter's name is not shown: the prompt lists the extensions only.
         public ExtensionFilter(string filterName, params string[] filterExtensions)
         {
-            Name = filterName;
             Extensions = filterExtensions ?? new string[0];
         }
     }

@@ -15,17 +15,11 @@ namespace UnityEngine
     {
         private static string deviceId;
 
-        // Replaces the machine's identifier when set (null: derived from the machine and user names).
-        internal static string DeviceUniqueIdentifierOverride;
-
         public static string deviceUniqueIdentifier
         {
             get
             {
-                if (!string.IsNullOrEmpty(DeviceUniqueIdentifierOverride))
-                {
-                    return DeviceUniqueIdentifierOverride;
-                }
+                // Derived from the machine and user names.
                 if (deviceId == null)
                 {
                     byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
@@ -49,16 +43,6 @@ namespace UnityEngine
         public static int maxTextureSize
         {
             get { return 16384; }
-        }
-
-        internal static string operatingSystem
-        {
-            get { return "Windows 11  (10.0.22631) 64bit"; }
-        }
-
-        internal static string deviceName
-        {
-            get { return Environment.MachineName; }
         }
     }
 }

@@ -20,13 +20,13 @@ namespace UnityStandIn
         private static bool endPhase;
 
         // Game time added per frame (seconds).
-        public static float FrameTime { get; set; } = 1f / 60f;
+        private const float FrameTime = 1f / 60f;
 
         // Frames run since Reset.
         public static int FrameCount { get; private set; }
 
         // Set by Application.Quit once its wantsToQuit handlers agree; the run ends at the end of the frame.
-        public static bool QuitRequested { get; private set; }
+        public static bool QuitRequested { get; internal set; }
 
         // True once OnApplicationQuit has been sent and the scene torn down.
         public static bool HasQuit { get; private set; }
@@ -34,21 +34,12 @@ namespace UnityStandIn
         // Every exception a script threw inside a message or coroutine (also printed to standard error).
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
-        internal static void RequestQuit()
-        {
-            QuitRequested = true;
-        }
-
         // Clears the scene, time, input, screen size and quit state.
         public static void Reset()
         {
             foreach (GameObject go in objects)
             {
-                go.destroyed = true;
-                foreach (Component c in go.components)
-                {
-                    c.destroyed = true;
-                }
+                MarkDestroyed(go);
             }
             objects.Clear();
             behaviours.Clear();
@@ -59,7 +50,6 @@ namespace UnityStandIn
             inFrame = false;
             endPhase = false;
             FrameCount = 0;
-            FrameTime = 1f / 60f;
             QuitRequested = false;
             HasQuit = false;
             Time.timeField = 0f;
@@ -174,10 +164,6 @@ namespace UnityStandIn
 
         private static void StepFrame()
         {
-            if (HasQuit)
-            {
-                return;
-            }
             FrameCount++;
             Time.deltaTimeField = FrameTime;
             Time.timeField += FrameTime;
@@ -238,7 +224,7 @@ namespace UnityStandIn
             HasQuit = true;
             foreach (MonoBehaviour b in behaviours.ToArray())
             {
-                if (b.awoken && !b.destroyed && b.owner.InScene && b.owner.activeInHierarchy)
+                if (b.awoken && !b.destroyed && Active(b.owner))
                 {
                     Send(b, "OnApplicationQuit");
                 }
@@ -296,7 +282,7 @@ namespace UnityStandIn
                 return;
             }
             GameObject go = b.owner;
-            bool active = go.InScene && go.activeInHierarchy;
+            bool active = Active(go);
             if (active && !b.awoken)
             {
                 b.awoken = true;
@@ -305,7 +291,7 @@ namespace UnityStandIn
                 {
                     return;
                 }
-                active = go.InScene && go.activeInHierarchy;
+                active = Active(go);
             }
             bool on = active && b.enabledField;
             if (on && !b.isOn)
@@ -322,6 +308,12 @@ namespace UnityStandIn
             {
                 StopCoroutines(b);
             }
+        }
+
+        // Active in the scene (not in a prefab).
+        private static bool Active(GameObject go)
+        {
+            return go.InScene && go.activeInHierarchy;
         }
 
         internal static void RefreshTree(GameObject go)
@@ -368,26 +360,23 @@ namespace UnityStandIn
 
         private static MethodInfo FindMessage(Type type, string message)
         {
-            lock (messages)
+            if (messages.TryGetValue((type, message), out MethodInfo cached))
             {
-                if (messages.TryGetValue((type, message), out MethodInfo cached))
-                {
-                    return cached;
-                }
-                MethodInfo found = null;
-                for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                {
-                    found = t.GetMethod(message, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
-                        null, Type.EmptyTypes, null);
-                    if (found != null && !found.IsAbstract)
-                    {
-                        break;
-                    }
-                    found = null;
-                }
-                messages[(type, message)] = found;
-                return found;
+                return cached;
             }
+            MethodInfo found = null;
+            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                found = t.GetMethod(message, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                    null, Type.EmptyTypes, null);
+                if (found != null && !found.IsAbstract)
+                {
+                    break;
+                }
+                found = null;
+            }
+            messages[(type, message)] = found;
+            return found;
         }
 
         internal static void LogException(Exception e)
@@ -415,7 +404,7 @@ namespace UnityStandIn
                 Console.Error.WriteLine("Error: StartCoroutine: the routine is null.");
                 return null;
             }
-            if (owner.destroyed || !owner.owner.InScene || !owner.owner.activeInHierarchy)
+            if (owner.destroyed || !Active(owner.owner))
             {
                 Console.Error.WriteLine("Error: Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
@@ -604,11 +593,7 @@ namespace UnityStandIn
                 }
                 foreach (GameObject g in tree)
                 {
-                    g.destroyed = true;
-                    foreach (Component c in g.components)
-                    {
-                        c.destroyed = true;
-                    }
+                    MarkDestroyed(g);
                 }
                 Transform t = go.transform;
                 if (t.parentT != null)
@@ -652,6 +637,15 @@ namespace UnityStandIn
                 Send(mb, "OnDisable");
             }
             StopCoroutines(mb);
+        }
+
+        private static void MarkDestroyed(GameObject go)
+        {
+            go.destroyed = true;
+            foreach (Component c in go.components)
+            {
+                c.destroyed = true;
+            }
         }
 
         private static void Collect(GameObject go, List<GameObject> tree)
