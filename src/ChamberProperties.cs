@@ -178,8 +178,6 @@ public class ChamberProperties : MonoBehaviour
     public void RWP() { SetStyle("RWP"); }
     public void SVP() { SetStyle("SVP"); }
     public void SinkGully() { SetStyle("SinkGully"); }
-    public void Outfall() { SetStyle("Outfall"); }
-    public void RectOpen() { SetStyle("RectOpen"); }
     public void HydroBrake() { SetStyle("HydroBrake"); }
     public void Interceptor() { SetStyle("Interceptor"); }
     public void RoddingEye() { SetStyle("RE"); }
@@ -253,21 +251,8 @@ public class ChamberProperties : MonoBehaviour
         return ToHexWithAlpha(ILInputField.textComponent.color);
     }
 
-    public void SetRefColourFromHex(string hex)
-    {
-        if (ColorUtility.TryParseHtmlString(hex, out Color colour))
-        {
-            ReferenceInputField.textComponent.color = colour;
-        }
-    }
-
-    public void SetILColourFromHex(string hex)
-    {
-        if (ColorUtility.TryParseHtmlString(hex, out Color colour))
-        {
-            ILInputField.textComponent.color = colour;
-        }
-    }
+    public void SetRefColourFromHex(string hex) { SetColourFromHex(ReferenceInputField.textComponent, hex); }
+    public void SetILColourFromHex(string hex) { SetColourFromHex(ILInputField.textComponent, hex); }
 
     private static string ToHexWithAlpha(Color colour)
     {
@@ -289,11 +274,13 @@ public class ChamberProperties : MonoBehaviour
         return TextSelected.GetComponent<Image>().color.a;
     }
 
-    public void SetHighlightColFromHex(string hex)
+    public void SetHighlightColFromHex(string hex) { SetColourFromHex(TextSelected.GetComponent<Image>(), hex); }
+
+    private static void SetColourFromHex(Graphic graphic, string hex)
     {
         if (ColorUtility.TryParseHtmlString(hex, out Color colour))
         {
-            TextSelected.GetComponent<Image>().color = colour;
+            graphic.color = colour;
         }
     }
     #endregion
@@ -347,23 +334,15 @@ public class ChamberProperties : MonoBehaviour
         toolbar.ChamberPrompts(gameObject, true);
     }
 
-    public void ShowSelected()
-    {
-        isSelected = true;
-        Borders.SetActive(true);
-        ShowAttachPoints(true);
-    }
+    public void ShowSelected() { SetSelected(true); }
+    public void StopSelected() { SetSelected(false); }
+    public void Deselect() { SetSelected(false); }
 
-    public void StopSelected()
+    private void SetSelected(bool selected)
     {
-        isSelected = false;
-        Borders.SetActive(false);
-        ShowAttachPoints(false);
-    }
-
-    public void Deselect()
-    {
-        StopSelected();
+        isSelected = selected;
+        Borders.SetActive(selected);
+        ShowAttachPoints(selected);
     }
 
     // Takes the chamber out of its lines (a line left with one chamber goes) and removes it. The neighbours are joined,
@@ -389,11 +368,7 @@ public class ChamberProperties : MonoBehaviour
             }
             if (lc.dots.Count < 2)
             {
-                foreach (ChamberProperties dot in lc.dots)
-                {
-                    dot.LineControllers.Remove(lc);
-                }
-                Destroy(lc.gameObject);
+                draintool.DropLine(lc);
             }
             else
             {

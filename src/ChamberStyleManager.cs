@@ -46,9 +46,6 @@ public class ChamberStyleManager : MonoBehaviour
 
     public void UnHighlightAll()
     {
-        foreach (Image button in StyleButtons)
-        {
-            button.color = Color.white;
-        }
+        HighlightStyle(null);
     }
 }

@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The colour picker panel: palette swatches, a hex field and an opacity slider. The editors read selectedCol while it is open.
+// The colour picker panel: a hex field and an opacity slider. The editors read selectedCol while it is open.
 public class ColorSelector : MonoBehaviour
 {
     [Header("Colour")]
@@ -32,14 +32,6 @@ public class ColorSelector : MonoBehaviour
             HexInput.SetTextWithoutNotify(ColorUtility.ToHtmlStringRGB(colour));
             OpacitySlider.SetValueWithoutNotify(colour.a);
         }
-    }
-
-    // A palette swatch (button): takes its colour, keeps the opacity.
-    public void PickSwatch(Image swatch)
-    {
-        Color colour = swatch.color;
-        colour.a = selectedCol.a;
-        SetColor(colour, true);
     }
 
     // The hex field: RRGGBB, with or without '#'.

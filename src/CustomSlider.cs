@@ -17,12 +17,6 @@ public class CustomSlider : Slider
         {
             SetValueWithoutNotify(newValue);
         }
-        UpdateText();
-    }
-
-    // Also the slider's value-changed handler, so dragging it updates the text.
-    public void UpdateText()
-    {
         ValueText.text = value.ToString(Format);
     }
 }

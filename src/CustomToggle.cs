@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 
 // A tab toggle whose arrow points down while it is open.
 public class CustomToggle : MonoBehaviour
@@ -8,7 +7,6 @@ public class CustomToggle : MonoBehaviour
     public RectTransform Arrow;
     public float OpenAngle = 180f;
     public float ClosedAngle = 0f;
-    public UnityEvent onValueChanged = new UnityEvent();
 
     public bool isOn
     {
@@ -17,7 +15,6 @@ public class CustomToggle : MonoBehaviour
         {
             on = value;
             UpdateArrowRotation();
-            onValueChanged.Invoke();
         }
     }
 
@@ -27,7 +24,7 @@ public class CustomToggle : MonoBehaviour
         isOn = !isOn;
     }
 
-    // Sets the state only: no event, and the arrow is left for UpdateArrowRotation.
+    // Sets the state only: the arrow is left for UpdateArrowRotation.
     public void SetIsOnWithoutNotify(bool value)
     {
         on = value;

@@ -15,12 +15,7 @@ public class DefectScript : MonoBehaviour
 
     public void Start()
     {
-        Textbox.GetComponent<TMP_InputField>().onValueChanged.AddListener(OnTextChange);
-        UpdateSize();
-    }
-
-    private void OnTextChange(string text)
-    {
+        Textbox.GetComponent<TMP_InputField>().onValueChanged.AddListener(text => UpdateSize());
         UpdateSize();
     }
 

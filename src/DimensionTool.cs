@@ -9,10 +9,9 @@ public class DimensionTool : MonoBehaviour
     public GameObject DimensionParent;
     public bool isDimensionTool;
 
-    [Header("Dimension Look")]
-    public float LineThickness = 2f;
-    public float BracketLength = 12f;
-    public float AreaHeight = 40f;
+    private const float LineThickness = 2f;
+    private const float BracketLength = 12f;
+    private const float AreaHeight = 40f;
 
     private GameObject firstPoint;
     private ShapeTool shapetool;

@@ -20,9 +20,7 @@ public class DrainageFeature : MonoBehaviour
 
     public ChamberProperties PlaceAco(Vector3 position, Transform parent)
     {
-        GameObject aco = Instantiate(AcoPrefab, position, Quaternion.identity, parent);
-        aco.tag = "Aco";
-        DrainScript drain = aco.GetComponent<DrainScript>();
+        DrainScript drain = Instantiate(AcoPrefab, position, Quaternion.identity, parent).GetComponent<DrainScript>();
         drain.Point.SetActive(true);
         drain.Point.tag = "Aco";
         drain.Dot.DrainPointStlye();

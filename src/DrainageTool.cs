@@ -142,10 +142,7 @@ public class DrainageTool : MonoBehaviour
     public void EnterKeyDown()
     {
         EndCurrentLine();
-        FoullineON = false;
-        StormlineON = false;
-        CombinedlineOn = false;
-        Fitting = "";
+        SetMode(false, false, false);
         ContinueDot = null;
         toolbar.linemode = false;
         helperText.ClearHelpTexts();
@@ -156,11 +153,7 @@ public class DrainageTool : MonoBehaviour
     {
         if (CurrentLine != null && CurrentLine.dots.Count < 2)
         {
-            foreach (ChamberProperties dot in CurrentLine.dots)
-            {
-                dot.LineControllers.Remove(CurrentLine);
-            }
-            Destroy(CurrentLine.gameObject);
+            DropLine(CurrentLine);
         }
         CurrentLine = null;
         Drawing = false;
@@ -269,23 +262,18 @@ public class DrainageTool : MonoBehaviour
         blind.NoneStyle();
         blind.ChamberBlind = true;
 
-        Blind = true;
+        Blind = true; // names it "B-..."; EndCurrentLine clears it
         CurrentLine.Addpoint(blind);
-        Blind = false;
 
         CoreLine.dots.Insert(CoreLine.dots.IndexOf(segment.dot1.GetComponent<ChamberProperties>()) + 1, blind);
         blind.LineControllers.Add(CoreLine);
         CoreLine.RebuildOverlays();
-
-        saveManager.hasUnsavedChanges = true;
         EndCurrentLine();
     }
 
     private ChamberProperties NewChamber(Vector3 position)
     {
-        GameObject obj = Instantiate(DotPrefab, position, Quaternion.identity, dotparent.transform);
-        obj.tag = "Chamber";
-        ChamberProperties chamber = obj.GetComponent<ChamberProperties>();
+        ChamberProperties chamber = Instantiate(DotPrefab, position, Quaternion.identity, dotparent.transform).GetComponent<ChamberProperties>();
         chamber.SetChamberColor(ModeColour());
         return chamber;
     }
@@ -307,6 +295,16 @@ public class DrainageTool : MonoBehaviour
         line.AddOverlaysScript = obj.GetComponentInChildren<AddOverlayToLineRenderer>();
         line.SetColor(colour);
         return line;
+    }
+
+    // Removes a line left with fewer than two chambers; its chambers stay.
+    public void DropLine(lineController line)
+    {
+        foreach (ChamberProperties dot in line.dots)
+        {
+            dot.LineControllers.Remove(line);
+        }
+        Destroy(line.gameObject);
     }
 
     // Adds an existing chamber to a line, keeping its name.

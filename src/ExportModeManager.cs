@@ -21,21 +21,13 @@ public class ExportModeManager : MonoBehaviour
 
     [Header("")]
     public bool isHovering; // pointer over the preview (not over a legend key): the wheel zooms the drawing
-    public float ScrollZoomSpeed = 1f;
-
-    private MenuManager menuManager;
 
     void Update()
     {
-        if (menuManager == null)
-        {
-            menuManager = FindFirstObjectByType<MenuManager>();
-        }
         float scroll = Input.GetAxis("Mouse ScrollWheel");
-        if (isHovering && scroll != 0f && menuManager != null && menuManager.ExportModeMenu.activeSelf)
+        if (isHovering && scroll != 0f && FindFirstObjectByType<MenuManager>().ExportModeMenu.activeSelf)
         {
-            PanScript panner = FindFirstObjectByType<PanScript>();
-            panner.SetZoom(panner.CurrentZoom * (float)System.Math.Exp(-scroll * ScrollZoomSpeed));
+            FindFirstObjectByType<PanScript>().ZoomBy(scroll);
         }
     }
 
@@ -66,7 +58,7 @@ public class ExportModeManager : MonoBehaviour
     public void TransferOverlay()
     {
         legendGLG.enabled = false;
-        menuManager = FindFirstObjectByType<MenuManager>();
+        MenuManager menuManager = FindFirstObjectByType<MenuManager>();
         foreach (Transform old in menuManager.DrawingOverlay.transform)
         {
             Destroy(old.gameObject);

@@ -30,9 +30,9 @@ public class GhostMH : MonoBehaviour
     public void Update()
     {
         Ghost.SetActive(toolbar.linemode);
+        GhostLine.positionCount = 0;
         if (!toolbar.linemode)
         {
-            GhostLine.positionCount = 0;
             return;
         }
 
@@ -47,10 +47,6 @@ public class GhostMH : MonoBehaviour
             GhostLine.positionCount = 2;
             GhostLine.SetPosition(0, last);
             GhostLine.SetPosition(1, position);
-        }
-        else
-        {
-            GhostLine.positionCount = 0;
         }
     }
 

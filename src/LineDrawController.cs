@@ -15,7 +15,6 @@ public class LineDrawController : MonoBehaviour
     public bool splineMode;
     public bool addMode;
     public int curveSmoothness = 20;
-    [HideInInspector] public string lineType = "Default";
 
     [Header("Line Materials")]
     public Material DefaultMaterial;
@@ -32,6 +31,7 @@ public class LineDrawController : MonoBehaviour
     private PenCanvas pencanvas;
     private SaveManager saveManager;
     private float lineWidth;
+    private string lineType = "Default";
 
     // The prefab's width: ShapeTool hides a spline's line (width 0) while the preview draws it
     public void Awake()
@@ -82,7 +82,7 @@ public class LineDrawController : MonoBehaviour
     }
 
     // Lays the LineRenderer through the points (curves and loop included)
-    public void RedrawLine()
+    private void RedrawLine()
     {
         List<Vector3> positions = LineCurveManager.ProcessCurveLogic(Points, islooped, splineMode, curveSmoothness, IsCurvePoint);
         lr.positionCount = positions.Count;
@@ -116,37 +116,11 @@ public class LineDrawController : MonoBehaviour
         saveManager.hasUnsavedChanges = true;
     }
 
-    // Add mode: the click goes into the nearest segment, or extends the line past an end point
+    // Add mode: the click goes where InsertIndex puts it
     private void InsertPoint(Vector3 position)
     {
         position.z = 0;
-        int insertAt = Points.Count;
-        float best = Mathf.Infinity;
-        int segmentCount = islooped ? Points.Count : Points.Count - 1;
-        for (int i = 0; i < segmentCount; i++)
-        {
-            Vector3 a = Points[i].transform.position;
-            Vector3 b = Points[(i + 1) % Points.Count].transform.position;
-            a.z = 0;
-            b.z = 0;
-            Vector3 ab = b - a;
-            float t = ab.magnitude > 0 ? Vector3.Dot(position - a, ab) / (ab.magnitude * ab.magnitude) : 0;
-            float distance = Vector3.Distance(position, a + ab * Mathf.Clamp(t, 0, 1));
-            if (distance < best)
-            {
-                best = distance;
-                insertAt = i + 1;
-                if (!islooped && i == 0 && t < 0)
-                {
-                    insertAt = 0;
-                }
-                if (!islooped && i == segmentCount - 1 && t > 1)
-                {
-                    insertAt = Points.Count;
-                }
-            }
-        }
-
+        int insertAt = InsertIndex(Points, position, islooped);
         GameObject point = Instantiate(shapetool.PointPrefab, position, Quaternion.identity, transform);
         point.name = "Point";
         Points.Insert(insertAt, point);
@@ -156,6 +130,38 @@ public class LineDrawController : MonoBehaviour
         }
         RedrawLine();
         saveManager.hasUnsavedChanges = true;
+    }
+
+    // Where a point at position goes among points: into the nearest segment, or past the end point of an open line it lies beyond
+    public static int InsertIndex(List<GameObject> points, Vector3 position, bool looped)
+    {
+        int insertAt = points.Count;
+        float best = Mathf.Infinity;
+        int segmentCount = looped ? points.Count : points.Count - 1;
+        for (int i = 0; i < segmentCount; i++)
+        {
+            Vector3 a = points[i].transform.position;
+            Vector3 b = points[(i + 1) % points.Count].transform.position;
+            a.z = 0;
+            b.z = 0;
+            Vector3 ab = b - a;
+            float t = ab.magnitude > 0 ? Vector3.Dot(position - a, ab) / (ab.magnitude * ab.magnitude) : 0;
+            float distance = Vector3.Distance(position, a + ab * Mathf.Clamp(t, 0, 1));
+            if (distance < best)
+            {
+                best = distance;
+                insertAt = i + 1;
+                if (!looped && i == 0 && t < 0)
+                {
+                    insertAt = 0;
+                }
+                if (!looped && i == segmentCount - 1 && t > 1)
+                {
+                    insertAt = points.Count;
+                }
+            }
+        }
+        return insertAt;
     }
 
     // Shows the points (active), or hides all but the one kept; hidden points are no longer selected
@@ -240,10 +246,6 @@ public class LineDrawController : MonoBehaviour
 
     public void RebuildLineButtons()
     {
-        foreach (Transform child in linebttnParent.transform)
-        {
-            child.gameObject.SetActive(false);
-        }
         UpdateButtonsToLineRenderer();
     }
 

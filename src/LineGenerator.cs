@@ -23,7 +23,6 @@ public class LineGenerator : MonoBehaviour
     public int sortingOrder;
     public bool addMode;
     public int curveSmoothness = 20;
-    [HideInInspector] public string outlineType = "Default";
 
     [Header("Outline Materials")]
     public Material DefaultLine;
@@ -37,6 +36,7 @@ public class LineGenerator : MonoBehaviour
     private GridManager grid;
     private PenCanvas pencanvas;
     private SaveManager saveManager;
+    private string outlineType = "Default";
 
     private MeshRenderer Fill
     {
@@ -220,23 +220,7 @@ public class LineGenerator : MonoBehaviour
     private void InsertPoint(Vector3 position)
     {
         position.z = 0;
-        int insertAt = Points.Count;
-        float best = Mathf.Infinity;
-        for (int i = 0; i < Points.Count; i++)
-        {
-            Vector3 a = Points[i].transform.position;
-            Vector3 b = Points[(i + 1) % Points.Count].transform.position;
-            a.z = 0;
-            b.z = 0;
-            Vector3 ab = b - a;
-            float t = ab.magnitude > 0 ? Mathf.Clamp(Vector3.Dot(position - a, ab) / (ab.magnitude * ab.magnitude), 0, 1) : 0;
-            float distance = Vector3.Distance(position, a + ab * t);
-            if (distance < best)
-            {
-                best = distance;
-                insertAt = i + 1;
-            }
-        }
+        int insertAt = LineDrawController.InsertIndex(Points, position, true);
         GameObject point = Instantiate(saveManager.PointPrefab, position, Quaternion.identity, transform);
         Points.Insert(insertAt, point);
         GenerateMesh();

@@ -19,20 +19,14 @@ public class MapManager : MonoBehaviour
 
     public void ToggleMap()
     {
-        GoogleMapsScript gmap = FindFirstObjectByType<GoogleMapsScript>();
-        IsMap = !IsMap;
-        gmap.Display.gameObject.SetActive(IsMap);
-        GoogleMapsTab.SetActive(IsMap);
-        ReconnectButton.SetActive(false);
-        MapButton.colors = IsMap ? RemoveColor : AddColor;
-
+        ShowMap(!IsMap);
         if (IsMap)
         {
             if (isCustomMap)
             {
                 FindFirstObjectByType<Toolbar>().RemoveReferenceImage();
             }
-            gmap.RefreshMap();
+            FindFirstObjectByType<GoogleMapsScript>().RefreshMap();
         }
 
         FindFirstObjectByType<SaveManager>().hasUnsavedChanges = true;
@@ -58,23 +52,15 @@ public class MapManager : MonoBehaviour
     public IEnumerator DisableGoogleMapsTab()
     {
         yield return null;
-        IsMap = false;
-        FindFirstObjectByType<GoogleMapsScript>().Display.gameObject.SetActive(false);
-        GoogleMapsTab.SetActive(false);
-        ReconnectButton.SetActive(false);
-        MapButton.colors = AddColor;
+        ShowMap(false);
     }
 
     // A loaded drawing with a map (after the new drawing's DisableGoogleMapsTab, which hid the map).
     public IEnumerator InitGoogleMapsTab()
     {
         yield return null;
-        IsMap = true;
         isCustomMap = false;
-        FindFirstObjectByType<GoogleMapsScript>().Display.gameObject.SetActive(true);
-        GoogleMapsTab.SetActive(true);
-        ReconnectButton.SetActive(false);
-        MapButton.colors = RemoveColor;
+        ShowMap(true);
     }
 
     // A loaded drawing with a reference image.
@@ -83,5 +69,15 @@ public class MapManager : MonoBehaviour
         yield return null;
         isCustomMap = true;
         FindFirstObjectByType<Toolbar>().SetCustomMapTab();
+    }
+
+    // Shows or hides the map and its tab, with the map button set to add or remove it.
+    private void ShowMap(bool isMap)
+    {
+        IsMap = isMap;
+        FindFirstObjectByType<GoogleMapsScript>().Display.gameObject.SetActive(isMap);
+        GoogleMapsTab.SetActive(isMap);
+        ReconnectButton.SetActive(false);
+        MapButton.colors = isMap ? RemoveColor : AddColor;
     }
 }

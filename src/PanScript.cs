@@ -89,14 +89,13 @@ public class PanScript : MonoBehaviour
         {
             // Zoom about the pointer: the drawing point under it stays under it.
             Vector3 before = cam.ScreenToWorldPoint(Input.mousePosition);
-            SetZoom(CurrentZoom * (float)System.Math.Exp(-scroll * ScrollSpeed));
+            ZoomBy(scroll);
             Vector3 shift = cam.ScreenToWorldPoint(Input.mousePosition) - before;
             shift.z = 0f;
             transform.position += shift;
         }
 
-        CurrentZoom = Mathf.Clamp(CurrentZoom, MinZoom, MaxZoom);
-        cam.orthographicSize = CurrentZoom;
+        SetZoom(CurrentZoom);
     }
 
     // Select tool only, and not while a shape is being dragged out.
@@ -109,6 +108,12 @@ public class PanScript : MonoBehaviour
     {
         CurrentZoom = Mathf.Clamp(zoom, MinZoom, MaxZoom);
         Camera.main.orthographicSize = CurrentZoom;
+    }
+
+    // Zooms in for a positive wheel scroll, out for a negative one.
+    public void ZoomBy(float scroll)
+    {
+        SetZoom(CurrentZoom * (float)System.Math.Exp(-scroll * ScrollSpeed));
     }
 
     // Puts the middle of the drawing in the middle of the view.

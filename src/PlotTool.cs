@@ -71,11 +71,11 @@ public class PlotTool : MonoBehaviour
             plot.name = "Plot";
             currentPlot = plot.GetComponent<LineGenerator>();
             currentPlot.sortingOrder = sortingManager.GetNextSortingOrder();
+            // GenerateMesh, below, gives the plot's sorting group its order
             if (plot.GetComponent<SortingGroup>() == null)
             {
                 plot.AddComponent<SortingGroup>();
             }
-            plot.GetComponent<SortingGroup>().sortingOrder = currentPlot.sortingOrder;
         }
 
         Vector3 position = grid.cursor.transform.position;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 public class RoadTool : MonoBehaviour
 {
     public GameObject RoadParent;
-    public float RotationStep = 45f;
 
     [Header("Default Style")]
     public GameObject Straight_Road_D;
@@ -31,6 +30,7 @@ public class RoadTool : MonoBehaviour
 
     // Toolbar.RoadStyle order: Default, Brick, Tarmac
     private static readonly string[] StyleSuffix = { "_D", "_B", "_T" };
+    private const float RotationStep = 45f;
 
     private GameObject placing;
     private GameObject placingPrefab;
@@ -92,8 +92,14 @@ public class RoadTool : MonoBehaviour
         }
         placingPrefab = prefab;
         placingName = roadName;
-        placing = Instantiate(prefab, grid.cursor.transform.position, rotation, RoadParent.transform);
-        placing.name = roadName;
+        Carry(rotation);
+    }
+
+    // A new copy of the chosen piece follows the cursor; it must not catch the click meant for the canvas under it
+    private void Carry(Quaternion rotation)
+    {
+        placing = Instantiate(placingPrefab, grid.cursor.transform.position, rotation, RoadParent.transform);
+        placing.name = placingName;
         SetRaycast(placing, false);
     }
 
@@ -128,13 +134,9 @@ public class RoadTool : MonoBehaviour
         }
         SetRaycast(placing, true);
         saveManager.hasUnsavedChanges = true;
-        Quaternion rotation = placing.transform.rotation;
-        placing = null;
-        StartPlacing(placingPrefab, placingName);
-        placing.transform.rotation = rotation;
+        Carry(placing.transform.rotation);
     }
 
-    // The piece being carried must not catch the click meant for the canvas under it
     private static void SetRaycast(GameObject road, bool on)
     {
         foreach (Image image in road.GetComponentsInChildren<Image>())

@@ -24,11 +24,12 @@ public class RotationScript : MonoBehaviour
 
     public void DisableRotate()
     {
-        isRotating = false;
-        if (panscript != null && panscript.InteractingObj == gameObject)
+        // Only a rotation's own hold is released: the scale handles call this while they hold the pointer.
+        if (isRotating && panscript.InteractingObj == gameObject)
         {
             panscript.InteractingObj = null;
         }
+        isRotating = false;
     }
 
     public void Update()
