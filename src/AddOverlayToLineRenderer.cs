@@ -66,6 +66,10 @@ public class AddOverlayToLineRenderer : MonoBehaviour
     public void CleanUp()
     {
         lineController line = GetComponentInParent<lineController>();
+        if (line == null)
+        {
+            return;
+        }
         List<GameObject> leftovers = new List<GameObject>();
         foreach (Transform child in line.ReferenceParent)
         {

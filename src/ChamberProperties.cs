@@ -330,6 +330,7 @@ public class ChamberProperties : MonoBehaviour
             return;
         }
         ShowSelected();
+        FindFirstObjectByType<ObjectSelectManager>().SetTarget(gameObject);
         draintool.currentDot = gameObject;
         toolbar.ChamberPrompts(gameObject, true);
     }

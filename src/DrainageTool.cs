@@ -143,6 +143,7 @@ public class DrainageTool : MonoBehaviour
     {
         EndCurrentLine();
         SetMode(false, false, false);
+        grid.DefaultSnapMode();
         ContinueDot = null;
         toolbar.linemode = false;
         helperText.ClearHelpTexts();

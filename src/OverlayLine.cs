@@ -148,6 +148,7 @@ public class OverlayLine : MonoBehaviour
             toolbar.LinePropertiesToolTipPrompt.SetActive(false);
             savemanager.hasUnsavedChanges = true;
             PipeHovering = false;
+            Draintool.isoverlayhover = false;
             helperText.active = true;
             helperText.ClearHelpTexts();
             linecontroller.RemoveLineSegment(this.gameObject);

@@ -342,7 +342,7 @@ public class SelectionManager : MonoBehaviour
 
             foreach (var element in drainTools.dotparent.GetComponentsInChildren<ChamberProperties>())
             {
-                if (element.gameObject.activeSelf && drainTools.dotparent.gameObject.activeSelf)
+                if (element.gameObject.activeSelf && drainTools.dotparent.gameObject.activeInHierarchy)
                 {
                     Vector3 elementPosition = element.transform.position;
 
@@ -397,7 +397,7 @@ public class SelectionManager : MonoBehaviour
 
             foreach (Transform element in shapetool.SquareParent.transform)
             {
-                if (shapetool.SquareParent.gameObject.activeSelf)
+                if (shapetool.SquareParent.gameObject.activeInHierarchy)
                 {
                     Vector3 elementPosition = element.transform.position;
 
@@ -418,7 +418,7 @@ public class SelectionManager : MonoBehaviour
 
             foreach (Transform element in shapetool.CircleParent.transform)
             {
-                if (shapetool.CircleParent.gameObject.activeSelf)
+                if (shapetool.CircleParent.gameObject.activeInHierarchy)
                 {
                     Vector3 elementPosition = element.transform.position;
 
@@ -437,7 +437,7 @@ public class SelectionManager : MonoBehaviour
             foreach (Transform element in shapetool.LineParent.transform)
             {
 
-                if (shapetool.LineParent.gameObject.activeSelf)
+                if (shapetool.LineParent.gameObject.activeInHierarchy)
                 {
 
                     var linecontroller = element.gameObject.GetComponent<LineDrawController>();
@@ -480,7 +480,7 @@ public class SelectionManager : MonoBehaviour
             foreach (Transform element in shapetool.TextParent.transform)
             {
 
-                if (shapetool.TextParent.gameObject.activeSelf)
+                if (shapetool.TextParent.gameObject.activeInHierarchy)
                 {
                     Vector3 elementPosition = element.transform.position;
 

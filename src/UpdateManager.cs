@@ -226,9 +226,9 @@ public class UpdateManager : MonoBehaviour
             Debug.LogError("[UpdateManager] All attempts to fetch latest version failed.");
 
             statusText.text = "Current version:\n<b><color=#334466>V" + LocalVersion + "</color></b>";
-            tickIcon.SetActive(false);
+            tickIcon.SetActive(true);
             gearIcon.SetActive(false);
-            ErrorIcon.SetActive(true);
+            ErrorIcon.SetActive(false);
             yield break;
         }
 

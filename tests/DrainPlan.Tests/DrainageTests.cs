@@ -161,6 +161,52 @@ public class DrainageTests
     }
 
     [Fact]
+    public void ALineTypeOnAOneSegmentLineLeavesNoError()
+    {
+        bool dotted = false;
+        PlayerRun run = PlayerRun.Start("press Toolbar.StormLine\nclick 0 300 300\nwait 0.5\nclick 0 700 300\nwait 0.5\nkey Return\nwait 0.3\n"
+            + "click 1 501 306\nwait 0.3\npress LineTypeScript.SetLineType Dotted.Line\nwait 1.5\n", () => dotted = Lines()[0].isDotted);
+
+        Assert.True(dotted);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void AClickedChamberIsNotDuplicated()
+    {
+        int squares = 0;
+        PlayerRun run = PlayerRun.Start("press Toolbar.Square\nmove 400 300\ndown 0 400 300\nmove 500 400\nup 0 500 400\nwait 0.3\nkey Return\nwait 0.2\n"
+            + "press Toolbar.FoulLine\nclick 0 1100 300\nwait 0.5\nkey Return\nwait 0.3\nclick 0 450 350\nwait 0.2\nclick 0 1104 306\nwait 0.3\n"
+            + "move 800 500\nkey LeftControl+D\nwait 0.2\n", () => squares = Find<ShapeTool>().SquareParent.childCount);
+
+        Assert.Equal(1, squares);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void AChamberIsPlacedAfterAPipeSegmentIsDeletedUnderThePointer()
+    {
+        int chambers = 0;
+        PlayerRun run = PlayerRun.Start("press Toolbar.FoulLine\nclick 0 300 300\nwait 0.5\nclick 0 700 300\nwait 0.5\nkey Return\nwait 0.3\n"
+            + "move 501 306\nclick 0 501 306\nwait 0.3\nkey Delete\nwait 0.3\npress Toolbar.FoulLine\nmove 1500 700\nclick 0 1500 700\nwait 0.5\n",
+            () => chambers = Chambers().Count);
+
+        Assert.Equal(3, chambers);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void AFittingToolEndedBeforePlacingLeavesChambersOnTheGrid()
+    {
+        Vector3 chamber = Vector3.zero;
+        PlayerRun run = PlayerRun.Start("press Toolbar.AddGully\nkey Return\nwait 0.2\npress Toolbar.FoulLine\nclick 0 700 300\nwait 0.5\n",
+            () => chamber = Chambers()[0].transform.position);
+
+        Assert.Equal((-140f, -130f), (chamber.x, chamber.y));
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void ClickingALinesLastChamberContinuesTheLineUnlessANewLineIsAsked()
     {
         string continued = null, fresh = null;

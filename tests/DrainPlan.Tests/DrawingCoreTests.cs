@@ -175,6 +175,18 @@ public class DrawingCoreTests
     }
 
     [Fact]
+    public void BoxSelectAndDeleteLeaveTheHiddenShapesLayer()
+    {
+        int squares = 0;
+        PlayerRun run = PlayerRun.Start(DrawSquare + "key Return\nwait 0.2\npress Toggle.set_isOn false @ShapesToggle\n"
+            + "press SelectionManager.SelectionMode\ndown 0 380 200\nmove 600 420\nup 0 600 420\nwait 0.2\nkey Delete\nwait 0.2\n",
+            () => squares = Find<ShapeTool>().SquareParent.childCount);
+
+        Assert.Equal(1, squares);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void BoxDraggedBackwardsSelectsWhatLiesInsideOnly()
     {
         List<string> selected = new List<string>();

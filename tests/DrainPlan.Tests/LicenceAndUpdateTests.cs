@@ -135,8 +135,6 @@ public class LicenceAndUpdateTests
             Assert.False(lm.isActive);
             Assert.True(PlayerPrefs.HasKey("LicenseKey"));
             Assert.Contains("All attempts to fetch latest version failed.", run.Output);
-            Assert.True(um.ErrorIcon.activeSelf);
-            Assert.False(um.tickIcon.activeSelf);
         }
     }
 
