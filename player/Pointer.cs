@@ -15,6 +15,10 @@ namespace DrainPlanPlayer
         private readonly HashSet<GameObject> hovered = new HashSet<GameObject>();
         private readonly GameObject[] pressed = new GameObject[3];
         private readonly Vector2[] pressPositions = new Vector2[3];
+        // Per button: the object that took the pointer down (it gets the pointer up), the one a move drags, and whether it has.
+        private readonly GameObject[] downHandlers = new GameObject[3];
+        private readonly GameObject[] dragged = new GameObject[3];
+        private readonly bool[] dragging = new bool[3];
         private Vector2 lastPosition;
 
         // The pointer is outside the window until the input first moves it.
@@ -44,9 +48,15 @@ namespace DrainPlanPlayer
                 {
                     Down(es, b, top, position);
                 }
-                if (pressed[b] != null && Input.GetMouseButton(b) && position != lastPosition)
+                if (pressed[b] != null && Input.GetMouseButton(b) && !Input.GetMouseButtonDown(b) && position != lastPosition)
                 {
-                    IDragHandler drag = Find<IDragHandler>(pressed[b]);
+                    // The first move while held begins the drag of the object the pointer went down on.
+                    if (dragged[b] != null && !dragging[b])
+                    {
+                        dragging[b] = true;
+                        Fire(dragged[b], EventTriggerType.BeginDrag, Data(es, b, position, top));
+                    }
+                    IDragHandler drag = dragged[b] != null ? dragged[b].GetComponent<IDragHandler>() : null;
                     if (drag != null)
                     {
                         drag.OnDrag(Data(es, b, position, top));
@@ -91,22 +101,42 @@ namespace DrainPlanPlayer
         {
             pressed[button] = top;
             pressPositions[button] = position;
+            dragged[button] = top != null ? Taker<IDragHandler>(top) : null;
+            dragging[button] = false;
             if (button == 0)
             {
+                // The selectable under the pointer is selected, or an object whose trigger takes Select or Deselect.
                 Selectable selectable = top != null ? top.GetComponentInParent<Selectable>() : null;
-                es.SetSelectedGameObject(selectable != null ? selectable.gameObject : null);
+                GameObject select = selectable != null ? selectable.gameObject : top != null ? Handler(top, EventTriggerType.Select, EventTriggerType.Deselect) : null;
+                es.SetSelectedGameObject(select);
             }
-            IPointerDownHandler handler = top != null ? Find<IPointerDownHandler>(top) : null;
+            downHandlers[button] = top != null ? Taker<IPointerDownHandler>(top) : null;
+            IPointerDownHandler handler = downHandlers[button] != null ? downHandlers[button].GetComponent<IPointerDownHandler>() : null;
             if (handler != null)
             {
                 handler.OnPointerDown(Data(es, button, position, top));
             }
+            Fire(downHandlers[button], EventTriggerType.PointerDown, Data(es, button, position, top));
         }
 
+        // Pointer up on the object that took the down, the click where the press began, then the end of a drag.
         private void Up(EventSystem es, int button, GameObject top, Vector2 position)
         {
             GameObject press = pressed[button];
             pressed[button] = null;
+            Fire(downHandlers[button], EventTriggerType.PointerUp, Data(es, button, position, top));
+            downHandlers[button] = null;
+            Click(es, button, press, top, position);
+            if (dragging[button] && dragged[button] != null)
+            {
+                Fire(dragged[button], EventTriggerType.EndDrag, Data(es, button, position, top));
+            }
+            dragged[button] = null;
+            dragging[button] = false;
+        }
+
+        private void Click(EventSystem es, int button, GameObject press, GameObject top, Vector2 position)
+        {
             GameObject target = top != null ? ClickTarget(top) : null;
             if (press == null || target == null || ClickTarget(press) != target)
             {
@@ -155,20 +185,46 @@ namespace DrainPlanPlayer
             return null;
         }
 
+        // The nearest object up the hierarchy that takes an event: one with an event trigger (it takes every kind, as in Unity)
+        // or a handler of the kind.
+        private static GameObject Taker<T>(GameObject go) where T : class
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                if (t.gameObject.GetComponent<EventTrigger>() != null || t.gameObject.GetComponent<T>() != null)
+                {
+                    return t.gameObject;
+                }
+            }
+            return null;
+        }
+
+        // The nearest object up the hierarchy whose trigger has an entry of one of the types.
+        private static GameObject Handler(GameObject go, params EventTriggerType[] types)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                foreach (EventTriggerType type in types)
+                {
+                    if (HasTrigger(t.gameObject, type))
+                    {
+                        return t.gameObject;
+                    }
+                }
+            }
+            return null;
+        }
+
         private static bool HasTrigger(GameObject go, EventTriggerType type)
         {
-            EventTrigger trigger = go.GetComponent<EventTrigger>();
-            return trigger != null && trigger.triggers.Exists(e => e != null && e.eventID == type);
+            return All<EventTrigger>(go).Exists(trigger => trigger.triggers.Exists(e => e != null && e.eventID == type));
         }
 
         private static void Fire(GameObject go, EventTriggerType type, BaseEventData data)
         {
-            foreach (EventTrigger trigger in All<EventTrigger>(go))
+            if (go != null)
             {
-                if (trigger != null && trigger.enabled && trigger.gameObject.activeInHierarchy)
-                {
-                    trigger.Fire(type, data);
-                }
+                EventTrigger.FireOn(go, type, data);
             }
         }
 
@@ -183,19 +239,6 @@ namespace DrainPlanPlayer
                 }
             }
             return list;
-        }
-
-        private static T Find<T>(GameObject go) where T : class
-        {
-            for (Transform t = go.transform; t != null; t = t.parent)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
         }
 
         private static PointerEventData Data(EventSystem es, int button, Vector2 position, GameObject top)

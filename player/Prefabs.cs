@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -52,37 +53,57 @@ namespace DrainPlanPlayer
         private static readonly Dictionary<string, Spec> Specs = new Dictionary<string, Spec>
         {
             // A chamber: its label (PropertiesScript, its two fields a level down) above the symbol, whose button selects it.
-            ["DotPrefab"] = new Spec("Chamber", typeof(ChamberProperties)).Child("ReferenceText", typeof(PropertiesScript))
+            // The label is hovered, dragged and clicked; its fields call it as they are selected, left and typed in.
+            ["DotPrefab"] = new Spec("Chamber", typeof(ChamberProperties)).Child("ReferenceText", typeof(Image), typeof(PropertiesScript))
                 .Place("ChamberProperties.ReferenceInputField", "ReferenceText/Fields/Ref").Place("PropertiesScript.RefInputField", "ReferenceText/Fields/Ref")
                 .Place("ChamberProperties.ILInputField", "ReferenceText/Fields/IL").Place("PropertiesScript.ILInputField", "ReferenceText/Fields/IL")
-                .Place("PropertiesScript.cmproperties", ".").Place("PropertiesScript.Selected", "TextSelected").Then(Chamber),
+                .Place("PropertiesScript.cmproperties", ".").Place("PropertiesScript.Selected", "TextSelected").Then(Chamber).Then(ChamberLabel),
             ["AcoPrefab"] = new Spec("Aco", typeof(DrainScript), typeof(Image)).Child("Point", typeof(ChamberProperties)).Then(Chamber),
             ["BlindPoint_Prefab"] = new Spec("Chamber", typeof(ChamberProperties)),
             ["LinePrefab"] = new Spec(null, typeof(LineRenderer), typeof(lineController)),
-            // A pipe's label: its text is dragged within the label's area; empty, it lets the pointer through.
-            // The overlay: a thin band along the pipe, pressed and hovered.
-            ["refprefab"] = new Spec(null, typeof(ReferenceScript)).Place("ReferenceScript.dragscript", "Reference").Place("DragScriptWorld.Area", "Area").Then(p => p.GetComponent<ReferenceScript>().PipeReference.GetComponent<Image>().enabled = false),
+            // A pipe's label: its text is dragged within the label's area from a press; empty, it lets the pointer through.
+            // A click edits it. The overlay: a thin band along the pipe, pressed and hovered.
+            ["refprefab"] = new Spec(null, typeof(ReferenceScript)).Place("ReferenceScript.dragscript", "Reference").Place("DragScriptWorld.Area", "Area").Then(p =>
+            {
+                ReferenceScript r = p.GetComponent<ReferenceScript>();
+                r.PipeReference.GetComponent<Image>().enabled = false;
+                GameObject label = r.Reference.gameObject;
+                EventRelay.Bind(label, EventTriggerType.PointerClick, r, "OnClick");
+                EventRelay.Bind(label, EventTriggerType.PointerEnter, r, "Hover");
+                EventRelay.Bind(label, EventTriggerType.PointerExit, r, "HoverExit");
+                EventRelay.Bind(label, EventTriggerType.PointerDown, r.dragscript, "BeginDrag");
+            }),
             ["OverlayPrefab"] = new Spec(null, typeof(OverlayLine)).On(EventTriggerType.PointerEnter, typeof(OverlayLine), "PipeHover")
                 .On(EventTriggerType.PointerExit, typeof(OverlayLine), "ExitPipeHover").Then(Overlay),
             ["ArrowPrefab"] = new Spec(null, typeof(Image)).Then(p => p.GetComponent<Image>().raycastTarget = false),
             ["DefectPrefab"] = new Spec(null, typeof(DefectScript)),
             // ShapeScript.ApplySorting sets the sorting order of the shape's own Canvas.
-            // A click selects the shape; its handles (press ScalePointScaler.On*Drag / StopDrag) scale it, the rotate handle turns it.
+            // A click selects the shape (on its body or its outline), a drag moves it; its handles scale it, the rotate handle turns it.
             ["SquarePrefab"] = new Spec("Shape", typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ScalePointScaler), typeof(RotationScript))
-                .On(EventTriggerType.PointerClick, typeof(ShapeScript), "Select"),
+                .On(EventTriggerType.PointerClick, typeof(ShapeScript), "Select").On(EventTriggerType.BeginDrag, typeof(ShapeScript), "Drag")
+                .On(EventTriggerType.EndDrag, typeof(ShapeScript), "Drop").Then(Shape).Then(ScaleHandles),
             ["CirclePrefab"] = new Spec("Shape", typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ScalePointScaler), typeof(RotationScript))
-                .On(EventTriggerType.PointerClick, typeof(ShapeScript), "Select"),
+                .On(EventTriggerType.PointerClick, typeof(ShapeScript), "Select").On(EventTriggerType.BeginDrag, typeof(ShapeScript), "Drag")
+                .On(EventTriggerType.EndDrag, typeof(ShapeScript), "Drop").Then(Shape).Then(ScaleHandles),
             ["LineBasePrefab"] = new Spec("LineShape", typeof(LineRenderer), typeof(LineDrawController)),
-            // A press on a point selects it (a right press makes it a curve point); drags are pressed: Drag, move, Drop.
+            // A press on a point selects it (a right press makes it a curve point); a drag moves it.
             ["LinePointPrefab"] = new Spec("LineShapePoint", typeof(Image), typeof(Button), typeof(LinePointScript))
-                .Then(p => Point(p, typeof(LinePointScript), "Select")),
+                .On(EventTriggerType.PointerDown, typeof(LinePointScript), "Select").On(EventTriggerType.PointerEnter, typeof(LinePointScript), "Hover")
+                .On(EventTriggerType.PointerExit, typeof(LinePointScript), "Exit").On(EventTriggerType.BeginDrag, typeof(LinePointScript), "Drag")
+                .On(EventTriggerType.EndDrag, typeof(LinePointScript), "Drop").Then(Point),
             ["SegmentPrefab"] = new Spec("LineSegmentE", typeof(Image), typeof(Button), typeof(LineSegmentScript))
-                .On(EventTriggerType.PointerClick, typeof(LineSegmentScript), "SelectLine"),
+                .On(EventTriggerType.PointerClick, typeof(LineSegmentScript), "SelectLine").On(EventTriggerType.PointerEnter, typeof(LineSegmentScript), "Hover")
+                .On(EventTriggerType.PointerExit, typeof(LineSegmentScript), "HoverExit").On(EventTriggerType.BeginDrag, typeof(LineSegmentScript), "BeginDrag")
+                .On(EventTriggerType.EndDrag, typeof(LineSegmentScript), "EndDrag"),
             // A plot: its outline (LineRenderer), its sorting group, and the filled mesh's renderer in a child.
             ["PlotBasePrefab"] = new Spec("Plot", typeof(LineRenderer), typeof(SortingGroup), typeof(LineGenerator), typeof(MeshClickHandler))
                 .Child("Fill", typeof(MeshRenderer)).Then(p => p.GetComponent<LineRenderer>().sharedMaterial = p.GetComponent<LineGenerator>().DefaultLine),
             ["PointPrefab"] = new Spec("PlotPoint", typeof(Image), typeof(Button), typeof(PlotPointScript), typeof(MoveWithGridScript))
-                .Then(p => Point(p, typeof(PlotPointScript), "SelectPoint")),
+                .On(EventTriggerType.PointerDown, typeof(PlotPointScript), "SelectPoint").On(EventTriggerType.PointerEnter, typeof(PlotPointScript), "Hover")
+                .On(EventTriggerType.PointerExit, typeof(PlotPointScript), "Exit").On(EventTriggerType.BeginDrag, typeof(PlotPointScript), "Drag")
+                .On(EventTriggerType.EndDrag, typeof(PlotPointScript), "Drop").On(EventTriggerType.PointerEnter, typeof(MoveWithGridScript), "Hover")
+                .On(EventTriggerType.PointerExit, typeof(MoveWithGridScript), "HoverExit").On(EventTriggerType.BeginDrag, typeof(MoveWithGridScript), "Drag")
+                .On(EventTriggerType.EndDrag, typeof(MoveWithGridScript), "Drop").Then(Point),
             // Opening a drawing clears the normal colour of the text box's own button.
             // A click in its field selects the box (field and box tagged "TextBox", as TextEditorScript looks for); handles scale it.
             ["TextBoxPrefab"] = new Spec("TextBox", typeof(Button), typeof(TextBoxScript), typeof(ScalePointScaler)).Then(p =>
@@ -96,16 +117,34 @@ namespace DrainPlanPlayer
                 field.anchorMax = Vector2.one;
                 field.sizeDelta = Vector2.zero;
                 EventRelay.Bind(box.TextBoxField.gameObject, EventTriggerType.PointerClick, box, "TextBoxClick");
-            }),
+            }).Then(ScaleHandles),
             // A bush or tree: its image is the shape's infill.
-            // A click selects it (Delete removes it); drags and its scale handle are pressed: Drag / ScaleDrag, move, Drop / ScaleDrop.
+            // A click selects it (Delete removes it), a drag moves it; its scale handle, at the top right corner, is held to scale it.
             ["AssetPrefab"] = new Spec("Asset", typeof(Image), typeof(Canvas), typeof(ShapeScript), typeof(ObjEditScript))
                 .Place("ShapeScript.Infil", ".").On(EventTriggerType.PointerClick, typeof(ObjEditScript), "Select")
-                .On(EventTriggerType.PointerEnter, typeof(ObjEditScript), "Hover").On(EventTriggerType.PointerExit, typeof(ObjEditScript), "HoverExit"),
+                .On(EventTriggerType.PointerEnter, typeof(ObjEditScript), "Hover").On(EventTriggerType.PointerExit, typeof(ObjEditScript), "HoverExit")
+                .On(EventTriggerType.BeginDrag, typeof(ObjEditScript), "Drag").On(EventTriggerType.EndDrag, typeof(ObjEditScript), "Drop").Then(Shape).Then(p =>
+                {
+                    ObjEditScript asset = p.GetComponent<ObjEditScript>();
+                    GameObject handle = Handle(asset.ScalePoints, "ScaleHandle", new Vector2(1f, 1f), Vector2.zero);
+                    EventRelay.Bind(handle, EventTriggerType.PointerDown, asset, "ScaleDrag");
+                    EventRelay.Bind(handle, EventTriggerType.PointerUp, asset, "ScaleDrop");
+                }),
             ["BracketPrefab"] = new Spec(null, typeof(Image)),
             // A dimension's label: its field and its mover on the root, tagged as SaveManager and TextEditorScript look for.
-            ["TextPrefab_Dim"] = new Spec("Dimension", typeof(TextInputScript)).Place("TextInputScript.inputField", ".").Place("TextInputScript.moveobj", "."),
-            ["KeyPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(LegendKeyScript)),
+            // A drag moves it; selecting its field selects the dimension and hands the field to the text editor.
+            ["TextPrefab_Dim"] = new Spec("Dimension", typeof(TextInputScript)).Place("TextInputScript.inputField", ".").Place("TextInputScript.moveobj", ".")
+                .On(EventTriggerType.BeginDrag, typeof(MoveObject), "Drag", "true").On(EventTriggerType.EndDrag, typeof(MoveObject), "Drop").Then(p =>
+                {
+                    TextInputScript label = p.GetComponent<TextInputScript>();
+                    EventRelay.Bind(label.inputField.onSelect, p, label, "Select");
+                    EventRelay.Bind(label.inputField.onSelect, p, label, "SendToTextEditor");
+                    EventRelay.Bind(label.inputField.onDeselect, p, label, "Deselect");
+                }),
+            // A legend key is hovered and dragged; its button lies behind its text, so the text can be clicked.
+            ["KeyPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(LegendKeyScript)).On(EventTriggerType.PointerEnter, typeof(LegendKeyScript), "Hover")
+                .On(EventTriggerType.PointerExit, typeof(LegendKeyScript), "HoverExit").On(EventTriggerType.BeginDrag, typeof(LegendKeyScript), "Drag")
+                .On(EventTriggerType.EndDrag, typeof(LegendKeyScript), "Drop").Then(p => p.GetComponent<LegendKeyScript>().ButtonImage.transform.SetSiblingIndex(0)),
             ["RDFieldPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(RDFieldBttn)),
             ["HelpTextPrefab"] = new Spec(null).Child("Icon", typeof(Image)).Child("Text", typeof(TextMeshProUGUI)),
             // A title block row, 80 x 30: its header field over its content field.
@@ -117,6 +156,12 @@ namespace DrainPlanPlayer
                 row.HeaderText.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 8f);
                 row.ContentText.GetComponent<RectTransform>().sizeDelta = new Vector2(80f, 16f);
                 row.ContentText.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -7f);
+                // Editing a row's fields marks the title block as being edited.
+                foreach (TMP_InputField field in new[] { row.HeaderText, row.ContentText })
+                {
+                    EventRelay.Bind(field.onSelect, p, row, "Select");
+                    EventRelay.Bind(field.onDeselect, p, row, "Deselect");
+                }
             }),
             ["ExportOverlay"] = new Spec(null, typeof(Image)),
         };
@@ -237,21 +282,22 @@ namespace DrainPlanPlayer
                     b.Fill(c, 0);
                 }
             }
-            foreach ((EventTriggerType type, Type script, string method) in spec.Events)
+            foreach ((EventTriggerType type, Type script, string method, string argument) in spec.Events)
             {
-                EventRelay.Bind(prefab, type, prefab.GetComponentOfType(script), method);
+                EventRelay.Bind(prefab, type, prefab.GetComponentOfType(script), method, argument);
             }
             spec.Done?.Invoke(prefab);
             PointerOnBody(prefab);
             return prefab;
         }
 
-        // The pointer hits a drawn object's body (its root) and its controls; the decorations inside let it through.
+        // The pointer hits a drawn object's body (its root), its controls and what its event triggers bind; the decorations
+        // inside let it through.
         private static void PointerOnBody(GameObject prefab)
         {
             foreach (Graphic g in prefab.GetComponentsInChildrenAll<Graphic>())
             {
-                if (g.gameObject != prefab && g.GetComponent<Selectable>() == null)
+                if (g.gameObject != prefab && g.GetComponent<Selectable>() == null && g.GetComponent<EventTrigger>() == null)
                 {
                     g.raycastTarget = false;
                 }
@@ -287,18 +333,95 @@ namespace DrainPlanPlayer
             glow.anchorMin = Vector2.zero;
             glow.anchorMax = Vector2.one;
             glow.sizeDelta = Vector2.zero;
-            PointerDownRelay press = prefab.AddComponent<PointerDownRelay>();
-            press.target = o;
-            press.method = "Click";
+            EventRelay.Bind(prefab, EventTriggerType.PointerDown, o, "Click");
         }
 
-        // A point of a line or plot, 20 units wide: a press on it calls a handler of one of its scripts.
-        private static void Point(GameObject prefab, Type script, string method)
+        // A point of a line or plot, 20 units wide.
+        private static void Point(GameObject prefab)
         {
             ((RectTransform)prefab.transform).sizeDelta = new Vector2(20f, 20f);
-            PointerDownRelay press = prefab.AddComponent<PointerDownRelay>();
-            press.target = prefab.GetComponentOfType(script);
-            press.method = method;
+        }
+
+        // A shape's outline and handles stretch with it; a click on the outline selects it.
+        private static void Shape(GameObject prefab)
+        {
+            ShapeScript shape = prefab.GetComponent<ShapeScript>();
+            Stretch(shape.outline.rectTransform);
+            Stretch((RectTransform)shape.ScalePoints.transform);
+            EventRelay relay = prefab.AddComponent<EventRelay>();
+            relay.target = shape;
+            relay.method = "Select";
+            shape.outline.OnClick.AddPersistentListener(relay.Call);
+        }
+
+        private static void Stretch(RectTransform rt)
+        {
+            rt.anchorMin = Vector2.zero;
+            rt.anchorMax = Vector2.one;
+            rt.sizeDelta = Vector2.zero;
+        }
+
+        // The eight scale handles of ScalePointScaler at the corners and edges (held to scale, with the cursor's angle while
+        // hovered), and the rotate handle above the top edge where the object turns (RotationScript).
+        private static void ScaleHandles(GameObject prefab)
+        {
+            ScalePointScaler scaler = prefab.GetComponent<ScalePointScaler>();
+            ShapeScript shape = prefab.GetComponent<ShapeScript>();
+            GameObject points = shape != null ? shape.ScalePoints : prefab.GetComponent<TextBoxScript>().ScalePoints;
+            foreach ((string name, float x, float y, int angle) in new[]
+            {
+                ("TopLeft", 0f, 1f, 135), ("Top", 0.5f, 1f, 90), ("TopRight", 1f, 1f, 45), ("Right", 1f, 0.5f, 0),
+                ("BottomRight", 1f, 0f, 135), ("Bottom", 0.5f, 0f, 90), ("BottomLeft", 0f, 0f, 45), ("Left", 0f, 0.5f, 0),
+            })
+            {
+                GameObject handle = Handle(points, name, new Vector2(x, y), Vector2.zero);
+                EventRelay.Bind(handle, EventTriggerType.PointerDown, scaler, "On" + name + "Drag");
+                EventRelay.Bind(handle, EventTriggerType.PointerUp, scaler, "StopDrag");
+                EventRelay.Bind(handle, EventTriggerType.PointerEnter, scaler, "Hover", angle.ToString());
+                EventRelay.Bind(handle, EventTriggerType.PointerExit, scaler, "ExitHover");
+            }
+            RotationScript rotation = prefab.GetComponent<RotationScript>();
+            if (rotation != null)
+            {
+                EventRelay.Bind(Handle(points, "Rotate", new Vector2(0.5f, 1f), new Vector2(0f, 20f)), EventTriggerType.PointerDown, rotation, "EnableRotate");
+            }
+        }
+
+        // A handle, 8 units square, at an anchor of its parent: an empty image that takes the pointer.
+        private static GameObject Handle(GameObject parent, string name, Vector2 anchor, Vector2 offset)
+        {
+            GameObject handle = Engine.NewUIObject(name, parent.transform);
+            RectTransform rt = (RectTransform)handle.transform;
+            rt.anchorMin = rt.anchorMax = anchor;
+            rt.sizeDelta = new Vector2(8f, 8f);
+            rt.anchoredPosition = offset;
+            handle.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
+            return handle;
+        }
+
+        // The chamber label's bindings: hovered, pressed, dragged, clicked and deselected, and its two fields.
+        private static void ChamberLabel(GameObject prefab)
+        {
+            PropertiesScript label = prefab.GetComponentInChildren<PropertiesScript>();
+            if (label == null)
+            {
+                return;
+            }
+            GameObject go = label.gameObject;
+            foreach ((EventTriggerType type, string method) in new[]
+            {
+                (EventTriggerType.PointerEnter, "Hover"), (EventTriggerType.PointerExit, "ExitHover"), (EventTriggerType.PointerDown, "PotentialDragEvent"),
+                (EventTriggerType.BeginDrag, "Drag"), (EventTriggerType.EndDrag, "Drop"), (EventTriggerType.PointerClick, "BoxClick"),
+                (EventTriggerType.PointerClick, "SelectReferences"), (EventTriggerType.Deselect, "BoxDeselect"),
+            })
+            {
+                EventRelay.Bind(go, type, label, method);
+            }
+            EventRelay.Bind(label.RefInputField.onSelect, go, label, "RefInputSelect");
+            EventRelay.Bind(label.RefInputField.onDeselect, go, label, "RefInputDeselect");
+            EventRelay.Bind(label.RefInputField.onValueChanged, go, label, "SetChamberObjName");
+            EventRelay.Bind(label.ILInputField.onSelect, go, label, "ILInputSelect");
+            EventRelay.Bind(label.ILInputField.onDeselect, go, label, "ILInputDeselect");
         }
 
         // BlankDrawingPrefab: a 2000 x 2000 drawing, 10 units in front of the camera it is made under.
@@ -328,17 +451,22 @@ namespace DrainPlanPlayer
             grid.AddComponentInternal(typeof(MeshRenderer));
             ((Renderer)grid.GetComponentOfType(typeof(Renderer))).sharedMaterial = Assets.NewMaterial("Grid");
 
-            GameObject image = b.At("ReferenceImage");
-            ((RectTransform)image.transform).sizeDelta = new Vector2(2000f, 2000f);
-            b.Add(image, typeof(RawImage), 0);
-            // Drags and zooms the reference image in the overlay editor (OverlaySettings finds it there).
-            b.Add(image, typeof(RawImageInput), 0);
-            image.SetActive(false);
-
             // The empty canvas: takes the pointer where no drawn object does (its event trigger calls Hover/HoverExit).
             GameObject pen = b.At("PenCanvas");
             ((RectTransform)pen.transform).sizeDelta = new Vector2(2000f, 2000f);
             b.Add(pen, typeof(Image), 0);
+
+            // Above the canvas, taking the pointer only while edited (OverlaySettings.EditOverlayMode): hovered and dragged there.
+            GameObject image = b.At("ReferenceImage");
+            ((RectTransform)image.transform).sizeDelta = new Vector2(2000f, 2000f);
+            ((RawImage)b.Add(image, typeof(RawImage), 0)).raycastTarget = false;
+            // Drags and zooms the reference image in the overlay editor (OverlaySettings finds it there).
+            Component input = b.Add(image, typeof(RawImageInput), 0);
+            EventRelay.Bind(image, EventTriggerType.PointerEnter, input, "OnHover");
+            EventRelay.Bind(image, EventTriggerType.PointerExit, input, "OnHoverExit");
+            EventRelay.Bind(image, EventTriggerType.BeginDrag, input, "OnBeginDrag");
+            EventRelay.Bind(image, EventTriggerType.EndDrag, input, "OnEndDrag");
+            image.SetActive(false);
 
             foreach (string[] row in DrawingParents)
             {
@@ -390,20 +518,20 @@ namespace DrainPlanPlayer
             }
 
             // An event trigger on the root calling a handler of one of its scripts.
-            internal readonly List<(EventTriggerType, Type, string)> Events = new List<(EventTriggerType, Type, string)>();
+            internal readonly List<(EventTriggerType, Type, string, string)> Events = new List<(EventTriggerType, Type, string, string)>();
 
             // What the editor set by hand on the prefab, done once it is built.
             internal Action<GameObject> Done;
 
             internal Spec Then(Action<GameObject> done)
             {
-                Done = done;
+                Done += done;
                 return this;
             }
 
-            internal Spec On(EventTriggerType type, Type script, string method)
+            internal Spec On(EventTriggerType type, Type script, string method, string argument = null)
             {
-                Events.Add((type, script, method));
+                Events.Add((type, script, method, argument));
                 return this;
             }
         }
@@ -430,39 +558,55 @@ namespace DrainPlanPlayer
         }
     }
 
-    // An event trigger's Pointer Down entry (an entry the stand-in's EventTriggerType does not list).
-    public sealed class PointerDownRelay : EventRelay, IPointerDownHandler
-    {
-        public void OnPointerDown(PointerEventData data)
-        {
-            Call(data);
-        }
-    }
-
-    // An event trigger's persistent call, as the editor stores one: the handler is named, so that a clone calls its own copy.
+    // An event's persistent call, as the editor stores one: the handler (and its argument) is named, so that a clone calls
+    // its own copy.
     public class EventRelay : MonoBehaviour
     {
         public Component target;
         public string method;
+        public string argument;
 
-        internal static void Bind(GameObject go, EventTriggerType type, Component target, string method)
+        // An event trigger's entry.
+        internal static void Bind(GameObject go, EventTriggerType type, Component target, string method, string argument = null)
         {
             EventTrigger trigger = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
+            EventTrigger.Entry entry = new EventTrigger.Entry();
+            entry.eventID = type;
+            entry.callback.AddPersistentListener(New(go, target, method, argument).Call);
+            trigger.triggers.Add(entry);
+        }
+
+        // An input field's event (On Select, On Deselect, On Value Changed), the relay kept on go.
+        internal static void Bind(UnityEvent<string> fieldEvent, GameObject go, Component target, string method)
+        {
+            fieldEvent.AddPersistentListener(New(go, target, method, null).Call);
+        }
+
+        private static EventRelay New(GameObject go, Component target, string method, string argument)
+        {
             EventRelay relay = go.AddComponent<EventRelay>();
             relay.target = target;
             relay.method = method;
-            EventTrigger.Entry entry = new EventTrigger.Entry();
-            entry.eventID = type;
-            entry.callback.AddPersistentListener(relay.Call);
-            trigger.triggers.Add(entry);
+            relay.argument = argument;
+            return relay;
+        }
+
+        public void Call()
+        {
+            if (target != null)
+            {
+                Player.Invoke(target, method, argument);
+            }
         }
 
         public void Call(BaseEventData data)
         {
-            if (target != null)
-            {
-                Player.Invoke(target, method, null);
-            }
+            Call();
+        }
+
+        public void Call(string text)
+        {
+            Call();
         }
     }
 }

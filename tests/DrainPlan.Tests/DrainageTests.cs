@@ -136,6 +136,18 @@ public class DrainageTests
     }
 
     [Fact]
+    public void AChambersLabelMovesWithAMouseDrag()
+    {
+        Vector3 label = Vector3.zero;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nmove 708 441\ndown 0 708 441\nwait 0.1\nmove 740 480\nwait 0.1\nup 0 740 480\nwait 0.2\n",
+            () => label = Chambers()[1].ReferenceText.transform.localPosition);
+
+        // 75 above the chamber, then moved by the pointer's 32 x 39 pixels.
+        Assert.True(Vector3.Distance(new Vector3(17.78f, 96.67f, 0f), label) < 0.01f, label.ToString());
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void J13_SegmentPropertiesLabelThePipeDeleteSplitsTheLineAndADefectGoesOnThePipe()
     {
         string label = null, first = null, second = null;

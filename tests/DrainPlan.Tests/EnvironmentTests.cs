@@ -48,7 +48,7 @@ public class EnvironmentTests
         List<ShapeScript> shapes = new List<ShapeScript>();
         Run(Rectangle + "press ShapeEditorScript.SetInfilColour\npress ColorSelector.OnHexInput FF0000 @ColourPicker\nwait 0.2\n"
             + "press ShapeEditorScript.SetNoLine\npress ShapeEditorScript.ToggleLockPosition\npress ShapeEditorScript.DuplicateShape\nwait 0.2\n"
-            + "press ShapeScript.Drag @Square\nmove 500 100\nwait 0.1\npress ShapeScript.Drop @Square\n", () =>
+            + "move 200 150\ndown 0 200 150\nwait 0.1\nmove 500 100\nwait 0.1\nup 0 500 100\n", () =>
         {
             foreach (Transform t in Tool<ShapeTool>().SquareParent)
             {
@@ -72,18 +72,39 @@ public class EnvironmentTests
 
     [Theory]
     // Dragged out: the top left corner stays, the box grows to the cursor.
-    [InlineData(400, 100, 220f, 70f)]
+    [InlineData(494, 58, 220f, 80f)]
     // Dragged past the opposite corner: the box keeps its minimum size, still hanging from the top left corner.
     [InlineData(0, 600, 7.2f, 7.2f)]
     public void ScalePointKeepsTheOppositeCornerAndAMinimumSize(int x, int y, float width, float height)
     {
         RectTransform rect = null;
-        Run(Rectangle + "press ScalePointScaler.OnBottomRightDrag @Square\nmove " + x + " " + y + "\nwait 0.1\npress ScalePointScaler.StopDrag @Square\n",
+        // The bottom right handle is at (294, 108).
+        Run(Rectangle + "move 294 108\ndown 0 294 108\nwait 0.1\nmove " + x + " " + y + "\nwait 0.1\nup 0 " + x + " " + y + "\nwait 0.1\n",
             () => rect = (RectTransform)Tool<ShapeScript>().transform);
 
         Assert.Equal(new Vector2(width, height), rect.sizeDelta);
         Vector3 topLeft = rect.localPosition + new Vector3(-width / 2, height / 2, 0);
         Assert.True(Vector3.Distance(new Vector3(-480, -190, 0), topLeft) < 0.01f, topLeft.ToString());
+    }
+
+    [Fact]
+    public void ASquareALinePointAndAPlotPointMoveWithAMouseDrag()
+    {
+        Vector3 square = Vector3.zero, linePoint = Vector3.zero, plotPoint = Vector3.zero;
+        // Each dragged from where it is: the square by 300 pixels right, the line's second point 100 right, the plot's first 56 down.
+        Run(Rectangle + "key Return\nwait 0.2\nmove 200 150\ndown 0 200 150\nwait 0.1\nmove 500 150\nwait 0.1\nup 0 500 150\nwait 0.2\n"
+            + "press Toolbar.Line false\n" + Clicks(600, 600, 800, 600, 800, 800) + "key Return\nwait 0.2\n" + Clicks(633, 594)
+            + "down 0 798 594\nwait 0.1\nmove 900 594\nwait 0.1\nup 0 900 594\nwait 0.2\n"
+            + Plot + Clicks(700, 400) + "down 0 600 306\nwait 0.1\nmove 600 250\nwait 0.1\nup 0 600 250\nwait 0.2\n", () =>
+        {
+            square = Tool<ShapeTool>().SquareParent.GetChild(0).localPosition;
+            linePoint = Tool<LineDrawController>().Points[1].transform.localPosition;
+            plotPoint = Tool<LineGenerator>().Points[0].transform.localPosition;
+        });
+
+        Assert.Equal(new Vector3(-265, -215, 0), square);
+        Assert.Equal(new Vector3(-30, 30, 0), linePoint);
+        Assert.Equal(new Vector3(-200, -160, 0), plotPoint);
     }
 
     [Fact]
@@ -194,7 +215,7 @@ public class EnvironmentTests
     public void J20TreeIsPlantedAndMovedABushPlantedAndDeleted()
     {
         List<Transform> plants = new List<Transform>();
-        Run("press Toolbar.AddTree\n" + Clicks(700, 400, 700, 400) + "press ObjEditScript.Drag @Tree\nmove 800 400\nwait 0.1\npress ObjEditScript.Drop @Tree\n"
+        Run("press Toolbar.AddTree\n" + Clicks(700, 400, 700, 400) + "down 0 700 400\nwait 0.1\nmove 800 400\nwait 0.1\nup 0 800 400\n"
             + "press Toolbar.AddBush\n" + Clicks(1000, 700, 1000, 700) + "key Delete\nwait 0.1\n", () =>
         {
             foreach (Transform t in Tool<AssetTool>().foliageParent.transform)

@@ -136,15 +136,18 @@ namespace UnityEngine.EventSystems
                 return;
             this.selected = selected;
 
-            // Deselecting a focused input field ends its editing; selecting one focuses it.
+            // Deselecting a focused input field ends its editing; selecting one focuses it. Event triggers on the two
+            // objects get their Deselect and Select entries.
             if (old != null)
             {
+                EventTrigger.FireOn(old, EventTriggerType.Deselect, new BaseEventData(this));
                 TMP_InputField oldField = old.GetComponent<TMP_InputField>();
                 if (oldField != null)
                     oldField.DeactivateInputField();
             }
             if (selected != null)
             {
+                EventTrigger.FireOn(selected, EventTriggerType.Select, new BaseEventData(this));
                 TMP_InputField newField = selected.GetComponent<TMP_InputField>();
                 if (newField != null && !newField.isFocused)
                     newField.ActivateInputField();
@@ -180,7 +183,13 @@ namespace UnityEngine.EventSystems
     {
         PointerEnter = 0,
         PointerExit = 1,
+        PointerDown = 2,
+        PointerUp = 3,
         PointerClick = 4,
+        Select = 9,
+        Deselect = 10,
+        BeginDrag = 13,
+        EndDrag = 14,
     }
 
     public class EventTrigger : MonoBehaviour
@@ -216,6 +225,16 @@ namespace UnityEngine.EventSystems
             set
             {
                 entries = value;
+            }
+        }
+
+        // Runs the event type's entries of each enabled trigger on an active object.
+        internal static void FireOn(GameObject go, EventTriggerType type, BaseEventData data)
+        {
+            foreach (Component c in go.components.ToArray())
+            {
+                if (c is EventTrigger trigger && trigger.enabled && go.activeInHierarchy)
+                    trigger.Fire(type, data);
             }
         }
 
