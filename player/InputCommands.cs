@@ -26,7 +26,7 @@ namespace DrainPlanPlayer
     {
         public const string Reference =
             "key [Mod+]*KEY          press keys together for one frame (key LeftControl+S, key Return, key Delete)\n" +
-            "type TEXT               type into the focused input field\n" +
+            "type TEXT               type into the focused input field, one character a frame\n" +
             "move X Y                move the mouse to a screen point (pixels, 0 0 = bottom left)\n" +
             "down B X Y / up B X Y   mouse button B (0 or left, 1 or right, 2 or middle) down / up at a screen point\n" +
             "click B X Y             down, then up in the next frame\n" +

@@ -166,7 +166,8 @@ namespace DrainPlanPlayer
             return false;
         }
 
-        // The first active component of the named type, or the one on the active object of that name.
+        // The first active component of the named type, or the one on the active object of that name. A disabled script is
+        // taken when no enabled one is there: Unity's events call a disabled script's handlers too (ZoomSlider disables itself).
         internal static Component FindTarget(string typeName, string objectName)
         {
             Type type = FindType(typeName);
@@ -174,6 +175,7 @@ namespace DrainPlanPlayer
             {
                 return null;
             }
+            Component disabled = null;
             foreach (GameObject go in Engine.objects.ToArray())
             {
                 if (!go.Findable || (objectName != null && go.name != objectName))
@@ -185,8 +187,9 @@ namespace DrainPlanPlayer
                 {
                     return c;
                 }
+                disabled = disabled ?? c;
             }
-            return null;
+            return disabled;
         }
 
         // A call on an object itself (GameObject.SetActive): the scene object of that name under a shown parent, shown or hidden.
@@ -264,6 +267,9 @@ namespace DrainPlanPlayer
             private float closeStart;
             private long frames;
             private string shownToast = "";
+
+            // What a type command has still to type: one character a frame, as a keyboard sends them.
+            private string typing = "";
 
             internal Session(TextReader input, PlayerOptions options)
             {
@@ -344,6 +350,11 @@ namespace DrainPlanPlayer
                 {
                     return true;
                 }
+                if (typing.Length > 0)
+                {
+                    TypeNext();
+                    return true;
+                }
                 while (true)
                 {
                     string line;
@@ -416,7 +427,8 @@ namespace DrainPlanPlayer
                     case CommandKind.Type:
                         if (TMP_InputField.Focused != null)
                         {
-                            TMP_InputField.Focused.TypeText(c.Text);
+                            typing = c.Text;
+                            TypeNext();
                         }
                         else
                         {
@@ -457,6 +469,19 @@ namespace DrainPlanPlayer
                         }
                         break;
                 }
+            }
+
+            // The next character into the focused field (the rest is dropped once no field has the focus).
+            private void TypeNext()
+            {
+                TMP_InputField field = TMP_InputField.Focused;
+                if (field == null || typing.Length == 0)
+                {
+                    typing = "";
+                    return;
+                }
+                field.TypeText(typing.Substring(0, 1));
+                typing = typing.Substring(1);
             }
 
             // Keys that act on the focused input field: Return submits, Backspace deletes.
