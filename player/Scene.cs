@@ -90,6 +90,10 @@ namespace DrainPlanPlayer
             // The activation menu is the key prompt: the key field is in it, and Return validates while it shows.
             ["LicenseManager.LicenseKeyPrompt"] = "@LicenseManager/ActivateMenu",
             ["LicenseManager.licenseKeyInput"] = "@LicenseManager/ActivateMenu/licenseKeyInput",
+            // The licence check's answer is a part of the checking prompt: the code writes it and shows the prompt, never the text.
+            ["LicenseManager.CheckResponse"] = "@LicenseManager/CheckingLicensePrompt/CheckResponse",
+            // The recent drawings' rows are a part of the File menu: they show while it is open.
+            ["RecentDrawingScript.LogParent"] = "@MenuManager/FileMenu/LogParent",
         };
 
         // Components the code reads from particular objects, beyond the field's own type (for the scene and the prefabs).
@@ -188,6 +192,15 @@ namespace DrainPlanPlayer
             "ChamberProperties.TextSelected",
             "ChamberProperties.Borders",
             "MenuManager.ExportModeMenu",
+            // The Edit, View and Help menus open on their menu buttons (MenuScript), as the File menu does.
+            "MenuScript.EditMenu",
+            "MenuScript.ViewMenu",
+            "MenuScript.HelpMenuUI",
+            // The licence check's no-internet notice, its retry button and the loading icon show only while the code shows them.
+            "LicenseManager.NoInternetUI",
+            "LicenseManager.NIresponse",
+            "LicenseManager.CheckButton",
+            "LicenseManager.LoadingIcon",
             // A legend key's drop marks and its icon button show while it is dragged or hovered.
             "LegendKeyScript.AbovePrompt",
             "LegendKeyScript.BelowPrompt",
@@ -270,6 +283,73 @@ namespace DrainPlanPlayer
             {
                 string[] names = pair.Split(' ');
                 ((Toggle)typeof(LayerScript).GetField(names[0]).GetValue(layers)).onValueChanged.AddListener(on => Player.Invoke(layers, names[1], null));
+            }
+            // Each colour picker takes its hex field's text at the end of the edit and its opacity slider's value.
+            foreach (ColorSelector picker in canvas.GetComponentsInChildrenAll<ColorSelector>())
+            {
+                picker.HexInput.onEndEdit.AddPersistentListener(picker.OnHexInput);
+                picker.OpacitySlider.onValueChanged.AddPersistentListener(picker.OnOpacityChanged);
+            }
+            // A size typed into the text editor goes to the edited text at the end of the edit.
+            TextEditorScript textEditor = (TextEditorScript)Objects[typeof(TextEditorScript)];
+            textEditor.TextSize.onEndEdit.AddPersistentListener(text => textEditor.OnSizeTextInput());
+            // The licence key is formatted XXXX-XXXX-XXXX-XXXX as it is typed. The handler sets the field's text, which calls it
+            // once more; that call finds the text formatted and leaves it, so the calls end there.
+            LicenseManager licence = (LicenseManager)Objects[typeof(LicenseManager)];
+            licence.licenseKeyInput.onValueChanged.AddPersistentListener(text => licence.HandleLicenseKeyInputFormat());
+            // The map tab: a location field (LAT,LON, taken at the end of the edit) and the map's opacity slider.
+            GoogleMapsScript maps = (GoogleMapsScript)Objects[typeof(GoogleMapsScript)];
+            MapManager mapManager = (MapManager)Objects[typeof(MapManager)];
+            GameObject location = scene.At("@Toolbar/GoogleMapsTab/LocationInput");
+            ((TMP_InputField)scene.Add(location, typeof(TMP_InputField), 0)).onEndEdit.AddPersistentListener(maps.SetLocation);
+            mapManager.OpacitySlider.onValueChanged.AddPersistentListener(maps.SetMapOpacity);
+            // The overlay panel's grid slider sets the grid's opacity.
+            overlay.GridSlider.onValueChanged.AddPersistentListener(v => overlay.UpdateGridOpacity());
+            // The map lies in the drawing above the reference image, under the drawn objects and the empty canvas, and moves with it.
+            maps.gameObject.AddComponent<MapUnderDrawing>().map = maps.Display.transform;
+            // The zoom slider, 200 x 20 at the bottom right of the window, runs from PanScript's MinZoom to its MaxZoom (the
+            // camera's size: right is further away). While the pointer is over it, its value sets the zoom.
+            ZoomSlider zoom = (ZoomSlider)Objects[typeof(ZoomSlider)];
+            RectTransform zoomArea = (RectTransform)zoom.transform;
+            zoomArea.anchorMin = Vector2.zero;
+            zoomArea.anchorMax = Vector2.one;
+            zoomArea.sizeDelta = Vector2.zero;
+            RectTransform zoomRect = (RectTransform)zoom.Zoomslider.transform;
+            zoomRect.anchorMin = zoomRect.anchorMax = zoomRect.pivot = new Vector2(1f, 0f);
+            zoomRect.sizeDelta = new Vector2(200f, 20f);
+            zoomRect.anchoredPosition = new Vector2(-40f, 20f);
+            zoom.Zoomslider.minValue = 50f;
+            zoom.Zoomslider.maxValue = 2000f;
+            zoom.Zoomslider.SetValueWithoutNotify(300f);
+            EventRelay.Bind(zoom.Zoomslider.gameObject, EventTriggerType.PointerEnter, zoom, "Hover");
+            EventRelay.Bind(zoom.Zoomslider.gameObject, EventTriggerType.PointerExit, zoom, "Exit");
+            zoom.Zoomslider.onValueChanged.AddPersistentListener(v => zoom.Update());
+        }
+    }
+
+    // Beside GoogleMapsScript (on its object, always active): keeps the map image (Display, a scene object, shown or hidden)
+    // in the current drawing, just above the drawing's reference image, so that it moves with the drawing and the drawn
+    // objects and the empty canvas take the pointer over it. A drawing is replaced in a handler, before this runs in the
+    // frame, so the map leaves it before it is destroyed; while there is no drawing (or it is being destroyed) the map waits here.
+    internal sealed class MapUnderDrawing : MonoBehaviour
+    {
+        internal Transform map;
+
+        private void LateUpdate()
+        {
+            GameObject drawing = ((MenuManager)Scene.Objects[typeof(MenuManager)]).CurrentDrawing;
+            if (drawing == null || drawing.destroyPending)
+            {
+                if (map.parent != transform)
+                {
+                    map.SetParent(transform, false);
+                }
+                return;
+            }
+            if (map.parent != drawing.transform)
+            {
+                map.SetParent(drawing.transform, false);
+                map.SetSiblingIndex(drawing.GetComponent<DrawingManager>().overlayImage.transform.GetSiblingIndex() + 1);
             }
         }
     }

@@ -121,7 +121,7 @@ public class DrainageTests
         string type = null, colour = null, reference = null, invert = null;
         PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 0 708 306\nwait 0.3\npress Toolbar.OpenChamberProperties\n"
             + "press ChamberPropertiesManager.SetChamberStyle SIC.Rect\npress ChamberPropertiesManager.ChangeChamberColour\n"
-            + "press ColorSelector.OnHexInput 00FF00 @colorSelector\nwait 0.2\npress ChamberPropertiesManager.CloseChamberProperties\n"
+            + "press TMP_InputField.ActivateInputField @HexInput\ntype 00FF00\nkey Return\nwait 0.2\npress ChamberPropertiesManager.CloseChamberProperties\n"
             + "click 0 708 441\ntype MH1\nkey Tab\nwait 0.2\ntype 12.50\nwait 0.2\n", () =>
         {
             fw1 = Chambers()[1];

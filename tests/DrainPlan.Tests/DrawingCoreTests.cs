@@ -69,6 +69,22 @@ public class DrawingCoreTests
     }
 
     [Fact]
+    public void TheZoomSliderSetsTheZoomWhileThePointerIsOnIt()
+    {
+        float zoom = 0, slider = 0;
+        // The slider is at the bottom right: a value set with the pointer away from it goes back to the zoom.
+        PlayerRun run = PlayerRun.Start("move 1780 30\nwait 0.1\npress Slider.set_value 600 @Zoomslider\nwait 0.1\nmove 960 540\nwait 0.1\n"
+            + "press Slider.set_value 900 @Zoomslider\nwait 0.1\n", () =>
+        {
+            zoom = Find<PanScript>().CurrentZoom;
+            slider = Find<ZoomSlider>().Zoomslider.value;
+        });
+
+        Assert.Equal((600f, 600f), (zoom, slider));
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void GridSizeTypeAndVisibilityAndTheCursorSnapping()
     {
         GridManager grid = null;
@@ -118,7 +134,8 @@ public class DrawingCoreTests
         List<string> help = new List<string>();
         string toast = null;
         float exportWidth = 0;
-        PlayerRun run = PlayerRun.Start("press MenuScript.File\npress MenuScript.View\npress SelectModeScript.EnvironmentTool\n"
+        // The View menu opens on its first press.
+        PlayerRun run = PlayerRun.Start("press MenuScript.View\npress SelectModeScript.EnvironmentTool\n"
             + "press SelectionManager.SelectionMode\npress Toolbar.EditFocus\npress Toolbar.EnterKeyButton\npress SelectionManager.ZoomTool\n"
             + "move 700 300\nresize 1280 720\nwait 5.5\n", () =>
         {

@@ -46,7 +46,7 @@ public class EnvironmentTests
     public void J14RectangleIsDrawnFilledRedLockedAndDuplicated()
     {
         List<ShapeScript> shapes = new List<ShapeScript>();
-        Run(Rectangle + "press ShapeEditorScript.SetInfilColour\npress ColorSelector.OnHexInput FF0000 @ColourPicker\nwait 0.2\n"
+        Run(Rectangle + "press ShapeEditorScript.SetInfilColour\npress TMP_InputField.ActivateInputField @HexInput\ntype FF0000\nkey Return\nwait 0.2\n"
             + "press ShapeEditorScript.SetNoLine\npress ShapeEditorScript.ToggleLockPosition\npress ShapeEditorScript.DuplicateShape\nwait 0.2\n"
             + "press ShapeScript.Drag @Square\nmove 500 100\nwait 0.1\npress ShapeScript.Drop @Square\n", () =>
         {
@@ -120,16 +120,17 @@ public class EnvironmentTests
     }
 
     [Fact]
-    public void J17TextBoxTakesTextBoldAndALargerSize()
+    public void J17TextBoxTakesTextBoldAndATypedSize()
     {
         TextBoxScript box = null;
         Run("press Toolbar.TextBox\nmove 600 600\ndown 0 600 600\nmove 800 700\nup 0 800 700\nwait 0.3\ntype Hello\nwait 0.1\n"
-            + "press TextEditorScript.BoldClick\npress TextEditorScript.IncreaseSize\nwait 0.1\n", () => box = Tool<TextBoxScript>());
+            + "press TextEditorScript.BoldClick\npress TMP_InputField.ActivateInputField @TextSize\ntype 24\nkey Return\nwait 0.1\n",
+            () => box = Tool<TextBoxScript>());
 
         Assert.Equal("TextBox", box.gameObject.tag);
         Assert.Equal("Hello", box.TextBoxField.text);
         Assert.True(box.HasBold());
-        Assert.Equal(12f, box.GetFontSize());
+        Assert.Equal(24f, box.GetFontSize());
         Assert.Equal(new Vector3(-145, 60, 0), box.transform.localPosition);
     }
 

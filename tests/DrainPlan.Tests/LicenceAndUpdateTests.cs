@@ -94,11 +94,15 @@ public class LicenceAndUpdateTests
         using (new Servers(ReleasesFile()))
         {
             LicenseManager lm = null;
-            string response = null, checkResponse = null;
-            PlayerRun typed = PlayerRun.Start("press TMP_InputField.ActivateInputField @licenseKeyInput\ntype abcd efgh ijkl mnop\n"
-                + "press LicenseManager.HandleLicenseKeyInputFormat\nkey Return\nwait 1\n",
-                () => { lm = UnityEngine.Object.FindFirstObjectByType<LicenseManager>(); response = lm.responseText.text; }, realTime: true);
+            string response = null, checkResponse = null, shown = null;
+            PlayerRun typed = PlayerRun.Start("press TMP_InputField.ActivateInputField @licenseKeyInput\ntype abcdefghijklmnop\nkey Return\nwait 1\n", () =>
+            {
+                lm = UnityEngine.Object.FindFirstObjectByType<LicenseManager>();
+                (response, shown) = (lm.responseText.text, lm.licenseKeyInput.text);
+            }, realTime: true);
 
+            // The field groups the key in fours as it is typed.
+            Assert.Equal("abcd-efgh-ijkl-mnop", shown);
             Assert.Contains("licence: /validateLicense key ABCD-EFGH-IJKL-MNOP -> 404 not found", typed.Output);
             Assert.Equal("License Key Not Found.", response);
             Assert.False(lm.isActive);

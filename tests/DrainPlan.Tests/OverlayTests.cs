@@ -96,7 +96,7 @@ public class OverlayTests
             + "press OverlaySettings.EditOverlayMode\nwait 0.5\npress OverlaySettings.RotateRight\npress OverlaySettings.FlipHorizontal\n"
             + "press CustomSlider.SetValueAndUpdateText 0.55 @ImageScaleSlider\npress OverlaySettings.Done\n"
             + "press CustomSlider.SetValueAndUpdateText 0.4 @ImageOpacitySlider\n"
-            + "press Slider.SetValueWithoutNotify 0.5 @GridSlider\npress OverlayManager.UpdateGridOpacity\n", () =>
+            + "press Slider.set_value 0.5 @GridSlider\n", () =>
             {
                 image = UnityEngine.Object.FindFirstObjectByType<DrawingManager>().overlayImage;
                 viewed = UnityEngine.Object.FindFirstObjectByType<OverlayManager>().OverlayViewer.sprite.texture;
@@ -117,7 +117,7 @@ public class OverlayTests
     }
 
     [Fact]
-    public void J28MapDrawingAtALocationSwitchedToHybridIsFetchedSavedAndRestored()
+    public void J28MapDrawingAtATypedLocationTakesPipesMovesWithThePanAndIsSavedAndRestored()
     {
         WebApplication service = MapServer.Start(0);
         lock (UnityWebRequest.HostMap)
@@ -128,11 +128,23 @@ public class OverlayTests
         {
             string file = Path.Combine(PlayerRun.NewFolder(), "manchester");
             GoogleMapsScript map = null;
-            PlayerRun made = PlayerRun.Start("press GoogleMapsScript.SetLocation 53.4808,-2.2426\npress MenuManager.MapDrawingSelect\n"
-                + "press MenuManager.CreateDrawing\nwait 2\npress GoogleMapsScript.SetHybrid\nwait 2\npress GoogleMapsScript.SetMapOpacity 0.6\n"
-                + "press MenuManager.Save\n" + file + "\nwait 0.5\n", () => map = UnityEngine.Object.FindFirstObjectByType<GoogleMapsScript>(), realTime: true);
+            Vector3 drawing = Vector3.zero, shownAt = Vector3.one;
+            int chambers = 0;
+            // Two pipe clicks over the map (the middle of the window), then a drag on the empty canvas pans the drawing.
+            PlayerRun made = PlayerRun.Start("press MenuManager.MapDrawingSelect\npress MenuManager.CreateDrawing\nwait 2\n"
+                + "press TMP_InputField.ActivateInputField @LocationInput\ntype 53.4808,-2.2426\nkey Return\npress GoogleMapsScript.SetHybrid\nwait 2\n"
+                + "press Slider.set_value 0.6 @OpacitySlider\npress Toolbar.FoulLine\nclick 0 960 540\nwait 0.3\nclick 0 1200 540\nwait 0.3\nkey Return\n"
+                + "move 300 300\ndown 0 300 300\nmove 400 400\nup 0 400 400\nwait 0.2\npress MenuManager.Save\n" + file + "\nwait 0.5\n", () =>
+                {
+                    map = UnityEngine.Object.FindFirstObjectByType<GoogleMapsScript>();
+                    drawing = UnityEngine.Object.FindFirstObjectByType<PanScript>().transform.position;
+                    shownAt = map.Display.transform.position;
+                    chambers = UnityEngine.Object.FindFirstObjectByType<DrainageTool>().dotparent.GetComponentsInChildren<ChamberProperties>().Length;
+                }, realTime: true);
 
             Assert.Contains("map: ?center=53.4808,-2.2426&zoom=18&size=1440x1440&maptype=hybrid -> 1440x1440 hybrid", made.Output);
+            Assert.Equal(2, chambers);
+            Assert.True(drawing.x > 50f && shownAt == drawing, drawing + " " + shownAt);
             Texture2D shown = (Texture2D)map.GetMapAsTexture();
             Assert.Equal(new Vector2(1440, 1440), new Vector2(shown.width, shown.height));
             Assert.Equal(84, Mathf.RoundToInt(shown.GetPixelInternal(720, 720).g * 255)); // the stand-in's hybrid green
