@@ -76,6 +76,8 @@ namespace DrainPlanPlayer
             // The legend is the title block's last row; its keys' parent lays them out.
             ["TitleBlockScript.LegendBlock"] = "@LegendScript",
             ["ExportModeManager.legendGLG"] = "@LegendScript/LegendParent",
+            // The legend's content rect, which grows by a key's height for each key, is the keys' parent.
+            ["LegendScript.contentRect"] = "@LegendScript/LegendParent",
             // The line type options are buttons holding their label or preview (ShapeEditorScript reads label.parent's Button).
             ["ShapeEditorScript.NoLineText"] = "@ShapeEditorScript/no_Line_type/NoLineText",
             ["ShapeEditorScript.DefaultLineImage"] = "@ShapeEditorScript/default_line_type/DefaultLineImage",
@@ -305,7 +307,7 @@ namespace DrainPlanPlayer
             mapManager.OpacitySlider.onValueChanged.AddPersistentListener(maps.SetMapOpacity);
             // The overlay panel's grid slider sets the grid's opacity.
             overlay.GridSlider.onValueChanged.AddPersistentListener(v => overlay.UpdateGridOpacity());
-            // The map lies in the drawing above the reference image, under the drawn objects and the empty canvas, and moves with it.
+            // The map lies in the drawing under the empty canvas, the reference image and the drawn objects, and moves with it.
             maps.gameObject.AddComponent<MapUnderDrawing>().map = maps.Display.transform;
             // The zoom slider, 200 x 20 at the bottom right of the window, runs from PanScript's MinZoom to its MaxZoom (the
             // camera's size: right is further away). While the pointer is over it, its value sets the zoom.
@@ -324,11 +326,19 @@ namespace DrainPlanPlayer
             EventRelay.Bind(zoom.Zoomslider.gameObject, EventTriggerType.PointerEnter, zoom, "Hover");
             EventRelay.Bind(zoom.Zoomslider.gameObject, EventTriggerType.PointerExit, zoom, "Exit");
             zoom.Zoomslider.onValueChanged.AddPersistentListener(v => zoom.Update());
+            // Left of the slider, the exit-menu button: the pointer entering it closes the toolbar's open menus.
+            GameObject exitMenu = scene.At("@ZoomSlider/ExitMenuButton");
+            scene.Add(exitMenu, typeof(Button), 0);
+            RectTransform exitRect = (RectTransform)exitMenu.transform;
+            exitRect.anchorMin = exitRect.anchorMax = exitRect.pivot = new Vector2(1f, 0f);
+            exitRect.sizeDelta = new Vector2(20f, 20f);
+            exitRect.anchoredPosition = new Vector2(-250f, 20f);
+            EventRelay.Bind(exitMenu, EventTriggerType.PointerEnter, zoom, "CallExitMenu");
         }
     }
 
     // Beside GoogleMapsScript (on its object, always active): keeps the map image (Display, a scene object, shown or hidden)
-    // in the current drawing, just above the drawing's reference image, so that it moves with the drawing and the drawn
+    // in the current drawing, just under its empty canvas (and the reference image), so that it moves with the drawing and the drawn
     // objects and the empty canvas take the pointer over it. A drawing is replaced in a handler, before this runs in the
     // frame, so the map leaves it before it is destroyed; while there is no drawing (or it is being destroyed) the map waits here.
     internal sealed class MapUnderDrawing : MonoBehaviour
@@ -349,7 +359,7 @@ namespace DrainPlanPlayer
             if (map.parent != drawing.transform)
             {
                 map.SetParent(drawing.transform, false);
-                map.SetSiblingIndex(drawing.GetComponent<DrawingManager>().overlayImage.transform.GetSiblingIndex() + 1);
+                map.SetSiblingIndex(drawing.GetComponentInChildren<PenCanvas>().transform.GetSiblingIndex());
             }
         }
     }

@@ -157,6 +157,19 @@ public class ExportTests
     }
 
     [Fact]
+    public void ALegendKeyMovesWithAMouseDrag()
+    {
+        float y = 0;
+        PlayerRun run = PlayerRun.Start(FoulLine + EnterExportMode + "press LegendScript.AddCustomkey\nwait 0.1\n"
+            + "move 1760 480\ndown 0 1760 480\nwait 0.1\nmove 1760 420\nwait 0.1\nup 0 1760 420\nwait 0.2\n",
+            () => y = Menu.legendScript.LegendList.Last().transform.position.y);
+
+        // The custom key, last and topmost, follows the pointer down by 60 pixels within the legend.
+        Assert.Equal(420f, y);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void LegendHasAKeyPerLineStyleAndChamberStyleAndFollowsDropsAndRecolouring()
     {
         List<string> dropped = null, siblings = null, recoloured = null;
