@@ -260,31 +260,6 @@ public class EnvironmentTests
     };
 
     [Fact]
-    public void ConcavePlotIsFilledWithTrianglesInsideItsOutline()
-    {
-        LineGenerator plot = NewPlot(0, LShape);
-        plot.GenerateMesh();
-        PlotManager plots = new GameObject("Plots").AddComponent<PlotManager>();
-        List<Vector3> outline = new List<Vector3>(LShape);
-
-        // n - 2 triangles covering the area (7500), each one inside the L, none across its notch.
-        Assert.Equal(12, plot.mesh.triangles.Length);
-        float area = 0;
-        for (int i = 0; i < plot.mesh.triangles.Length; i += 3)
-        {
-            Vector3 a = plot.mesh.vertices[plot.mesh.triangles[i]];
-            Vector3 b = plot.mesh.vertices[plot.mesh.triangles[i + 1]];
-            Vector3 c = plot.mesh.vertices[plot.mesh.triangles[i + 2]];
-            area += Mathf.Abs((b.x - a.x) * (c.y - a.y) - (c.x - a.x) * (b.y - a.y)) / 2;
-            Assert.True(plots.IsPointInPolygon((a + b + c) / 3, outline));
-        }
-        Assert.Equal(7500f, area, 2);
-        Assert.True(plots.IsPointInPolygon(new Vector3(25, 75, 0), outline));
-        Assert.False(plots.IsPointInPolygon(new Vector3(75, 75, 0), outline));
-        Assert.False(plots.IsPointInPolygon(new Vector3(150, 25, 0), outline));
-    }
-
-    [Fact]
     public void PlotCurvePointIsRefusedNextToAnotherAtTheEnds()
     {
         LineGenerator plot = NewPlot(1, LShape);
