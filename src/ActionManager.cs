@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Takes note of the edits made to the drawing: each one marks the drawing changed.
 public class ActionManager : MonoBehaviour
 {
     public void AddAction(GameObject target, string text)

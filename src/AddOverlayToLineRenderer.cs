@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Puts one clickable overlay (OverlayLine) and one reference label (ReferenceScript) on each segment of a pipe line.
-// Overlays are children of this object; labels go under the line's ReferenceParent and are bound to the segment's two
-// chambers (their name holds the chambers' codes, so a loaded label finds its segment again).
 public class AddOverlayToLineRenderer : MonoBehaviour
 {
     [Header("Prefabs")]

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Draws the flow arrows of a pipe line: one at the middle of each segment, pointing from the first chamber to the last
-// (the other way when flipDirection is set).
 public class ArrowLineRenderer : MonoBehaviour
 {
     [Header("Arrows")]

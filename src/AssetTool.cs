@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Planting: the chosen bush or tree follows the cursor until a click on the canvas puts it down (Return cancels)
 public class AssetTool : MonoBehaviour
 {
     public GameObject foliageParent;

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 
-// Writes the drawing to AutoSaveBackUp/AutoSave_#.drainage under the persistent data folder before it is replaced
-// and on quit. Each drawing keeps one number: the first free one, or else the one written longest ago.
 public class AutoSaveManager : MonoBehaviour
 {
     public int MaxAutoSaves = 10;
@@ -46,7 +44,7 @@ public class AutoSaveManager : MonoBehaviour
     }
 
     // AutoSave_1 … AutoSave_<MaxAutoSaves>: the first number not on disk, else the file written longest ago.
-    public string NextSlot()
+    private string NextSlot()
     {
         string oldest = null;
         DateTime oldestTime = DateTime.MaxValue;

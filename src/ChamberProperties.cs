@@ -3,8 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// A chamber (manhole, inspection chamber, fitting or blind point) on the drainage lines: its symbol and style, colour,
-// reference / invert level label, sewer type and the lines it belongs to.
 public class ChamberProperties : MonoBehaviour
 {
     [Header("Parts")]

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// The chamber properties panel: the chamber's style and colour (its reference and invert level are typed on its label).
 public class ChamberPropertiesManager : MonoBehaviour
 {
     [Header("Chamber Properties")]

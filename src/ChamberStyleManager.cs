@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Holds the chamber style sprites (named by chamber type, e.g. "FMH.Circle") and highlights the style buttons.
 public class ChamberStyleManager : MonoBehaviour
 {
     [Header("Style Sprites")]

@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The colour picker panel: a hex field and an opacity slider. The editors read selectedCol while it is open.
 public class ColorSelector : MonoBehaviour
 {
     [Header("Colour")]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Sets the mouse pointer for the current action and the look of the grid cursor.
 public class CursorManager : MonoBehaviour
 {
     [Header("Pointer Textures")]

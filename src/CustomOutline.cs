@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Outline of a tab; the top edge is left off while the tab is open onto its panel.
 public class CustomOutline : MonoBehaviour
 {
     public GameObject TopEdge;

@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine.UI;
 
-// A slider with a text showing its value.
 public class CustomSlider : Slider
 {
     public TextMeshProUGUI ValueText;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// A tab toggle whose arrow points down while it is open.
 public class CustomToggle : MonoBehaviour
 {
     [SerializeField] private bool on;

@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// A defect label placed on a pipe: a text box whose background fits the text.
 public class DefectScript : MonoBehaviour
 {
     [Header("Label")]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// One dimension: the two end brackets, the measuring line, the length label and the area the label may be moved in
 public class DimensionScript : MonoBehaviour
 {
     public GameObject B1;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// While active, the points of line shapes and plots are shown; the first point clicked and the
-// second one are joined by a dimension labelled with the distance between them.
 public class DimensionTool : MonoBehaviour
 {
     public GameObject DimensionParent;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Lets the user drag a pipe label with the mouse, keeping it inside its area beside the pipe.
 public class DragScriptWorld : MonoBehaviour
 {
     [Header("")]

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// An ACO channel drain: the scalable drain body and its connection point, which carries the chamber properties.
 public class DrainScript : MonoBehaviour
 {
     [Header("Aco Drain")]

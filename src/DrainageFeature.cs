@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Places ACO channel drains: the next click on the drawing puts one down and starts a storm line from its connection point.
 public class DrainageFeature : MonoBehaviour
 {
     [Header("Aco Drain")]

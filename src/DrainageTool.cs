@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Draws the drainage: in foul / storm / combined line mode each click on the drawing places a chamber at the grid cursor
-// and adds it to the current line; Return ends it. Also places the fittings (gully, RWP, outfall, ...), branches, blind
-// connections into other pipes, and builds the lines made when a line is split.
 public class DrainageTool : MonoBehaviour
 {
     [Header("Parents")]

@@ -3,7 +3,6 @@ using SFB;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Export mode: the preview window of the page, the title block and legend around it, and the PDF export.
 public class ExportModeManager : MonoBehaviour
 {
     [Header("Page")]

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// The ghost chamber that follows the pointer while drainage is being drawn, with a ghost pipe from the last chamber placed.
-// The T key choice (HandleTKeyPress) makes the next chamber a soakaway, septic tank, interceptor or hydro-brake.
 public class GhostMH : MonoBehaviour
 {
     [Header("Ghost")]

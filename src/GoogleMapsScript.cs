@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 
-// Fetches a static map image of lat/lon/zoom from the map service and shows it under the drawing.
 public class GoogleMapsScript : MonoBehaviour
 {
     public enum MapType { Roadmap, Satellite }

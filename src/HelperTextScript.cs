@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The key/mouse help bar: one row per key icon and the action it does.
 public class HelperTextScript : MonoBehaviour
 {
     [Header("Key Icons")]

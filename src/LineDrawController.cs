@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// A drawn line shape: its points (children of this object), the LineRenderer through them,
-// the preview while drawing and the clickable segment buttons along the drawn line.
 public class LineDrawController : MonoBehaviour
 {
     [Header("Line")]

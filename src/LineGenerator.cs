@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-// A plot: its points (children of this object), the outline LineRenderer around them and the
-// filled area, triangulated by ear clipping and drawn with the child MeshRenderer's material.
 public class LineGenerator : MonoBehaviour
 {
     // The triangulated fill, in this object's local space

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Switches the map under the drawing on and off and keeps the map tab of the overlay panel in step.
 public class MapManager : MonoBehaviour
 {
     [Header("State")]

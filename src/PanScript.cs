@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Sits on the drawing: a left drag on the empty canvas moves the drawing, the scroll wheel zooms the camera.
 public class PanScript : MonoBehaviour
 {
     [Header("Zoom")]

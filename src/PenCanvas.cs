@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// The empty drawing area behind the drawn objects: tells the tools when the pointer is over it
-// and reports left presses on it.
 public class PenCanvas : MonoBehaviour
 {
     public bool ishovering;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 
-// Draws plots: each left click on the canvas adds a point, right click takes the last one back,
-// Return (or switching the tool off) finishes the plot.
 public class PlotTool : MonoBehaviour
 {
     public GameObject ParentPlots;

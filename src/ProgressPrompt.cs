@@ -2,8 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The progress panel used while importing a PDF and updating. Its callers run on the main thread
-// (coroutines), so the static Safe* wrappers only guard against a scene without the prompt.
 public class ProgressPrompt : MonoBehaviour
 {
     public static ProgressPrompt Instance { get; private set; }

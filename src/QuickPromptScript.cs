@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// The small action prompts shown beside a clicked chamber or pipe.
 public class QuickPromptScript : MonoBehaviour
 {
     [Header("Prompts")]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// A row of the recent drawings list (RecentDrawingScript sets its path); clicking it opens its drawing.
 public class RDFieldBttn : MonoBehaviour
 {
     public string filePath;

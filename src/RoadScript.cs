@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// A placed road piece (tagged "Road") and its enclosure
 public class RoadScript : MonoBehaviour
 {
     public string code;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Road building: the chosen piece follows the cursor, R turns it, each click on the canvas puts a copy
-// down and Return ends building. Placed pieces are named after piece and style ("Road_Straight_T"…) as SaveManager loads them.
 public class RoadTool : MonoBehaviour
 {
     public GameObject RoadParent;

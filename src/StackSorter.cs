@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Keeps the active children of ContentParent stacked one under another.
 public class StackSorter : MonoBehaviour
 {
     public GameObject ContentParent;

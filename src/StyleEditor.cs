@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Opens and closes the style editor panel (ShapeEditorScript.PropertiesEditor) that sits on this object
 public class StyleEditor : MonoBehaviour
 {
     [Header("Content")]

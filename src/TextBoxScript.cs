@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// A text box: the input field the user types in (its Image is the highlight), the selection border and the scale handles
 public class TextBoxScript : MonoBehaviour
 {
     public string code;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The title block of export mode: rows of header and content, with the legend block kept last.
 public class TitleBlockScript : MonoBehaviour
 {
     [Header("")]

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// A group of export page options (one button per page shape); the chosen one sets the export aspect ratio.
 public class exportMenuOptions : MonoBehaviour
 {
     public List<Button> Options = new List<Button>();
