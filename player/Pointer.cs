@@ -27,7 +27,6 @@ namespace DrainPlanPlayer
         internal static void Install()
         {
             EventSystem.Raycaster = (data, results) => results.AddRange(Raycast(data.position));
-            EventSystem.PointerOverUI = () => InWindow && Raycast(Input.mousePosition).Count > 0;
             InWindow = false;
         }
 

@@ -31,11 +31,6 @@ namespace UnityEngine
             return down.Contains((int)key);
         }
 
-        internal static bool GetKeyUp(KeyCode key)
-        {
-            return up.Contains((int)key);
-        }
-
         public static bool GetMouseButton(int button)
         {
             return IsHeld(MouseBase + button);

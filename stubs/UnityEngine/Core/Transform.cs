@@ -217,11 +217,6 @@ namespace UnityEngine
             get { return parentT == null ? ls : parentT.LossyN * ls; }
         }
 
-        internal Vector3 lossyScale
-        {
-            get { return TransformMath.U(LossyN); }
-        }
-
         internal Vector3 TransformPoint(Vector3 p)
         {
             return TransformMath.U(WorldPoint(TransformMath.N(p)));

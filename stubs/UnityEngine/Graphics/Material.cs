@@ -84,9 +84,5 @@ namespace UnityEngine
             }
         }
 
-        internal bool IsKeywordEnabled(string keyword)
-        {
-            return keyword != null && keywords.Contains(keyword);
-        }
     }
 }

@@ -65,9 +65,6 @@ namespace UnityEngine
 
         public float widthMultiplier { get; set; } = 1f;
 
-        internal bool loop;
-        internal bool useWorldSpace = true;
-
         // Growing adds points at the origin; shrinking drops the last ones.
         public int positionCount
         {

@@ -48,11 +48,6 @@ namespace UnityEngine
             set { pixelData = value; }
         }
 
-        internal bool HasPixels
-        {
-            get { return pixelData != null; }
-        }
-
         internal void Resize(int width, int height)
         {
             pixelWidth = Math.Max(0, width);
@@ -80,21 +75,6 @@ namespace UnityEngine
             byte[] p = Pixels;
             int i = (y * pixelWidth + x) * 4;
             return new Color32(p[i], p[i + 1], p[i + 2], p[i + 3]);
-        }
-
-        internal void SetPixelInternal(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= pixelWidth || y >= pixelHeight)
-            {
-                return;
-            }
-            Color32 c = color;
-            byte[] p = Pixels;
-            int i = (y * pixelWidth + x) * 4;
-            p[i] = c.r;
-            p[i + 1] = c.g;
-            p[i + 2] = c.b;
-            p[i + 3] = HasAlpha ? c.a : (byte)255;
         }
 
         internal void FillPixels(Color color)

@@ -38,12 +38,5 @@ namespace UnityStandIn
             Input.pendingScroll += amount;
         }
 
-        public static void ReleaseAll()
-        {
-            foreach (int code in new System.Collections.Generic.List<int>(Input.held))
-            {
-                Input.Release(code);
-            }
-        }
     }
 }

@@ -59,7 +59,6 @@ namespace UnityEngine.EventSystems
 
         internal EventSystem eventSystem { get; }
 
-        internal bool used { get; set; }
     }
 
     public class PointerEventData : BaseEventData
@@ -81,13 +80,10 @@ namespace UnityEngine.EventSystems
 
         internal int clickCount { get; set; }
 
-        internal bool dragging { get; set; }
-
         internal RaycastResult pointerCurrentRaycast { get; set; }
 
         internal GameObject pointerEnter { get; set; }
 
-        internal GameObject pointerPress { get; set; }
     }
 
     public struct RaycastResult
@@ -103,9 +99,6 @@ namespace UnityEngine.EventSystems
 
         // Set by the player: fills the UI objects under the pointer, topmost first.
         internal static Action<PointerEventData, List<RaycastResult>> Raycaster;
-
-        // Set by the player: whether the pointer is over UI a raycast would hit.
-        internal static Func<bool> PointerOverUI;
 
         private GameObject selected;
 
@@ -158,11 +151,6 @@ namespace UnityEngine.EventSystems
         {
             raycastResults.Clear();
             Raycaster?.Invoke(eventData, raycastResults);
-        }
-
-        internal bool IsPointerOverGameObject()
-        {
-            return PointerOverUI != null && PointerOverUI();
         }
 
         protected override void OnEnable()

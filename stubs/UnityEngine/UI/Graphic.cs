@@ -19,8 +19,6 @@ namespace UnityEngine.UI
 
         public int currentVertCount => positions.Count;
 
-        internal int currentIndexCount => indices.Count;
-
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
         {
             positions.Add(position);

@@ -148,7 +148,6 @@ namespace UnityEngine.UI
         private float m_MinValue;
         private float m_MaxValue = 1f;
         private float m_Value;
-        private bool m_WholeNumbers;
 
         internal UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
 
@@ -182,41 +181,15 @@ namespace UnityEngine.UI
             }
         }
 
-        internal bool wholeNumbers
-        {
-            get
-            {
-                return m_WholeNumbers;
-            }
-            set
-            {
-                m_WholeNumbers = value;
-                Set(m_Value, true);
-            }
-        }
-
         public float value
         {
             get
             {
-                return m_WholeNumbers ? (float)System.Math.Round(m_Value) : m_Value;
+                return m_Value;
             }
             set
             {
                 Set(value, true);
-            }
-        }
-
-        // value mapped to 0..1 between minValue and maxValue (what a drag along the slider sets).
-        internal float normalizedValue
-        {
-            get
-            {
-                return m_MaxValue == m_MinValue ? 0f : (value - m_MinValue) / (m_MaxValue - m_MinValue);
-            }
-            set
-            {
-                this.value = m_MinValue + (m_MaxValue - m_MinValue) * value;
             }
         }
 
@@ -240,7 +213,7 @@ namespace UnityEngine.UI
             float lo = System.Math.Min(m_MinValue, m_MaxValue);
             float hi = System.Math.Max(m_MinValue, m_MaxValue);
             float v = input < lo ? lo : (input > hi ? hi : input);
-            return m_WholeNumbers ? (float)System.Math.Round(v) : v;
+            return v;
         }
     }
 

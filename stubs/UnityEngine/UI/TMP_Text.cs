@@ -112,10 +112,6 @@ namespace TMPro
             return Measure(width, fontSize);
         }
 
-        internal float preferredWidth => GetPreferredValues().x;
-
-        internal float preferredHeight => GetPreferredValues().y;
-
         // The text without rich-text tags (what is measured).
         internal string visibleText
         {
