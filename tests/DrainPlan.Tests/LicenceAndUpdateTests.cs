@@ -125,14 +125,13 @@ public class LicenceAndUpdateTests
         using (new Servers(null))
         {
             LicenseManager lm = null;
-            UpdateManager um = null;
             string status = null;
-            PlayerRun run = PlayerRun.Start("wait 3\npress LicenseManager.RetryInternet\nwait 20\n", () =>
+            // In real time: the refused requests take real time, which frames run as fast as they go would outpace.
+            PlayerRun run = PlayerRun.Start("wait 3\npress LicenseManager.RetryInternet\nwait 12\n", () =>
             {
                 lm = UnityEngine.Object.FindFirstObjectByType<LicenseManager>();
-                um = UnityEngine.Object.FindFirstObjectByType<UpdateManager>();
                 status = lm.licenseKeyStatus.text;
-            }, StoredLicenceDueToday());
+            }, StoredLicenceDueToday(), realTime: true);
 
             Assert.Equal("License Check!\nNo internet...", status);
             Assert.True(lm.NoInternetUI.activeSelf && lm.CheckButton.activeSelf);
