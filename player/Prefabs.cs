@@ -348,10 +348,7 @@ namespace DrainPlanPlayer
             ShapeScript shape = prefab.GetComponent<ShapeScript>();
             Stretch(shape.outline.rectTransform);
             Stretch((RectTransform)shape.ScalePoints.transform);
-            EventRelay relay = prefab.AddComponent<EventRelay>();
-            relay.target = shape;
-            relay.method = "Select";
-            shape.outline.OnClick.AddPersistentListener(relay.Call);
+            EventRelay.Bind(shape.outline.OnClick, prefab, shape, "Select");
         }
 
         private static void Stretch(RectTransform rt)
@@ -580,6 +577,12 @@ namespace DrainPlanPlayer
         internal static void Bind(UnityEvent<string> fieldEvent, GameObject go, Component target, string method)
         {
             fieldEvent.AddPersistentListener(New(go, target, method, null).Call);
+        }
+
+        // A plain event (a graphic's On Click), the relay kept on go.
+        internal static void Bind(UnityEvent plainEvent, GameObject go, Component target, string method)
+        {
+            plainEvent.AddPersistentListener(New(go, target, method, null).Call);
         }
 
         private static EventRelay New(GameObject go, Component target, string method, string argument)

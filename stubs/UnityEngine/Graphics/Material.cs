@@ -83,6 +83,5 @@ namespace UnityEngine
                 keywords.Add(keyword);
             }
         }
-
     }
 }

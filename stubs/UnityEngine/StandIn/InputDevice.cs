@@ -37,6 +37,5 @@ namespace UnityStandIn
         {
             Input.pendingScroll += amount;
         }
-
     }
 }

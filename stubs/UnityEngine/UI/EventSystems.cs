@@ -58,7 +58,6 @@ namespace UnityEngine.EventSystems
         }
 
         internal EventSystem eventSystem { get; }
-
     }
 
     public class PointerEventData : BaseEventData
@@ -83,7 +82,6 @@ namespace UnityEngine.EventSystems
         internal RaycastResult pointerCurrentRaycast { get; set; }
 
         internal GameObject pointerEnter { get; set; }
-
     }
 
     public struct RaycastResult
