@@ -636,7 +636,7 @@ public class SelectionManager : MonoBehaviour
                     }
                     else if (element.gameObject.tag == "LineShape")
                     {
-                        element.gameObject.GetComponent<LinePointScript>().DeletePoint();
+                        Destroy(element.gameObject);
                     }
                     else if (element.gameObject.tag == "TextBox")
                     {

@@ -192,6 +192,26 @@ public class DrawingCoreTests
     }
 
     [Fact]
+    public void BoxSelectDeletesALineShapeWithASquare()
+    {
+        int squares = -1, lines = -1, selected = -1;
+        string toast = null;
+        PlayerRun run = PlayerRun.Start(DrawSquare + "key Return\nwait 0.2\npress Toolbar.Line false\nmove 600 600\nclick 0 600 600\nwait 0.1\n"
+            + "move 800 600\nclick 0 800 600\nwait 0.1\nmove 800 800\nclick 0 800 800\nwait 0.1\nkey Return\nwait 0.2\n"
+            + "press Toolbar.SelectTool\npress SelectionManager.SelectionMode\ndown 0 380 200\nmove 850 850\nup 0 850 850\nwait 0.2\nkey Delete\nwait 0.2\n", () =>
+        {
+            squares = Find<ShapeTool>().SquareParent.childCount;
+            lines = Find<ShapeTool>().LineParent.childCount;
+            selected = Find<SelectionManager>().Selected.Count;
+            toast = Find<MessagePromptScript>().prompt.text;
+        });
+
+        Assert.Equal((0, 0, 0), (squares, lines, selected));
+        Assert.Equal("<b>Deleted [2]</b>", toast);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void BoxSelectAndDeleteLeaveTheHiddenShapesLayer()
     {
         int squares = 0;
