@@ -7,7 +7,7 @@ public class DrawingManager : MonoBehaviour
     public GameObject Drawing; // root object of this drawing
     public string FileName = "";
     public string FilePath = "";
-    public bool isDefault = true; // the drawing still has the default name
+    public bool isDefault => string.IsNullOrEmpty(FileName) || FileName == "Untitled"; // the drawing still has the default name
 
     [Header("Reference Image")]
     public RawImage overlayImage; // the reference image under the drawing
@@ -22,7 +22,6 @@ public class DrawingManager : MonoBehaviour
     public void GetDrawingInfo()
     {
         FileName = Drawing.name;
-        isDefault = string.IsNullOrEmpty(FileName) || FileName == "Untitled";
     }
 
     public Vector3 GetImageScale()
