@@ -60,7 +60,9 @@ namespace DrainPlanPlayer
                 .Place("PropertiesScript.cmproperties", ".").Place("PropertiesScript.Selected", "TextSelected").Then(Chamber).Then(ChamberLabel),
             ["AcoPrefab"] = new Spec("Aco", typeof(DrainScript), typeof(Image)).Child("Point", typeof(ChamberProperties)).Then(Chamber),
             ["BlindPoint_Prefab"] = new Spec("Chamber", typeof(ChamberProperties)),
-            ["LinePrefab"] = new Spec(null, typeof(LineRenderer), typeof(lineController)),
+            // The pipe's labels lie above its overlay band, so a press on a label reaches the label.
+            ["LinePrefab"] = new Spec(null, typeof(LineRenderer), typeof(lineController))
+                .Then(p => p.GetComponent<lineController>().ReferenceParent.SetSiblingIndex(p.transform.childCount - 1)),
             // A pipe's label: its text is dragged within the label's area from a press; empty, it lets the pointer through.
             // A click edits it. The overlay: a thin band along the pipe, pressed and hovered.
             ["refprefab"] = new Spec(null, typeof(ReferenceScript)).Place("ReferenceScript.dragscript", "Reference").Place("DragScriptWorld.Area", "Area").Then(p =>
