@@ -398,7 +398,7 @@ namespace DrainPlanPlayer
             return handle;
         }
 
-        // The chamber label's bindings: hovered, pressed, dragged, clicked and deselected, and its two fields.
+        // The chamber label's bindings: hovered, pressed, dragged, released (after a click or a drag), clicked and deselected, and its two fields.
         private static void ChamberLabel(GameObject prefab)
         {
             PropertiesScript label = prefab.GetComponentInChildren<PropertiesScript>();
@@ -410,7 +410,7 @@ namespace DrainPlanPlayer
             foreach ((EventTriggerType type, string method) in new[]
             {
                 (EventTriggerType.PointerEnter, "Hover"), (EventTriggerType.PointerExit, "ExitHover"), (EventTriggerType.PointerDown, "PotentialDragEvent"),
-                (EventTriggerType.BeginDrag, "Drag"), (EventTriggerType.EndDrag, "Drop"), (EventTriggerType.PointerClick, "BoxClick"),
+                (EventTriggerType.BeginDrag, "Drag"), (EventTriggerType.PointerUp, "Drop"), (EventTriggerType.PointerClick, "BoxClick"),
                 (EventTriggerType.PointerClick, "SelectReferences"), (EventTriggerType.Deselect, "BoxDeselect"),
             })
             {

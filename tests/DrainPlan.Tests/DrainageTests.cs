@@ -122,7 +122,7 @@ public class DrainageTests
         PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 0 708 306\nwait 0.3\npress Toolbar.OpenChamberProperties\n"
             + "press ChamberPropertiesManager.SetChamberStyle SIC.Rect\npress ChamberPropertiesManager.ChangeChamberColour\n"
             + "press TMP_InputField.ActivateInputField @HexInput\ntype 00FF00\nkey Return\nwait 0.2\npress ChamberPropertiesManager.CloseChamberProperties\n"
-            + "click 0 708 441\ntype MH1\nkey Tab\nwait 0.2\ntype 12.50\nwait 0.2\n", () =>
+            + "click 0 708 441\nwait 0.2\ntype MH1\nkey Tab\nwait 0.2\ntype 12.50\nwait 0.2\n", () =>
         {
             fw1 = Chambers()[1];
             type = fw1.GetChamberType();
@@ -148,6 +148,24 @@ public class DrainageTests
     }
 
     [Fact]
+    public void AClickOnAChambersLabelLeavesPanningOnAndTheLabelStillDrags()
+    {
+        Vector3 drawing = Vector3.zero, label = Vector3.zero;
+        // After the click, a 50 x 50 pixel drag on the empty canvas pans; the label, moved with the drawing, is dragged from there.
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nmove 708 441\nclick 0 708 441\nwait 0.2\n"
+            + "move 960 800\ndown 0 960 800\nmove 1010 850\nup 0 1010 850\nwait 0.2\n"
+            + "move 758 491\ndown 0 758 491\nwait 0.1\nmove 790 530\nwait 0.1\nup 0 790 530\nwait 0.2\n", () =>
+        {
+            drawing = Find<PanScript>().transform.position;
+            label = Chambers()[1].ReferenceText.transform.localPosition;
+        });
+
+        Assert.True(Vector3.Distance(new Vector3(27.78f, 27.78f, 0f), new Vector3(drawing.x, drawing.y, 0f)) < 0.01f, drawing.ToString());
+        Assert.True(Vector3.Distance(new Vector3(17.78f, 96.67f, 0f), label) < 0.01f, label.ToString());
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void J13_SegmentPropertiesLabelThePipeDeleteSplitsTheLineAndADefectGoesOnThePipe()
     {
         string label = null, first = null, second = null;
@@ -155,7 +173,7 @@ public class DrainageTests
         PlayerRun run = PlayerRun.Start(FoulLineOf3 + "click 0 1500 300\nwait 0.5\nkey Return\nwait 0.3\nclick 1 501 306\nwait 0.3\ntype 150\n"
             + "key Tab\ntype PVC\nkey Tab\ntype 12.5m\n"
             + "press LinePropertiesManager.CloseLineProperties\nclick 1 906 306\nwait 0.3\npress LinePropertiesManager.DeleteLine\nwait 1.5\n"
-            + "click 1 501 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\nmove 540 330\nwait 0.2\nclick 0 540 330\nwait 0.3\n", () =>
+            + "click 1 400 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\nmove 540 330\nwait 0.2\nclick 0 540 330\nwait 0.3\n", () =>
         {
             List<lineController> lines = Lines();
             first = Names(lines[0]);
