@@ -302,6 +302,7 @@ public class MeshClickHandler : MonoBehaviour
             if (isDragging)
             {
                 isDragging = false;
+                lineGenerator.GenerateMesh();
 
                 cursorManager.Default();
                 plottool.isPlotInteract = false;

@@ -141,6 +141,17 @@ public class EnvironmentTests
     }
 
     [Fact]
+    public void APlotDraggedByItsBodyIsClickedAtItsNewPlace()
+    {
+        bool selected = false;
+        // Dragged 300 pixels right (the cursor snaps 160 units), deselected on the empty canvas, then clicked at its new middle.
+        Run(Plot + Clicks(700, 400) + "down 0 700 400\nwait 0.3\nmove 1000 400\nwait 0.1\nup 0 1000 400\nwait 0.2\n" + Clicks(300, 900, 990, 400),
+            () => selected = Tool<MeshClickHandler>().IsSelected);
+
+        Assert.True(selected);
+    }
+
+    [Fact]
     public void J17TextBoxTakesTextBoldAndATypedSize()
     {
         TextBoxScript box = null;
