@@ -132,7 +132,8 @@ namespace DrainPlanPlayer
                     EventRelay.Bind(handle, EventTriggerType.PointerDown, asset, "ScaleDrag");
                     EventRelay.Bind(handle, EventTriggerType.PointerUp, asset, "ScaleDrop");
                 }),
-            ["BracketPrefab"] = new Spec(null, typeof(Image)),
+            // A dimension's brackets and line let the pointer through to the points they end on.
+            ["BracketPrefab"] = new Spec(null, typeof(Image)).Then(p => p.GetComponent<Image>().raycastTarget = false),
             // A dimension's label: its field and its mover on the root, tagged as SaveManager and TextEditorScript look for.
             // A drag moves it; selecting its field selects the dimension and hands the field to the text editor.
             ["TextPrefab_Dim"] = new Spec("Dimension", typeof(TextInputScript)).Place("TextInputScript.inputField", ".").Place("TextInputScript.moveobj", ".")

@@ -182,6 +182,16 @@ public class EnvironmentTests
     }
 
     [Fact]
+    public void ANextDimensionStartsOnThePointWhereOneEnds()
+    {
+        int dimensions = 0;
+        Run(Plot + "press Toolbar.DimensionTool\nwait 0.1\n" + Clicks(600, 306, 798, 306, 798, 306, 798, 504) + "press Toolbar.DimensionTool\n",
+            () => dimensions = Tool<DimensionTool>().DimensionParent.transform.childCount);
+
+        Assert.Equal(2, dimensions);
+    }
+
+    [Fact]
     public void DimensionJoinsTwoPointsOfALineShape()
     {
         // Picking a line point hides the line's other points: the second one must still take the click.
