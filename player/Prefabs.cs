@@ -144,10 +144,14 @@ namespace DrainPlanPlayer
                     EventRelay.Bind(label.inputField.onSelect, p, label, "SendToTextEditor");
                     EventRelay.Bind(label.inputField.onDeselect, p, label, "Deselect");
                 }),
-            // A legend key is hovered and dragged; its button lies behind its text, so the text can be clicked.
+            // A legend key, a row of the legend's width (80 x 15), is hovered and dragged; its button lies behind its text, so the text can be clicked.
             ["KeyPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(LegendKeyScript)).On(EventTriggerType.PointerEnter, typeof(LegendKeyScript), "Hover")
                 .On(EventTriggerType.PointerExit, typeof(LegendKeyScript), "HoverExit").On(EventTriggerType.BeginDrag, typeof(LegendKeyScript), "Drag")
-                .On(EventTriggerType.EndDrag, typeof(LegendKeyScript), "Drop").Then(p => p.GetComponent<LegendKeyScript>().ButtonImage.transform.SetSiblingIndex(0)),
+                .On(EventTriggerType.EndDrag, typeof(LegendKeyScript), "Drop").Then(p =>
+                {
+                    ((RectTransform)p.transform).sizeDelta = new Vector2(80f, 15f);
+                    p.GetComponent<LegendKeyScript>().ButtonImage.transform.SetSiblingIndex(0);
+                }),
             ["RDFieldPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(RDFieldBttn)),
             ["HelpTextPrefab"] = new Spec(null).Child("Icon", typeof(Image)).Child("Text", typeof(TextMeshProUGUI)),
             // A title block row, 80 x 30: its header field over its content field.

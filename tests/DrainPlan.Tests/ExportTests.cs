@@ -157,36 +157,36 @@ public class ExportTests
     }
 
     [Fact]
-    public void ALegendKeyMovesWithAMouseDrag()
+    public void LegendKeysLieInAColumnAndOneDraggedAboveTheFirstGoesFirst()
     {
-        float y = 0;
-        PlayerRun run = PlayerRun.Start(FoulLine + EnterExportMode + "press LegendScript.AddCustomkey\nwait 0.1\n"
-            + "move 1760 480\ndown 0 1760 480\nwait 0.1\nmove 1760 420\nwait 0.1\nup 0 1760 420\nwait 0.2\n",
-            () => y = Menu.legendScript.LegendList.Last().transform.position.y);
+        List<string> keys = null, siblings = null;
+        List<float> heights = null;
+        // Six keys of 15 from y 355 down: Foul, Storm, FMH, SMH, Custom, Custom. The last (272.5) is dragged onto the upper half of the first.
+        PlayerRun run = PlayerRun.Start(FoulLine + FoulLine.Replace("Foul", "Storm").Replace(" 300\n", " 700\n") + EnterExportMode
+            + "press LegendScript.AddCustomkey\npress LegendScript.AddCustomkey\nwait 0.1\n"
+            + "move 1760 272\ndown 0 1760 272\nwait 0.1\nmove 1760 352\nwait 0.1\nup 0 1760 352\nwait 0.2\n", () =>
+        {
+            LegendScript legend = Menu.legendScript;
+            keys = Keys(legend);
+            siblings = legend.LegendParent.Cast<Transform>().Select(t => t.GetComponent<LegendKeyScript>().KeyText.text).ToList();
+            heights = legend.LegendList.Select(k => k.transform.position.y).ToList();
+        });
 
-        // The custom key, last and topmost, follows the pointer down by 60 pixels within the legend.
-        Assert.Equal(420f, y);
+        Assert.Equal(new[] { "Custom", "Foul", "Storm", "FMH", "SMH", "Custom" }, keys);
+        Assert.Equal(keys, siblings);
+        Assert.Equal(new[] { 347.5f, 332.5f, 317.5f, 302.5f, 287.5f, 272.5f }, heights);
         Assert.Empty(run.Exceptions);
     }
 
     [Fact]
-    public void LegendHasAKeyPerLineStyleAndChamberStyleAndFollowsDropsAndRecolouring()
+    public void LegendHasAKeyPerLineStyleAndChamberStyleAndFollowsRecolouring()
     {
-        List<string> dropped = null, siblings = null, recoloured = null;
+        List<string> recoloured = null;
         var lineKeys = new List<string>();
         var chamberKeys = new List<string>();
         PlayerRun run = PlayerRun.Start(FoulLine + EnterExportMode + "press LegendScript.AddCustomkey\nwait 0.1\n", () =>
         {
             LegendScript legend = Menu.legendScript;
-
-            // The custom key dropped above the first key goes first, in the list and on the page.
-            LegendKeyScript custom = legend.LegendList.Last().GetComponent<LegendKeyScript>();
-            custom.Drag();
-            legend.LegendList[0].GetComponent<LegendKeyScript>().AbovePrompt.SetActive(true);
-            custom.Drop();
-            dropped = Keys(legend);
-            siblings = legend.LegendParent.Cast<Transform>().Select(t => t.GetComponent<LegendKeyScript>().KeyText.text).ToList();
-
             lineController line = UnityEngine.Object.FindFirstObjectByType<DrainageTool>().lineparent.transform.GetChild(0).GetComponent<lineController>();
             string Refresh()
             {
@@ -228,8 +228,6 @@ public class ExportTests
         });
 
         Assert.Empty(run.Exceptions);
-        Assert.Equal(new[] { "Custom", "Foul", "FMH" }, dropped);
-        Assert.Equal(dropped, siblings);
         Assert.Equal(new[] { "Foul/DashedLine", "Foul/DottedLine", "Foul/DashDottedLine" }, lineKeys);
         Assert.Equal(new[] { "2:FMH/FMH.Square", "2:SMH/SMH.Triangle", "2:FIC/FIC.Circle", "2:SIC/SIC.Square", "2:Style 0/FIC.Rect",
             "2:SVP/SVP", "2:Node/Node", "2:RWP/RWP", "2:Gully/Gully", "2:Outfall/Outfall", "2:Sink Gully/SinkGullyIcon",

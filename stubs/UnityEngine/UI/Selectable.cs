@@ -240,9 +240,26 @@ namespace UnityEngine.UI
     {
     }
 
+    // While enabled, lays its active children out at the end of each frame as the legend's keys are laid out: one column
+    // from the top of its rect, each child below the one before, at its middle, in sibling order.
     [RequireComponent(typeof(RectTransform))]
     public class GridLayoutGroup : UIBehaviour
     {
+        private void LateUpdate()
+        {
+            Rect area = ((RectTransform)transform).rect;
+            float top = area.yMax;
+            foreach (Transform child in transform)
+            {
+                if (!(child is RectTransform cell) || !child.gameObject.activeSelf)
+                    continue;
+                Rect r = cell.rect;
+                Vector3 place = new Vector3(area.center.x - r.center.x, top - r.yMax, cell.localPosition.z);
+                if (cell.localPosition != place)
+                    cell.localPosition = place;
+                top -= r.height;
+            }
+        }
     }
 
     [RequireComponent(typeof(Canvas))]
