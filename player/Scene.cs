@@ -203,6 +203,8 @@ namespace DrainPlanPlayer
             "LicenseManager.NIresponse",
             "LicenseManager.CheckButton",
             "LicenseManager.LoadingIcon",
+            // The update menu shows only when a newer version is found.
+            "UpdateManager.UpdateMenu",
             // A legend key's drop marks and its icon button show while it is dragged or hovered.
             "LegendKeyScript.AbovePrompt",
             "LegendKeyScript.BelowPrompt",
@@ -299,6 +301,8 @@ namespace DrainPlanPlayer
             // once more; that call finds the text formatted and leaves it, so the calls end there.
             LicenseManager licence = (LicenseManager)Objects[typeof(LicenseManager)];
             licence.licenseKeyInput.onValueChanged.AddPersistentListener(text => licence.HandleLicenseKeyInputFormat());
+            // The licence panels shown over the program: while one is up, an update asks nothing about saving.
+            ((UpdateManager)Objects[typeof(UpdateManager)]).LicenseOverlays = new[] { licence.ActivateMenu, licence.NoInternetUI };
             // The map tab: a location field (LAT,LON, taken at the end of the edit) and the map's opacity slider.
             GoogleMapsScript maps = (GoogleMapsScript)Objects[typeof(GoogleMapsScript)];
             MapManager mapManager = (MapManager)Objects[typeof(MapManager)];

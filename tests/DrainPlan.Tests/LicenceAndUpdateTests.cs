@@ -162,7 +162,7 @@ public class LicenceAndUpdateTests
             Assert.Equal("1.1.0", PlayerPrefs.GetString("DontShowAgainVersion"));
 
             // Started again as the program (UpdateManager starts the updater from the program's folder): the updater
-            // there is a launcher of the stand-in updater.
+            // there is a launcher of the stand-in updater. The licence panel is up, so the unsaved bush brings no save prompt.
             string folder = Path.GetDirectoryName(typeof(Player).Assembly.Location);
             string launcher = Path.Combine(folder, "Updater", "DrainPlanUpdater.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(launcher));
@@ -180,17 +180,16 @@ public class LicenceAndUpdateTests
             start.Environment["DRAINPLAN_HOSTS"] = servers.Hosts;
             using (Process player = Process.Start(start))
             {
-                player.StandardInput.Write("wait 1\npress Toolbar.AddBush\nmove 400 300\nclick 0 400 300\nwait 0.5\npress UpdateManager.StartUpdateProcess\n"
-                    + "wait 0.5\npress SaveCheckScript.Save\n" + Path.Combine(first.DataRoot, "garden") + "\nwait 5\n");
+                player.StandardInput.Write("wait 1\npress Toolbar.AddBush\nmove 400 300\nclick 0 400 300\nwait 0.5\npress UpdateManager.StartUpdateProcess\nwait 5\n"
+                    + "close\npress SaveCheckScript.DontSave\n");
                 player.StandardInput.Close();
                 string output = await player.StandardOutput.ReadToEndAsync();
                 Assert.True(player.WaitForExit(60000));
 
                 Assert.DoesNotContain("Feature Preview Text Updated", output);
-                Assert.Contains("User chose to save before updating.", output);
+                Assert.Contains("License overlay active; skipping save prompt.", output);
                 Assert.Contains("DrainPlanUpdater: update to 1.1.0: downloaded https://updates.example/downloads/DrainPlan-1.1.0.zip", output);
                 Assert.True(File.Exists(Path.Combine(first.DataRoot, "Updates", "1.1.0", "DrainPlan-1.1.0.zip")));
-                Assert.True(File.Exists(Path.Combine(first.DataRoot, "garden.drainage")));
                 Assert.Equal(0, player.ExitCode);
             }
         }

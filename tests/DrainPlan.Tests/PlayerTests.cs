@@ -14,7 +14,7 @@ public class PlayerTests
     {
         GameObject drawing = null;
         bool hasTools = false;
-        bool licensed = true;
+        bool licensed = true, updateMenu = true;
         PlayerRun run = PlayerRun.Start("wait 1\n", () =>
         {
             drawing = UnityEngine.Object.FindFirstObjectByType<MenuManager>().CurrentDrawing;
@@ -22,11 +22,12 @@ public class PlayerTests
                 && drawing.GetComponentInChildren<DrainageTool>() != null && drawing.GetComponentInChildren<ShapeTool>() != null
                 && drawing.GetComponentInChildren<PlotTool>() != null;
             licensed = UnityEngine.Object.FindFirstObjectByType<LicenseManager>().isActive;
+            updateMenu = UnityEngine.Object.FindFirstObjectByType<UpdateManager>().UpdateMenu.activeSelf;
         });
 
         Assert.Equal("Untitled", drawing.name);
         Assert.True(hasTools);
-        Assert.False(licensed);
+        Assert.False(licensed || updateMenu);
         Assert.Contains("[LicenseManager] Missing prefs", run.Output);
         Assert.Contains("Local Version:", run.Output);
         Assert.Empty(run.Exceptions);
