@@ -196,7 +196,7 @@ public class DrainageTests
         Vector3 label = Vector3.zero;
         bool editing = false;
         // The label (87 x 14) lies on the pipe's middle (501, 306), over the pipe's 12-unit overlay band.
-        PlayerRun run = PlayerRun.Start("press Toolbar.FoulLine\nclick 0 300 300\nwait 0.5\nclick 0 700 300\nwait 0.5\nkey Return\nwait 0.3\n"
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\n"
             + "click 1 501 306\nwait 0.3\ntype 150\npress LinePropertiesManager.CloseLineProperties\nwait 0.3\n"
             + "move 501 306\ndown 0 501 306\nwait 0.1\nmove 501 342\nwait 0.1\nup 0 501 342\nwait 0.2\nclick 0 501 342\nwait 0.2\n", () =>
         {
