@@ -339,11 +339,17 @@ namespace DrainPlanPlayer
                 {
                     InputDevice.ReleaseMouseButton(b);
                 }
+                // A click's release frame takes no line: a person cannot type in the frame they let the button go.
+                bool clickReleased = releaseButtons.Count > 0;
                 releaseButtons.Clear();
 
                 if (closing)
                 {
                     return Time.time - closeStart < CloseSeconds;
+                }
+                if (clickReleased)
+                {
+                    return true;
                 }
                 // The window takes input once it is up and its start-up has settled.
                 if (Time.time < StartSeconds - 1e-5f || Time.time < waitUntil - 1e-5f)

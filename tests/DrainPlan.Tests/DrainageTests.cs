@@ -122,7 +122,7 @@ public class DrainageTests
         PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 0 708 306\nwait 0.3\npress Toolbar.OpenChamberProperties\n"
             + "press ChamberPropertiesManager.SetChamberStyle SIC.Rect\npress ChamberPropertiesManager.ChangeChamberColour\n"
             + "press TMP_InputField.ActivateInputField @HexInput\ntype 00FF00\nkey Return\nwait 0.2\npress ChamberPropertiesManager.CloseChamberProperties\n"
-            + "click 0 708 441\nwait 0.2\ntype MH1\nkey Tab\nwait 0.2\ntype 12.50\nwait 0.2\n", () =>
+            + "click 0 708 441\ntype MH7\nkey Tab\nwait 0.2\ntype 12.50\nwait 0.2\n", () =>
         {
             fw1 = Chambers()[1];
             type = fw1.GetChamberType();
@@ -131,7 +131,7 @@ public class DrainageTests
             invert = fw1.ILInputField.text;
         });
 
-        Assert.Equal(("SIC.Rect", "#00FF00", "MH1", "12.50"), (type, colour, reference, invert));
+        Assert.Equal(("SIC.Rect", "#00FF00", "MH7", "12.50"), (type, colour, reference, invert));
         Assert.Empty(run.Exceptions);
     }
 
