@@ -166,6 +166,23 @@ public class DrainageTests
     }
 
     [Fact]
+    public void PanningComesBackAfterAChamberNameIsTypedAndReturnPressed()
+    {
+        Vector3 drawing = Vector3.zero;
+        string reference = null;
+        PlayerRun run = PlayerRun.Start("press Toolbar.FoulLine\nclick 0 960 540\nwait 0.5\nclick 0 1160 540\nwait 0.5\nkey Return\nwait 0.3\n"
+            + "press Toolbar.SelectTool\nclick 0 960 675\ntype MH1\nkey Return\nwait 0.2\nmove 800 300\ndown 0 800 300\nmove 900 400\nup 0 900 400\nwait 0.2\n", () =>
+        {
+            drawing = Find<PanScript>().transform.position;
+            reference = Chambers()[0].ReferenceInputField.text;
+        });
+
+        Assert.True(Vector3.Distance(new Vector3(55.56f, 55.56f, 0f), new Vector3(drawing.x, drawing.y, 0f)) < 0.01f, drawing.ToString());
+        Assert.Equal("MH1", reference);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void J13_SegmentPropertiesLabelThePipeDeleteSplitsTheLineAndADefectGoesOnThePipe()
     {
         string label = null, first = null, second = null;

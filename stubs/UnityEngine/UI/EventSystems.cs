@@ -127,14 +127,19 @@ namespace UnityEngine.EventSystems
                 return;
             this.selected = selected;
 
-            // Deselecting a focused input field ends its editing; selecting one focuses it. Event triggers on the two
-            // objects get their Deselect and Select entries.
+            // Deselecting an input field ends its editing if focused and raises its onDeselect, focused or not; selecting
+            // one focuses it. Event triggers on the two objects get their Deselect and Select entries.
             if (old != null)
             {
                 EventTrigger.FireOn(old, EventTriggerType.Deselect, new BaseEventData(this));
                 TMP_InputField oldField = old.GetComponent<TMP_InputField>();
                 if (oldField != null)
+                {
+                    bool wasFocused = oldField.isFocused;
                     oldField.DeactivateInputField();
+                    if (!wasFocused)
+                        oldField.onDeselect?.Invoke(oldField.text);
+                }
             }
             if (selected != null)
             {
