@@ -64,11 +64,14 @@ namespace DrainPlanPlayer
             ["LinePrefab"] = new Spec(null, typeof(LineRenderer), typeof(lineController))
                 .Then(p => p.GetComponent<lineController>().ReferenceParent.SetSiblingIndex(p.transform.childCount - 1)),
             // A pipe's label: its text is dragged within the label's area from a press; empty, it lets the pointer through.
-            // A click edits it. The overlay: a thin band along the pipe, pressed and hovered.
-            ["refprefab"] = new Spec(null, typeof(ReferenceScript)).Place("ReferenceScript.dragscript", "Reference").Place("DragScriptWorld.Area", "Area").Then(p =>
+            // A click edits it; its field fills it. The overlay: a thin band along the pipe, pressed and hovered.
+            ["refprefab"] = new Spec(null, typeof(ReferenceScript)).Place("ReferenceScript.dragscript", "Reference").Place("DragScriptWorld.Area", "Area")
+                .Place("ReferenceScript.PipeReference", "Reference/PipeReference").Then(p =>
             {
                 ReferenceScript r = p.GetComponent<ReferenceScript>();
                 r.PipeReference.GetComponent<Image>().enabled = false;
+                r.PipeReference.GetComponent<Image>().raycastTarget = false;
+                Stretch((RectTransform)r.PipeReference.transform);
                 GameObject label = r.Reference.gameObject;
                 EventRelay.Bind(label, EventTriggerType.PointerClick, r, "OnClick");
                 EventRelay.Bind(label, EventTriggerType.PointerEnter, r, "Hover");

@@ -228,6 +228,19 @@ public class DrainageTests
     }
 
     [Fact]
+    public void ARightClickBesideAPipesLabelOpensThePipesProperties()
+    {
+        string size = null;
+        // The label "150Ø  PVC" is 52 x 14 on the pipe's middle (600, 702); the second right click is 80 px right of it.
+        PlayerRun run = PlayerRun.Start("press Toolbar.FoulLine\nclick 0 400 702\nwait 0.5\nclick 0 800 702\nwait 0.5\nclick 0 1200 702\nwait 0.5\nkey Return\nwait 0.3\n"
+            + "click 1 600 702\nwait 0.3\ntype 150\nkey Tab\ntype PVC\nwait 0.2\nclick 0 1500 200\nwait 0.3\nclick 1 680 702\nwait 0.3\ntype 250\nwait 0.2\n",
+            () => size = Lines()[0].ReferenceParent.GetComponentInChildren<ReferenceScript>().Size);
+
+        Assert.Equal("250", size);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void ALineTypeOnAOneSegmentLineLeavesNoError()
     {
         bool dotted = false;
