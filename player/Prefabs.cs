@@ -72,6 +72,8 @@ namespace DrainPlanPlayer
                 r.PipeReference.GetComponent<Image>().enabled = false;
                 r.PipeReference.GetComponent<Image>().raycastTarget = false;
                 Stretch((RectTransform)r.PipeReference.transform);
+                // The text starts at the text editor's global size (TextEditorScript.globalFontSize, 10px).
+                r.PipeReference.textComponent.fontSize = 10f;
                 GameObject label = r.Reference.gameObject;
                 EventRelay.Bind(label, EventTriggerType.PointerClick, r, "OnClick");
                 EventRelay.Bind(label, EventTriggerType.PointerEnter, r, "Hover");

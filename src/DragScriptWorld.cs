@@ -14,9 +14,13 @@ public class DragScriptWorld : MonoBehaviour
         saveManager = FindFirstObjectByType<SaveManager>();
     }
 
-    // Pointer down on the label (event trigger).
+    // Pointer down on the label (event trigger): only the left button drags it.
     public void BeginDrag()
     {
+        if (!Input.GetMouseButtonDown(0))
+        {
+            return;
+        }
         isDragging = true;
         offset = transform.position - GetMousePosition();
     }

@@ -208,6 +208,34 @@ public class DrainageTests
     }
 
     [Fact]
+    public void ASplitOffPipesLabelKeepsTheTextSizeAndARightPressLeavesItInPlace()
+    {
+        lineController split = null;
+        LineRenderer defectLine = null;
+        float size = 0f;
+        Vector3 label = Vector3.zero;
+        // A colour change splits FW0-FW1 off; after FW1-FW2's properties, a right click beside its label, at (400, 306), puts
+        // a defect on it; a right press on the label, moved from, leaves it on the pipe's middle.
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 1 501 306\nwait 0.3\ntype 150\nkey Tab\ntype PVC\nkey Tab\ntype 12.5m\n"
+            + "press LinePropertiesManager.ChangeLineColor\nwait 0.5\npress LinePropertiesManager.CloseLineProperties\nclick 0 1500 800\nwait 0.3\n"
+            + "click 1 906 306\nwait 0.3\npress LinePropertiesManager.CloseLineProperties\nclick 0 1500 800\nwait 0.3\nclick 1 400 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\nmove 540 330\nwait 0.2\nclick 0 540 330\nwait 0.3\n"
+            + "move 501 306\ndown 1 501 306\nwait 0.1\nmove 560 400\nwait 0.1\nup 1 560 400\nwait 0.2\n", () =>
+        {
+            split = Lines()[1];
+            ReferenceScript reference = split.ReferenceParent.GetComponentInChildren<ReferenceScript>();
+            size = reference.PipeReference.textComponent.fontSize;
+            label = reference.Reference.position;
+            defectLine = Find<DrainageTool>().DefectParent.transform.GetChild(0).GetComponent<DefectScript>().Drainline;
+        });
+
+        Assert.Equal("FW0,FW1", Names(split));
+        Assert.Equal(10f, size);
+        Assert.Same(split.ThisLineRenderer, defectLine);
+        Assert.True(Vector3.Distance(new Vector3(-255f, -130f, 0f), label) < 0.01f, label.ToString());
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void APipeLabelDragsFromItsMiddleAndAClickThereEditsIt()
     {
         Vector3 label = Vector3.zero;
