@@ -150,12 +150,21 @@ namespace DrainPlanPlayer
                     EventRelay.Bind(label.inputField.onDeselect, p, label, "Deselect");
                 }),
             // A legend key, a row of the legend's width (80 x 15), is hovered and dragged; its button lies behind its text, so the text can be clicked.
+            // Its children fill it, but for its icon, which LegendScript sizes.
             ["KeyPrefab"] = new Spec(null, typeof(Image), typeof(Canvas), typeof(LegendKeyScript)).On(EventTriggerType.PointerEnter, typeof(LegendKeyScript), "Hover")
                 .On(EventTriggerType.PointerExit, typeof(LegendKeyScript), "HoverExit").On(EventTriggerType.BeginDrag, typeof(LegendKeyScript), "Drag")
                 .On(EventTriggerType.EndDrag, typeof(LegendKeyScript), "Drop").Then(p =>
                 {
+                    LegendKeyScript key = p.GetComponent<LegendKeyScript>();
                     ((RectTransform)p.transform).sizeDelta = new Vector2(80f, 15f);
-                    p.GetComponent<LegendKeyScript>().ButtonImage.transform.SetSiblingIndex(0);
+                    key.ButtonImage.transform.SetSiblingIndex(0);
+                    foreach (Transform child in p.transform)
+                    {
+                        if (child != key.Icon.transform)
+                        {
+                            Stretch((RectTransform)child);
+                        }
+                    }
                 }),
             ["RDFieldPrefab"] = new Spec(null, typeof(Image), typeof(Button), typeof(RDFieldBttn)),
             ["HelpTextPrefab"] = new Spec(null).Child("Icon", typeof(Image)).Child("Text", typeof(TextMeshProUGUI)),

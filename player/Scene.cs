@@ -273,6 +273,8 @@ namespace DrainPlanPlayer
             ((RectTransform)titleBlock.transform).anchoredPosition = new Vector2(800f, -400f);
             Objects[typeof(LegendScript)].gameObject.tag = "Legend";
             Objects[typeof(LegendScript)].transform.SetParent(titleBlock.TitleblockParent.transform, false);
+            // The legend grows upward from its row as keys are added.
+            ((RectTransform)Objects[typeof(LegendScript)].transform).pivot = new Vector2(0.5f, 0f);
             menu.exportMenuOptions1.AspectRatios.AddRange(new[] { new Vector2(297f, 210f), new Vector2(210f, 297f) });
             // Tab and Shift+Tab go between the custom grid size's fields.
             GridSettings grid = (GridSettings)Objects[typeof(GridSettings)];

@@ -161,10 +161,10 @@ public class ExportTests
     {
         List<string> keys = null, siblings = null;
         List<float> heights = null;
-        // Six keys of 15 from y 355 down: Foul, Storm, FMH, SMH, Custom, Custom. The last (272.5) is dragged onto the upper half of the first.
+        // Six keys of 15 from y 360 down: Foul, Storm, FMH, SMH, Custom, Custom. The last (277.5) is dragged onto the upper half of the first.
         PlayerRun run = PlayerRun.Start(FoulLine + FoulLine.Replace("Foul", "Storm").Replace(" 300\n", " 700\n") + EnterExportMode
             + "press LegendScript.AddCustomkey\npress LegendScript.AddCustomkey\nwait 0.1\n"
-            + "move 1760 272\ndown 0 1760 272\nwait 0.1\nmove 1760 352\nwait 0.1\nup 0 1760 352\nwait 0.2\n", () =>
+            + "move 1760 277\ndown 0 1760 277\nwait 0.1\nmove 1760 357\nwait 0.1\nup 0 1760 357\nwait 0.2\n", () =>
         {
             LegendScript legend = Menu.legendScript;
             keys = Keys(legend);
@@ -174,7 +174,34 @@ public class ExportTests
 
         Assert.Equal(new[] { "Custom", "Foul", "Storm", "FMH", "SMH", "Custom" }, keys);
         Assert.Equal(keys, siblings);
-        Assert.Equal(new[] { 347.5f, 332.5f, 317.5f, 302.5f, 287.5f, 272.5f }, heights);
+        Assert.Equal(new[] { 352.5f, 337.5f, 322.5f, 307.5f, 292.5f, 277.5f }, heights);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void TheTopLegendKeyDragsToTheBottomAndTheGrownLegendLeavesTheDateRowFree()
+    {
+        List<string> keys = null, siblings = null;
+        string date = null;
+        float lowest = 0f;
+        // Six keys from y 360 down; the Date row, the top title row, is y 230-260. The first key is dragged onto the lower half
+        // of the last, the Date field clicked and typed in, then two keys more added.
+        PlayerRun run = PlayerRun.Start(FoulLine + FoulLine.Replace("Foul", "Storm").Replace(" 300\n", " 700\n") + EnterExportMode
+            + "press LegendScript.AddCustomkey\npress LegendScript.AddCustomkey\nwait 0.1\n"
+            + "move 1760 352\ndown 0 1760 352\nwait 0.1\nmove 1760 272\nwait 0.1\nup 0 1760 272\nwait 0.2\nclick 0 1760 238\ntype 01/01/27\nkey Return\n"
+            + "press LegendScript.AddCustomkey\npress LegendScript.AddCustomkey\nwait 0.1\n", () =>
+        {
+            LegendScript legend = Menu.legendScript;
+            keys = Keys(legend);
+            siblings = legend.LegendParent.Cast<Transform>().Select(t => t.GetComponent<LegendKeyScript>().KeyText.text).ToList();
+            date = Menu.titleBlockScript.blocks[3].GetComponent<BlockScript>().ContentText.text;
+            lowest = legend.LegendList.Min(k => k.transform.position.y) - 7.5f;
+        });
+
+        Assert.Equal(new[] { "Storm", "FMH", "SMH", "Custom", "Custom", "Foul", "Custom", "Custom" }, keys);
+        Assert.Equal(keys, siblings);
+        Assert.Equal("01/01/27", date);
+        Assert.True(lowest >= 260f, lowest.ToString());
         Assert.Empty(run.Exceptions);
     }
 
