@@ -69,8 +69,9 @@ namespace DrainPlanPlayer
                 .Place("ReferenceScript.PipeReference", "Reference/PipeReference").Then(p =>
             {
                 ReferenceScript r = p.GetComponent<ReferenceScript>();
-                r.PipeReference.GetComponent<Image>().enabled = false;
-                r.PipeReference.GetComponent<Image>().raycastTarget = false;
+                Image field = r.PipeReference.GetComponent<Image>();
+                field.enabled = false;
+                field.raycastTarget = false;
                 Stretch((RectTransform)r.PipeReference.transform);
                 // The text starts at the text editor's global size (TextEditorScript.globalFontSize, 10px).
                 r.PipeReference.textComponent.fontSize = 10f;

@@ -218,7 +218,8 @@ public class DrainageTests
         // a defect on it; a right press on the label, moved from, leaves it on the pipe's middle.
         PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 1 501 306\nwait 0.3\ntype 150\nkey Tab\ntype PVC\nkey Tab\ntype 12.5m\n"
             + "press LinePropertiesManager.ChangeLineColor\nwait 0.5\npress LinePropertiesManager.CloseLineProperties\nclick 0 1500 800\nwait 0.3\n"
-            + "click 1 906 306\nwait 0.3\npress LinePropertiesManager.CloseLineProperties\nclick 0 1500 800\nwait 0.3\nclick 1 400 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\nmove 540 330\nwait 0.2\nclick 0 540 330\nwait 0.3\n"
+            + "click 1 906 306\nwait 0.3\npress LinePropertiesManager.CloseLineProperties\nclick 0 1500 800\nwait 0.3\n"
+            + "click 1 400 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\nmove 540 330\nwait 0.2\nclick 0 540 330\nwait 0.3\n"
             + "move 501 306\ndown 1 501 306\nwait 0.1\nmove 560 400\nwait 0.1\nup 1 560 400\nwait 0.2\n", () =>
         {
             split = Lines()[1];
