@@ -15,12 +15,24 @@ public class DimensionTool : MonoBehaviour
     private ShapeTool shapetool;
     private PlotTool plottool;
     private SaveManager saveManager;
+    private Toolbar toolbar;
 
     public void Start()
     {
         shapetool = FindFirstObjectByType<ShapeTool>();
         plottool = FindFirstObjectByType<PlotTool>();
         saveManager = FindFirstObjectByType<SaveManager>();
+        toolbar = FindFirstObjectByType<Toolbar>();
+    }
+
+    public void Update()
+    {
+        // Return, or Edit Mode left another way (the Enter button), turns the tool off and leaves Edit Mode
+        if (isDimensionTool && (Input.GetKeyDown(KeyCode.Return) || !toolbar.EditPrompt.activeSelf))
+        {
+            toolbar.DimensionTool();
+            toolbar.EditFocusExit();
+        }
     }
 
     public void AddDimension(GameObject point)

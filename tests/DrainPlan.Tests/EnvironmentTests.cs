@@ -203,6 +203,30 @@ public class EnvironmentTests
         Assert.Equal("110", dimension.Text.GetComponent<TextInputScript>().inputField.text);
     }
 
+    [Theory]
+    [InlineData("key Return\n")]
+    [InlineData("press Toolbar.EnterKeyButton\n")]
+    public void ReturnOrTheEnterButtonEndsTheDimensionToolAndEditMode(string end)
+    {
+        // Beside the plot, a line shape A (-300,200), B (-100,200), C (-100,0) and the dimension A-B; once the tool is
+        // ended, the plot drags by 90 px (50 units), the line's points are hidden and B and C make no dimension.
+        int dimensions = 0;
+        bool pointShown = true;
+        Vector3 plot = Vector3.zero;
+        Run(Plot + "press Toolbar.Line false\n" + Clicks(420, 180, 780, 180, 780, 540) + "key Return\nwait 0.2\npress Toolbar.DimensionTool\nwait 0.1\n"
+            + Clicks(420, 180, 780, 180) + end + "wait 0.1\n" + Clicks(700, 400)
+            + "down 0 700 400\nwait 0.3\nmove 790 400\nwait 0.1\nup 0 790 400\nwait 0.2\n" + Clicks(780, 180, 780, 540), () =>
+            {
+                dimensions = Tool<DimensionTool>().DimensionParent.transform.childCount;
+                pointShown = Tool<LineDrawController>().Points[0].GetComponent<Image>().enabled;
+                plot = Tool<LineGenerator>().transform.localPosition;
+            });
+
+        Assert.Equal(1, dimensions);
+        Assert.False(pointShown);
+        Assert.Equal(new Vector3(50, 0, 0), plot);
+    }
+
     [Fact]
     public void J19RoadIsPlacedTurnedWithItsStyle()
     {
