@@ -128,7 +128,7 @@ public class OverlayManager : MonoBehaviour
         }
 
         Color col = OverlayViewer.GetComponent<Image>().color;
-        col.a = GridOpacity;
+        col.a = GridSlider.value;
         OverlayViewer.GetComponent<Image>().color = col;
 
         if (grid != null)
@@ -147,7 +147,7 @@ public class OverlayManager : MonoBehaviour
                 color.a = newLineOpacity;
                 grid.GridLines.gameObject.GetComponent<Renderer>().material.color = color;
 
-                var lineRenderer = grid.GetComponent<Renderer>();
+                var lineRenderer = grid.GridLines.GetComponent<Renderer>();
                 lineRenderer.material.color = color;
 
         }

@@ -117,6 +117,21 @@ public class OverlayTests
     }
 
     [Fact]
+    public void J27GridSliderFadesTheGridToItsValueAndItsGuideLinesToTheRest()
+    {
+        float grid = 0, lines = 0;
+        PlayerRun run = PlayerRun.Start("press Slider.set_value 0.3 @GridSlider\n", () =>
+        {
+            GridManager manager = UnityEngine.Object.FindFirstObjectByType<GridManager>();
+            grid = manager.mshrenderer.material.color.a;
+            lines = manager.GridLines.GetComponent<Renderer>().material.color.a;
+        });
+
+        Assert.Equal((0.3f, 0.7f), (grid, lines));
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void J28MapDrawingAtATypedLocationTakesPipesMovesWithThePanAndIsSavedAndRestored()
     {
         WebApplication service = MapServer.Start(0);
