@@ -71,6 +71,14 @@ public class OverlayLine : MonoBehaviour
         savemanager = FindFirstObjectByType<SaveManager>();
     }
 
+    private void OnDestroy()
+    {
+        if (pencanvas != null)
+        {
+            pencanvas.OnPenCanvasLeftClickEvent -= Deselect;
+        }
+    }
+
     private bool blindready;
 
     private int nearestPointIndex1;
@@ -117,7 +125,7 @@ public class OverlayLine : MonoBehaviour
                 float epsilon = -5;
 
                 // Clamp projection so it stays on the segment
-                float clampedLength = Mathf.Clamp(projectionLength, -epsilon, lineLength + epsilon);
+                float clampedLength = Mathf.Clamp(projectionLength, Mathf.Min(-epsilon, lineLength / 2f), Mathf.Max(lineLength + epsilon, lineLength / 2f));
                 Vector3 newPosition = point1 + lineDir * clampedLength;
 
                 blindPoint_.transform.position = newPosition;
@@ -342,7 +350,7 @@ public class OverlayLine : MonoBehaviour
 
             }
 
-            if (refScript == null)
+            if (refScript == null && BindedRef != null)
             {
                 refScript = BindedRef.GetComponent<ReferenceScript>();
             }
@@ -357,13 +365,13 @@ public class OverlayLine : MonoBehaviour
 
     public void Deselect()
     {
+        if (this == null)
+            return;
+
         Color fadedColor = DisabledColor;
         UnityEngine.UI.ColorBlock colorblock1 = OverlayBttn.colors;
         colorblock1.normalColor = fadedColor;
         OverlayBttn.colors = colorblock1;
-
-        if (this == null)
-            return;
 
         if (isSelected == true)
         {

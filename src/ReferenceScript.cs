@@ -52,6 +52,14 @@ public class ReferenceScript : MonoBehaviour
         SetAreaSize();
         
     }
+
+    private void OnDestroy()
+    {
+        if (canvas != null)
+        {
+            canvas.OnPenCanvasLeftClickEvent -= OnDeselect;
+        }
+    }
     public void SetAreaSize()
     {
         if (Area != null && BindedOverlay != null)
@@ -75,8 +83,8 @@ public class ReferenceScript : MonoBehaviour
             float newHeight = preferredSize.y + 2;
 
             Reference.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(newWidth, newHeight);
-            ToggleReference();
         }
+        ToggleReference();
     }
     public void OnClick()
     {
