@@ -71,11 +71,15 @@ public class GoogleMapsScript : MonoBehaviour
         return Display.texture;
     }
 
-    // The latest request wins: a fetch still under way is dropped.
+    private IEnumerator loading; // the fetch under way, if any
+
+    // The latest request wins: a fetch still under way is dropped, and its request released.
     public void RefreshMap()
     {
         StopAllCoroutines();
-        StartCoroutine(LoadMap());
+        (loading as System.IDisposable)?.Dispose();
+        loading = LoadMap();
+        StartCoroutine(loading);
     }
 
     private IEnumerator LoadMap()
@@ -103,6 +107,7 @@ public class GoogleMapsScript : MonoBehaviour
 
             Texture2D texture = new Texture2D(2, 2);
             texture.LoadImage(request.downloadHandler.data);
+            Destroy(Display.texture);
             Display.texture = texture;
             FindFirstObjectByType<OverlayManager>().SetOverlayViewer(texture);
         }

@@ -145,7 +145,7 @@ public class OverlaySettings : MonoBehaviour
         }
         else // Portrait
         {
-            requiredHalfHeight = Mathf.Max(requiredHalfHeight, width / 2f);
+            requiredHalfHeight = Mathf.Max(requiredHalfHeight, (width / aspect) / 2f);
         }
         
         float minOrthoSize = 1000f;

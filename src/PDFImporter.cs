@@ -21,7 +21,7 @@ public class PDFImporter
     private static extern void FPDF_DestroyLibrary();
 
     [DllImport("pdfium")]
-    private static extern IntPtr FPDF_LoadDocument(string file_path, IntPtr password);
+    private static extern IntPtr FPDF_LoadDocument([MarshalAs(UnmanagedType.LPUTF8Str)] string file_path, IntPtr password);
 
     [DllImport("pdfium")]
     private static extern IntPtr FPDF_LoadPage(IntPtr document, int page_index);
