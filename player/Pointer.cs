@@ -60,6 +60,7 @@ namespace DrainPlanPlayer
                     {
                         drag.OnDrag(Data(es, b, position, top));
                     }
+                    Fire(dragged[b], EventTriggerType.Drag, Data(es, b, position, top));
                 }
                 if (Input.GetMouseButtonUp(b))
                 {

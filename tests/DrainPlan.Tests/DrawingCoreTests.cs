@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
+using DrainPlanPlayer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
@@ -336,6 +338,37 @@ public class DrawingCoreTests
         Tab();
         InputDevice.ReleaseKey(KeyCode.LeftShift);
         Assert.Equal(fields[2].gameObject, EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
+    public void EveryMoveOfADragReachesTheTriggersDragEntry()
+    {
+        Engine.Reset();
+        int drags = 0;
+        Engine.LoadScene(() =>
+        {
+            GameObject events = new GameObject("EventSystem");
+            events.AddComponent<PointerInputModule>();
+            events.AddComponent<EventSystem>();
+            PointerInputModule.Install();
+            GameObject panel = Engine.NewUIObject("Panel", Engine.NewUIObject("Canvas").AddComponent<Canvas>().transform);
+            panel.AddComponent<Image>();
+            EventTrigger.Entry entry = new EventTrigger.Entry { eventID = EventTriggerType.Drag };
+            entry.callback.AddListener(data => drags++);
+            panel.AddComponent<EventTrigger>().triggers.Add(entry);
+        });
+        PointerInputModule.InWindow = true;
+        // The panel (100 x 100) lies in the screen's middle: pressed there, then moved twice before the release.
+        InputDevice.SetMousePosition(960, 540);
+        InputDevice.PressMouseButton(0);
+        Engine.Step();
+        InputDevice.SetMousePosition(970, 540);
+        Engine.Step();
+        InputDevice.SetMousePosition(980, 540);
+        Engine.Step();
+        InputDevice.ReleaseMouseButton(0);
+        Engine.Step();
+        Assert.Equal(2, drags);
     }
 
     private static void Tab()

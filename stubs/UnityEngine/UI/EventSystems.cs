@@ -177,6 +177,7 @@ namespace UnityEngine.EventSystems
         PointerDown = 2,
         PointerUp = 3,
         PointerClick = 4,
+        Drag = 5,
         Select = 9,
         Deselect = 10,
         BeginDrag = 13,
