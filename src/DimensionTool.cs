@@ -31,7 +31,6 @@ public class DimensionTool : MonoBehaviour
         if (isDimensionTool && (Input.GetKeyDown(KeyCode.Return) || !toolbar.EditPrompt.activeSelf))
         {
             toolbar.DimensionTool();
-            toolbar.EditFocusExit();
         }
     }
 

@@ -104,7 +104,7 @@ public class Toolbar : MonoBehaviour
 
     public GameObject LinePropertiesToolTipPrompt;
 
-    private string filters;
+    private ExtensionFilter[] filters;
 
     private GameObject currentLineOverlay;
 
@@ -134,7 +134,7 @@ public class Toolbar : MonoBehaviour
         ExitMenu();
         mapmgr = GetComponent<MapManager>();
 
-        var extensions = new[]
+        filters = new[]
         {
             new ExtensionFilter("Image files", "png", "jpg", "jpeg", "pdf"),
             new ExtensionFilter("All files", "*")
@@ -467,6 +467,7 @@ public class Toolbar : MonoBehaviour
             ShapeTool.SquareTool = true;
             ShapeTool.CircleTool = false;
             ShapeTool.LineTool = false;
+            ShapeTool.TextBox = false;
             HelperText.AddHelpText(new KeyValuePair<Sprite, string>[]
             {
         new KeyValuePair<Sprite, string>(HelperText.LeftMouseButton, "Create Square"),
@@ -682,6 +683,7 @@ public class Toolbar : MonoBehaviour
         }
         else
         {
+            EditFocusExit();
             Dimension_tool.isDimensionTool = false;
             Dimension_tool.HideAllPoints();
             cursormgr.Default();
@@ -800,6 +802,7 @@ public class Toolbar : MonoBehaviour
 
                     }
                 }
+                else return;
             }
             else return; 
         }

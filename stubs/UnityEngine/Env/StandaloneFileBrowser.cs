@@ -29,7 +29,12 @@ namespace SFB
 
         public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
         {
-            ExtensionFilter[] filters = Filters(extension);
+            return OpenFilePanel(title, directory, Filters(extension), multiselect);
+        }
+
+        public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect)
+        {
+            ExtensionFilter[] filters = extensions ?? new ExtensionFilter[0];
             while (true)
             {
                 string answer = Ask(title, null, filters);
