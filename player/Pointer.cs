@@ -291,7 +291,7 @@ namespace DrainPlanPlayer
                 Vector3 point = overlay ? new Vector3(screen.x, screen.y, 0f) : world;
                 Vector3 local = rt.InverseTransformPoint(point);
                 ICanvasRaycastFilter filter = go.GetComponent<ICanvasRaycastFilter>();
-                if (rt.rect.Contains(new Vector2(local.x, local.y)) && (filter == null || filter.IsRaycastLocationValid(screen, cam)))
+                if (rt.rect.Contains(new Vector2(local.x, local.y)) && (filter == null || filter.IsRaycastLocationValid(screen, overlay ? null : cam)))
                 {
                     found.Add(new KeyValuePair<int, GameObject>((overlay ? 1000000 : 0) + order, go));
                 }

@@ -241,6 +241,7 @@ public class LayerScript : MonoBehaviour
                 plotTool.ParentPlots.gameObject.SetActive(false);
 
                 assetTool.foliageParent.transform.parent.gameObject.SetActive(false);
+                if(drawingManager != null)
                 drawingManager.overlayImage.gameObject.SetActive(false);
             }
         }

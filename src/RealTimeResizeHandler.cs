@@ -96,7 +96,7 @@ public class RealTimeResizeHandler : MonoBehaviour
             licenseframe.transform.position = new Vector3(screenWidth / 2, 0, 0);
             licenseframe.transform.localPosition = new Vector3(licenseframe.transform.localPosition.x, 0, 0);
             contextTitle.transform.position = new Vector3(screenWidth / 2, 0, 0);
-            contextTitle.transform.localPosition = new Vector3(licenseframe.transform.localPosition.x, 0, 0);
+            contextTitle.transform.localPosition = new Vector3(contextTitle.transform.localPosition.x, 0, 0);
         }
         else
         {
