@@ -103,9 +103,9 @@ namespace DrainPlanPlayer
                 .On(EventTriggerType.PointerClick, typeof(LineSegmentScript), "SelectLine").On(EventTriggerType.PointerEnter, typeof(LineSegmentScript), "Hover")
                 .On(EventTriggerType.PointerExit, typeof(LineSegmentScript), "HoverExit").On(EventTriggerType.BeginDrag, typeof(LineSegmentScript), "BeginDrag")
                 .On(EventTriggerType.EndDrag, typeof(LineSegmentScript), "EndDrag"),
-            // A plot: its outline (LineRenderer), its sorting group, and the filled mesh's renderer in a child.
+            // A plot: its outline (LineRenderer), its sorting group, and the filled mesh's filter and renderer in a child.
             ["PlotBasePrefab"] = new Spec("Plot", typeof(LineRenderer), typeof(SortingGroup), typeof(LineGenerator), typeof(MeshClickHandler))
-                .Child("Fill", typeof(MeshRenderer)).Then(p => p.GetComponent<LineRenderer>().sharedMaterial = p.GetComponent<LineGenerator>().DefaultLine),
+                .Child("Fill", typeof(MeshFilter), typeof(MeshRenderer)).Then(p => p.GetComponent<LineRenderer>().sharedMaterial = p.GetComponent<LineGenerator>().DefaultLine),
             ["PointPrefab"] = new Spec("PlotPoint", typeof(Image), typeof(Button), typeof(PlotPointScript), typeof(MoveWithGridScript))
                 .On(EventTriggerType.PointerDown, typeof(PlotPointScript), "SelectPoint").On(EventTriggerType.PointerEnter, typeof(PlotPointScript), "Hover")
                 .On(EventTriggerType.PointerExit, typeof(PlotPointScript), "Exit").On(EventTriggerType.BeginDrag, typeof(PlotPointScript), "Drag")

@@ -5,17 +5,11 @@ using UnityEngine.Rendering;
 
 public class LineGenerator : MonoBehaviour
 {
-    // The triangulated fill, in this object's local space
-    public class FillMesh : Object
-    {
-        public Vector3[] vertices;
-        public int[] triangles;
-    }
-
     [Header("Plot")]
     public List<GameObject> Points = new List<GameObject>();
     public LineRenderer LR;
-    public FillMesh mesh;
+    // The triangulated fill, in this object's local space
+    public Mesh mesh;
     public Material CurrentMaterial;
     public bool KeepMeshColour;
     public int sortingOrder;
@@ -84,9 +78,10 @@ public class LineGenerator : MonoBehaviour
         LR.SetPositions(outline.ToArray());
 
         List<Vector3> polygon = CleanPolygon(outline);
-        mesh = new FillMesh();
+        mesh = new Mesh();
         mesh.vertices = polygon.ToArray();
         mesh.triangles = polygon.Count >= 3 ? Triangulate(polygon) : new int[0];
+        Fill.GetComponent<MeshFilter>().mesh = mesh;
 
         if (KeepMeshColour)
         {

@@ -86,10 +86,8 @@ public class PlotManager : MonoBehaviour
             }
              
             toolBar.objectSelect.Selected = null;
+            currentplot.GetComponent<MeshClickHandler>().shape_editor.SendShape(currentplot.gameObject);
         }
-        
-        currentplot.GetComponent<MeshClickHandler>().shape_editor.SendShape(currentplot.gameObject);
-         
     }
 
     public void UnlockPlot()
@@ -275,7 +273,7 @@ public class PlotManager : MonoBehaviour
                     }
                     else
                     {
-                        return false;
+                        continue;
                     }
                 }
             }

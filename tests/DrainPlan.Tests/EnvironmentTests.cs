@@ -141,6 +141,28 @@ public class EnvironmentTests
     }
 
     [Fact]
+    public void APlotsShownFillFollowsADraggedPoint()
+    {
+        Mesh shown = null;
+        // The first point dragged 56 pixels down, from (-200,-130) to (-200,-160).
+        Run(Plot + Clicks(700, 400) + "down 0 600 306\nwait 0.1\nmove 600 250\nwait 0.1\nup 0 600 250\nwait 0.2\n",
+            () => shown = Tool<LineGenerator>().GetComponentInChildren<MeshFilter>().mesh);
+
+        Assert.NotNull(shown);
+        Assert.Contains(new Vector3(-200, -160, 0), shown.vertices);
+        Assert.Equal(6, shown.triangles.Length);
+    }
+
+    [Fact]
+    public void LockPlotWithNoPlotSelectedLocksNothing()
+    {
+        bool locked = true;
+        Run("press PlotManager.LockPlot\nwait 0.1\n", () => locked = Tool<PlotManager>().islocked);
+
+        Assert.False(locked);
+    }
+
+    [Fact]
     public void APlotDraggedByItsBodyIsClickedAtItsNewPlace()
     {
         bool selected = false;
