@@ -191,7 +191,7 @@ public class ShapeEditorScript : MonoBehaviour
                 linegen = CurrentShape.GetComponent<LineGenerator>();
                 //sets the "Current" material references so the chosen material options can be set based on material
                 //using the same material chooser script for plot, shape, and line editing
-                MeshRenderer mr = linegen.gameObject.GetComponentInChildren<MeshRenderer>(); //Should only need 1 because of LOD Groups??
+                MeshRenderer mr = CurrentShape.GetComponentInChildren<MeshRenderer>(); //Should only need 1 because of LOD Groups??
                 if (mr != null)
                 {
                     currentMaterial = mr.material; //If the plot is supposed to have a material, then apply on selection
@@ -956,6 +956,10 @@ public class ShapeEditorScript : MonoBehaviour
             {
                 linedrawcontrol.lr.startColor = prev;
                 linedrawcontrol.lr.endColor = prev;
+                if (linedrawcontrol.GetLineType() == "Dotted" || linedrawcontrol.GetLineType() == "Dashed")
+                {
+                    linedrawcontrol.lr.material.SetColor("_EmissionColor", prev);
+                }
                 OutLineColour.color = prev;
             }
         }

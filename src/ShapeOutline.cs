@@ -172,7 +172,7 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
         switch (outlineMode)
         {
             case OutlineMode.Inward:
-                expand = t;
+                expand = 0f;
                 break;
 
             case OutlineMode.Center:
@@ -181,7 +181,7 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
 
             case OutlineMode.Outward:
               default:
-                expand = 0f;
+                expand = t;
                 break;
         }
 
@@ -278,8 +278,8 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
 
                 if (outlineMode == OutlineMode.Center)
                 {
-                    innerHalfWidth -= thickness * 0.5f;
-                    innerHalfHeight -= thickness * 0.5f;
+                    innerHalfWidth += thickness * 0.5f;
+                    innerHalfHeight += thickness * 0.5f;
                 }
                 else if (outlineMode == OutlineMode.Outward)
                 {
@@ -289,7 +289,7 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
 
                 bool insideOuterRect = Mathf.Abs(local.x) < innerHalfWidth && Mathf.Abs(local.y) < innerHalfHeight;
 
-                return !insideOuterRect && rect.Contains(localPoint);
+                return !insideOuterRect && Mathf.Abs(local.x) <= outerRx && Mathf.Abs(local.y) <= outerRy;
             default:
                 return false;
         }

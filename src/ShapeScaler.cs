@@ -23,7 +23,7 @@ public class ShapeScaler : MonoBehaviour, IPointerDownHandler, IDragHandler
         if (rectTransform != null)
         {
             Vector2 delta = eventData.position - dragStartPosition;
-            Vector2 newSize = originalScale + delta;
+            Vector2 newSize = rectTransform.sizeDelta + delta;
             newSize.x = Mathf.Max(10, newSize.x); // Set a minimum scale
             newSize.y = Mathf.Max(10, newSize.y); // Set a minimum scale
             rectTransform.sizeDelta = newSize;
