@@ -316,7 +316,7 @@ public class MeshClickHandler : MonoBehaviour
             initialClickInsideMesh = false;
         }
 
-        if (Input.GetKeyDown(KeyCode.Delete) && IsSelected)
+        if (Input.GetKeyDown(KeyCode.Delete) && IsSelected && !islocked)
         {
             DeletePlotAction();
         }

@@ -121,7 +121,7 @@ public class ShapeTool : MonoBehaviour
 
     public void Update()
     {
-        if (SquareTool || CircleTool || LineTool || TextBox && AllowDraw)
+        if ((SquareTool || CircleTool || LineTool || TextBox) && AllowDraw)
         {
             DrawMode = true;
 
