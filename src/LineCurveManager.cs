@@ -124,22 +124,24 @@ public static class LineCurveManager
         List<Vector3> controlPoints = new List<Vector3>();
         int count = points.Count;
 
-        for (int i = count - 1; i >= 0; i--)
+        int tail = count - 1;
+        for (; tail > 0; tail--)
         {
-            if (!isCurvePointFunc(points[i])) break;
-            controlPoints.Insert(0, GetPos(points, i));
+            if (!isCurvePointFunc(points[tail])) break;
+            controlPoints.Insert(0, GetPos(points, tail));
         }
 
-        for (int i = 0; i < count; i++)
+        int head = 0;
+        for (; head < tail; head++)
         {
-            if (!isCurvePointFunc(points[i])) break;
-            controlPoints.Add(GetPos(points, i));
+            if (!isCurvePointFunc(points[head])) break;
+            controlPoints.Add(GetPos(points, head));
         }
 
         if (controlPoints.Count >= 2)
         {
-            Vector3 loopPrev = GetPos(points, (points.Count - 2 + points.Count) % points.Count);
-            Vector3 loopNext = GetPos(points, 1);
+            Vector3 loopPrev = GetPos(points, tail);
+            Vector3 loopNext = GetPos(points, head);
 
             controlPoints.Insert(0, loopPrev);
             controlPoints.Add(loopNext);

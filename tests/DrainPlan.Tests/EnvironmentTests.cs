@@ -125,6 +125,21 @@ public class EnvironmentTests
     }
 
     [Fact]
+    public void ALoopedLineOfThreeCurvePointsEndsWhereItStarts()
+    {
+        LineDrawController line = null;
+        // A right click on the canvas closes the triangle; its points are shown by a click on a segment and curved by right clicks.
+        Run("press Toolbar.Line false\n" + Clicks(600, 600, 800, 600, 700, 800) + "click 1 900 900\nwait 0.2\n" + Clicks(633, 594)
+            + "move 600 594\nclick 1 600 594\nwait 0.2\nmove 798 594\nclick 1 798 594\nwait 0.2\nmove 708 792\nclick 1 708 792\nwait 0.2\n",
+            () => line = Tool<LineDrawController>());
+
+        Assert.True(line.islooped);
+        Assert.True(line.Points.TrueForAll(p => p.GetComponent<LinePointScript>().IsCurvePoint));
+        Assert.Equal(line.Points[0].transform.position, line.lr.GetPosition(line.lr.positionCount - 1));
+        Assert.Equal(line.lr.GetPosition(0), line.lr.GetPosition(line.lr.positionCount - 1));
+    }
+
+    [Fact]
     public void J16PlotOfFourPointsIsFilledAndLocked()
     {
         LineGenerator plot = null;
