@@ -155,6 +155,7 @@ public class ObjEditScript : MonoBehaviour
                 {
                     transform.parent.gameObject.GetComponent<LineGenerator>().GenerateMesh();
                     previousPosition = transform.localPosition;
+                    initialCursorPos = grid.cursor.transform.localPosition;
                 }
             }
         }
