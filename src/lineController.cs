@@ -595,6 +595,8 @@ public class lineController : MonoBehaviour
         bool removelineRenderer = false;
 
         #region Find Dots from clicked blindpoint
+        dot1 = null;
+        dot2 = null;
         for (int i = 0; i < dots.Count - 1; i++)
         {
             if (IsPositionBetweenDots(overlay.transform.position, dots[i], dots[i + 1]))
@@ -683,6 +685,8 @@ public class lineController : MonoBehaviour
 
         if(point == null) return null;
 
+        dot1 = null;
+        dot2 = null;
         for (int i = 0; i < dots.Count - 1; i++)
         {
             if (IsPositionBetweenDots(point.transform.position, dots[i], dots[i + 1]))

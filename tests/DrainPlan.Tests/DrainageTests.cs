@@ -447,6 +447,30 @@ public class DrainageTests
     }
 
     [Fact]
+    public void ARemovedSegmentsOverlayMatchesNoSegmentOfTheGrownLineAndRemovesNothing()
+    {
+        List<float> xs = null;
+        PlayerRun.Start("wait 0.1\n", () =>
+        {
+            DrainageTool dt = Find<DrainageTool>();
+            lineController line = NewLine(dt);
+            for (int i = 0; i < 3; i++)
+            {
+                line.Addpoint(NewChamber(dt, i * 200f));
+            }
+            line.AddOverlaysScript.UpdateOverlays();
+            GameObject last = line.FindReferenceBetweenDots(line.dots[1].gameObject, line.dots[2].gameObject).GetComponent<ReferenceScript>().BindedOverlay;
+            line.RemoveLineSegment(last);
+            // The line goes on from its end to the left; the removed segment's overlay (x 300) now lies on none of its segments.
+            line.Addpoint(NewChamber(dt, -200f));
+            line.RemoveLineSegment(last);
+            xs = line.dots.Select(d => d.transform.position.x).ToList();
+        });
+
+        Assert.Equal(new List<float> { 0f, 200f, -200f }, xs);
+    }
+
+    [Fact]
     public void ThePipeLabelJoinsSizeMaterialAndLengthAndTakesThePointerOnlyWhenItSaysSomething()
     {
         string full = null, partial = null, empty = null;
