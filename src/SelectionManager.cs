@@ -183,14 +183,14 @@ public class SelectionManager : MonoBehaviour
             }
             else if (Input.GetMouseButtonUp(0) && isDrawingSquare)
             {
+                isDrawingSquare = false;
+
+                // Calculate the squareEndPosition here
+                Vector2 currentMousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                squareSize = currentMousePosition - squareStartPosition;
+
                 if (squareSize.x != 0 && squareSize.y != 0)
                 {
-                    isDrawingSquare = false;
-
-                    // Calculate the squareEndPosition here
-                    Vector2 currentMousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                    squareSize = currentMousePosition - squareStartPosition;
-
                     Vector2 a = new Vector2(squareStartPosition.x, squareStartPosition.y);
                     Vector2 b = new Vector2(squareStartPosition.x + squareSize.x, squareStartPosition.y + squareSize.y);
 
@@ -267,11 +267,10 @@ public class SelectionManager : MonoBehaviour
                 Vector2 currentMousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
                 squareSize = currentMousePosition - squareStartPosition;
 
+                isDrawingSquare = false;
+
                 if (Mathf.Abs(squareSize.x) > 0 && Mathf.Abs(squareSize.y) > 0)
                 {
-
-                    isDrawingSquare = false;
-
                     // Calculate the new midpoint of the rect
 
                     Vector2 newMidPoint = squareStartPosition + squareSize * 0.5f;
@@ -288,10 +287,10 @@ public class SelectionManager : MonoBehaviour
                     pannelpannerscript.gameObject.transform.position = (Vector2)pannelpannerscript.gameObject.transform.position - new Vector2(moveX, moveY);
 
                     pannelpannerscript.CurrentZoom = zoomScale;
-
-                    pannelpannerscript.zoomSelect.SetActive(false);
-                    pannelpannerscript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
                 }
+
+                pannelpannerscript.zoomSelect.SetActive(false);
+                pannelpannerscript.zoomSelect.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
 
             }
 
@@ -322,6 +321,7 @@ public class SelectionManager : MonoBehaviour
 
         if (pencanvas != null)
         {
+            pencanvas.OnPenCanvasLeftClickEvent -= Deselect;
             pencanvas.OnPenCanvasLeftClickEvent += Deselect;
         }
 
@@ -556,11 +556,14 @@ public class SelectionManager : MonoBehaviour
 
         // Show Help Text 
 
+        if (helptext != null)
+        {
             helptext.AddHelpText(new KeyValuePair<Sprite, string>[]
         {
             new KeyValuePair<Sprite, string>(helptext.LeftMouseButton, "[Deselect All]"),
             new KeyValuePair<Sprite, string>(helptext.DeleteKey, "[Delete All]")
         });
+        }
     }
 
     void Deselect()
@@ -603,7 +606,10 @@ public class SelectionManager : MonoBehaviour
                 }
             }
 
-            messagePromptScript.SendPrompt("[" + DeselectCount + "] Deselected",true,true);
+            if (messagePromptScript != null)
+            {
+                messagePromptScript.SendPrompt("[" + DeselectCount + "] Deselected",true,true);
+            }
 
             if (squareSize.x == 0 && squareSize.y == 0)
             {
