@@ -250,4 +250,12 @@ public class LineSegmentScript : MonoBehaviour
             helpText.AddHelpText(new KeyValuePair<Sprite, string>[]{new(helpText.LeftMouseButton, "Place"), new(helpText.EnterKey, "Finish")});
         }
     }
+
+    private void OnDestroy()
+    {
+        if (pencanvas != null)
+        {
+            pencanvas.OnPenCanvasLeftClickEvent -= DeselectLine;
+        }
+    }
 }
