@@ -175,7 +175,7 @@ public class ObjectSelectManager : MonoBehaviour
         );
         
         // Apply rotation to the position shift
-        positionShift = Quaternion.Euler(0, 0, transform.eulerAngles.z) * positionShift;
+        positionShift = Quaternion.Euler(0, 0, rect.eulerAngles.z) * positionShift;
         
         // Adjust the position
         rect.position += positionShift;
