@@ -741,6 +741,11 @@ public class UpdateManager : MonoBehaviour
         catch (System.Exception e)
         {
             Debug.LogError("[Updater] Replacement failed: " + e);
+
+            // Not replaced: the next start checks for the updater again and claims no success
+            PlayerPrefs.DeleteKey(UpdaterVersionKey);
+            PlayerPrefs.DeleteKey("UpdaterJustUpdated");
+            PlayerPrefs.Save();
         }
 
         RelaunchDrainPlanAfterUpdate();

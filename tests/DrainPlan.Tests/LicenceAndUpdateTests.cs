@@ -195,6 +195,40 @@ public class LicenceAndUpdateTests
         }
     }
 
+    [Fact]
+    public void AnUpdaterReplacementThatFailsIsNotShownAsDoneAndIsCheckedForAgain()
+    {
+        using (Servers servers = new Servers(null))
+        {
+            // As the updater's self-update leaves it for the restarted program: the new version recorded, the restart
+            // flagged, and a download that is no zip.
+            string root = PlayerRun.NewFolder();
+            Application.DataRoot = root;
+            PlayerPrefs.Reload();
+            PlayerPrefs.SetString("updaterVersion", "2.0.0");
+            PlayerPrefs.SetInt("UpdaterJustUpdated", 1);
+            File.WriteAllText(Path.Combine(Application.temporaryCachePath, "UpdaterUpdate.zip"), "not a zip");
+            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(typeof(Player).Assembly.Location), "DrainPlan.Player"), "--update-updater")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            };
+            start.Environment["DRAINPLAN_DATA"] = root;
+            start.Environment["DRAINPLAN_HOSTS"] = servers.Hosts;
+            using (Process player = Process.Start(start))
+            {
+                player.StandardInput.Write("wait 3\n");
+                player.StandardInput.Close();
+                Assert.Contains("[Updater] Entering updater replacement mode...", player.StandardOutput.ReadToEnd());
+                Assert.True(player.WaitForExit(60000));
+            }
+
+            PlayerRun next = PlayerRun.Start("wait 0.5\n", null, root);
+            Assert.DoesNotContain("DrainPlan Updater was updated successfully!", next.Output);
+            Assert.Equal("1.0.0", PlayerPrefs.GetString("updaterVersion", "1.0.0"));
+        }
+    }
+
     [Theory]
     [InlineData("abcd efgh ijkl mnop", "ABCD-EFGH-IJKL-MNOP")]
     [InlineData("abcd-efgh-ijkl-mno", "")]
