@@ -436,10 +436,14 @@ public class UpdateManager : MonoBehaviour
                 System.Diagnostics.Process myProcess = new System.Diagnostics.Process { StartInfo = processInfo };
                 myProcess.Start();
 
-                Debug.Log("Standard Output: " + myProcess.StandardOutput.ReadToEnd());
-                Debug.LogError("Standard Error: " + myProcess.StandardError.ReadToEnd());
+                // Both streams are read at once and waited for over frames, so neither the updater nor the app blocks
+                System.Threading.Tasks.Task<string> standardOutput = myProcess.StandardOutput.ReadToEndAsync();
+                System.Threading.Tasks.Task<string> standardError = myProcess.StandardError.ReadToEndAsync();
+                yield return new WaitUntil(() => myProcess.HasExited && standardOutput.IsCompleted && standardError.IsCompleted);
 
-                myProcess.WaitForExit();
+                Debug.Log("Standard Output: " + standardOutput.Result);
+                Debug.LogError("Standard Error: " + standardError.Result);
+
                 Debug.Log("Updater process exited with code: " + myProcess.ExitCode);
 
                 if (Application.platform == RuntimePlatform.OSXPlayer)
@@ -717,7 +721,7 @@ public class UpdateManager : MonoBehaviour
     {
         try
         {
-            // --- Handle Windows updater zip ---
+            // --- Handle the updater zip (Windows: Updater beside the executable; Mac: Updater.app in the data folder) ---
             string updaterZipPath = Path.Combine(Application.temporaryCachePath, "UpdaterUpdate.zip");
 
             if (!File.Exists(updaterZipPath))
@@ -727,7 +731,9 @@ public class UpdateManager : MonoBehaviour
             }
 
             string drainPlanDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-            string updaterFolder = Path.Combine(drainPlanDirectory, "Updater");
+            string updaterFolder = SystemInfo.operatingSystemFamily == OperatingSystemFamily.MacOSX
+                ? Path.Combine(Application.dataPath, "Updater.app")
+                : Path.Combine(drainPlanDirectory, "Updater");
 
             // Only remove the Updater folder now
             if (Directory.Exists(updaterFolder))
