@@ -807,6 +807,7 @@ public class MenuManager : MonoBehaviour
 
         //Set the grid to 0.9f opacity
         overlayManager.GridSlider.value = 0.9f;
+        PDFExporterScript.targetObject = NewDrawing.gameObject;
 
         //create the map overlay.
         if(mapManager != null)
@@ -856,6 +857,7 @@ public class MenuManager : MonoBehaviour
 
         //Set the grid to 0.9f opacity
         overlayManager.GridSlider.value = 0.9f;
+        PDFExporterScript.targetObject = NewDrawing.gameObject;
 
         tb.AddReferenceImage();
     }
