@@ -126,15 +126,16 @@ public class PDFExporter : MonoBehaviour
 
         while (!captureSucceeded && attempt < maxAttempts)
         {
+            RenderTexture rt = null;
             try
             {
                 // Try with current settings
                 screenshot = new Texture2D(width, height, TextureFormat.RGB24, false);
 
                 // Lower antiAliasing for large resolutions to reduce memory usage
-                int antiAliasing = (width > 6000 || height > 6000) ? 8 : 16;
+                int antiAliasing = (width > 6000 || height > 6000) ? 4 : 8;
 
-                RenderTexture rt = new RenderTexture(width, height, 24)
+                rt = new RenderTexture(width, height, 24)
                 {
                     antiAliasing = antiAliasing
                 };
@@ -143,6 +144,7 @@ public class PDFExporter : MonoBehaviour
                 if (cam == null)
                 {
                     Debug.LogError("Main Camera is missing!");
+                    progressPrompt.SetActive(false);
                     yield break;
                 }
 
@@ -164,6 +166,20 @@ public class PDFExporter : MonoBehaviour
             catch (System.Exception e)
             {
                 Debug.LogError($"High resolution capture failed on attempt {attempt + 1}: {e.Message}");
+
+                // Undo the failed attempt as a capture that succeeds does
+                if (Camera.main != null)
+                {
+                    Camera.main.targetTexture = null;
+                }
+                RenderTexture.active = null;
+                if (rt != null)
+                {
+                    rt.Release();
+                    Destroy(rt);
+                }
+                Destroy(screenshot);
+
                 if (prompt != null)
                 {
                     prompt.SendPrompt($"High quality export failed. Falling back to lower quality.", false, true);
@@ -184,6 +200,7 @@ public class PDFExporter : MonoBehaviour
             {
                 prompt.SendPrompt($"Export failed due to insufficient resources. Please try again.", false, true);
             }
+            progressPrompt.SetActive(false);
             yield break;
         }
 
@@ -212,7 +229,11 @@ public class PDFExporter : MonoBehaviour
             yield return null;
         }
 
-        CreatePDF(tempImagePath, filePath, width, height, aspectRatio);
+        if (!CreatePDF(tempImagePath, filePath, width, height, aspectRatio))
+        {
+            progressPrompt.SetActive(false);
+            yield break;
+        }
 
         UpdateProgress(90, "Finalizing export...");
         yield return null;
@@ -227,7 +248,7 @@ public class PDFExporter : MonoBehaviour
         progressPrompt.SetActive(false);
     }
 
-    void CreatePDF(string imagePath, string pdfPath, int imgWidth, int imgHeight, Vector2 aspectRatio)
+    bool CreatePDF(string imagePath, string pdfPath, int imgWidth, int imgHeight, Vector2 aspectRatio)
     {
         try
         {
@@ -344,6 +365,7 @@ public class PDFExporter : MonoBehaviour
             menuManager.ExitExportMode();
 
             Debug.Log($"PDF generated: {pdfPath}");
+            return true;
 
         }
         catch (System.Exception e)
@@ -363,6 +385,7 @@ public class PDFExporter : MonoBehaviour
                     prompt.SendPrompt($"PDF generation failed. Please try again.", false, true);
                 }
             }
+            return false;
         }
     }
 
