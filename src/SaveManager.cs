@@ -730,7 +730,7 @@ public class SaveManager : MonoBehaviour
         }
 
         //Add latest date and time that
-        lastSaved = DateTime.Now.ToString("dd/MM/yy HH:mm");
+        lastSaved = DateTime.Now.ToString("dd/MM/yy HH:mm", CultureInfo.InvariantCulture);
         Dataconvert.lastSaved = lastSaved;
 
         // Serialize and save to file (existing code)
@@ -771,6 +771,7 @@ public class SaveManager : MonoBehaviour
         catch(Exception ex)
         {
             Debug.LogError($"Error saving file: {ex.Message}");
+            promptscript.SendPrompt("Unable To Save '" + fileName + "'!", true, true);
         }
     }
 
@@ -1176,6 +1177,11 @@ public class SaveManager : MonoBehaviour
         {
             Debug.LogError("An error occurred while loading the drawing: " + e.Message);
             Debug.LogError("Stack Trace: " + e.StackTrace);
+            if (promptscript == null)
+            {
+                promptscript = FindFirstObjectByType<MessagePromptScript>();
+            }
+            promptscript.SendPrompt("Unable to open the drawing. The file may be damaged.", true, true);
         }
     }
 
@@ -2584,6 +2590,7 @@ public class SaveManager : MonoBehaviour
 
             // Encode the Texture2D to a PNG file as byte array
             byte[] imageBytes = texture2D.EncodeToPNG();
+            Destroy(texture2D);
 
             // Convert the byte array to a Base64 string
             string base64Image = Convert.ToBase64String(imageBytes);
