@@ -928,6 +928,14 @@ public class MenuManager : MonoBehaviour
             texture.LoadImage(textureBytes);
             Sprite logoSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
 
+            // The logo loaded or chosen before is replaced: release it (not the default picture)
+            Sprite oldLogo = exportMngr.logoIcon.sprite;
+            if (oldLogo != null && oldLogo.name != "Thicc Lines")
+            {
+                Destroy(oldLogo.texture);
+                Destroy(oldLogo);
+            }
+
             exportMngr.logoIcon.sprite = logoSprite;
             exportMngr.logoToggleIcon.sprite = logoSprite;
         }
