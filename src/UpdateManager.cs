@@ -210,6 +210,7 @@ public class UpdateManager : MonoBehaviour
         // --- Retry logic for transient network errors ---
         while (attempt < maxRetries)
         {
+            www?.Dispose();
             www = UnityWebRequest.Get(firebaseVersionUrl);
             yield return www.SendWebRequest();
 
@@ -224,6 +225,7 @@ public class UpdateManager : MonoBehaviour
         if (www == null || www.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("[UpdateManager] All attempts to fetch latest version failed.");
+            www?.Dispose();
 
             statusText.text = "Current version:\n<b><color=#334466>V" + LocalVersion + "</color></b>";
             tickIcon.SetActive(true);
@@ -233,6 +235,7 @@ public class UpdateManager : MonoBehaviour
         }
 
         string jsonResponse = www.downloadHandler.text.Trim();
+        www.Dispose();
         LatestVersionResponse response = JsonUtility.FromJson<LatestVersionResponse>(jsonResponse);
 
         if (response == null)
@@ -472,10 +475,12 @@ public class UpdateManager : MonoBehaviour
         if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
         {
             Debug.LogError("Error fetching release notes: " + request.error);
+            request.Dispose();
             yield break;
         }
 
         ReleaseNotesResponse response = JsonUtility.FromJson<ReleaseNotesResponse>(request.downloadHandler.text);
+        request.Dispose();
         DisplayReleaseNotes(response);
     }
     void DisplayReleaseNotes(ReleaseNotesResponse releaseNotes)
@@ -538,6 +543,7 @@ public class UpdateManager : MonoBehaviour
 
         while (attempt < maxRetries)
         {
+            req?.Dispose();
             req = UnityWebRequest.Get(updaterVersionUrl);
             yield return req.SendWebRequest();
 
@@ -552,11 +558,13 @@ public class UpdateManager : MonoBehaviour
         if (req == null || req.result != UnityWebRequest.Result.Success)
         {
             Debug.LogWarning("[Updater] Could not connect after retries.");
+            req?.Dispose();
             onUpdaterUpdated?.Invoke(false);
             yield break;
         }
 
         string responseText = req.downloadHandler.text;
+        req.Dispose();
         UpdaterVersionResponse response = null;
 
         try
