@@ -807,6 +807,7 @@ public class MenuManager : MonoBehaviour
 
         //Set the grid to 0.9f opacity
         overlayManager.GridSlider.value = 0.9f;
+        PDFExporterScript.targetObject = NewDrawing.gameObject;
 
         //create the map overlay.
         if(mapManager != null)
@@ -856,6 +857,7 @@ public class MenuManager : MonoBehaviour
 
         //Set the grid to 0.9f opacity
         overlayManager.GridSlider.value = 0.9f;
+        PDFExporterScript.targetObject = NewDrawing.gameObject;
 
         tb.AddReferenceImage();
     }
@@ -925,6 +927,14 @@ public class MenuManager : MonoBehaviour
             Texture2D texture = new Texture2D(2, 2);
             texture.LoadImage(textureBytes);
             Sprite logoSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
+
+            // The logo loaded or chosen before is replaced: release it (not the default picture)
+            Sprite oldLogo = exportMngr.logoIcon.sprite;
+            if (oldLogo != null && oldLogo.name != "Thicc Lines")
+            {
+                Destroy(oldLogo.texture);
+                Destroy(oldLogo);
+            }
 
             exportMngr.logoIcon.sprite = logoSprite;
             exportMngr.logoToggleIcon.sprite = logoSprite;

@@ -210,6 +210,7 @@ public class UpdateManager : MonoBehaviour
         // --- Retry logic for transient network errors ---
         while (attempt < maxRetries)
         {
+            www?.Dispose();
             www = UnityWebRequest.Get(firebaseVersionUrl);
             yield return www.SendWebRequest();
 
@@ -224,6 +225,7 @@ public class UpdateManager : MonoBehaviour
         if (www == null || www.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("[UpdateManager] All attempts to fetch latest version failed.");
+            www?.Dispose();
 
             statusText.text = "Current version:\n<b><color=#334466>V" + LocalVersion + "</color></b>";
             tickIcon.SetActive(true);
@@ -233,6 +235,7 @@ public class UpdateManager : MonoBehaviour
         }
 
         string jsonResponse = www.downloadHandler.text.Trim();
+        www.Dispose();
         LatestVersionResponse response = JsonUtility.FromJson<LatestVersionResponse>(jsonResponse);
 
         if (response == null)
@@ -436,10 +439,14 @@ public class UpdateManager : MonoBehaviour
                 System.Diagnostics.Process myProcess = new System.Diagnostics.Process { StartInfo = processInfo };
                 myProcess.Start();
 
-                Debug.Log("Standard Output: " + myProcess.StandardOutput.ReadToEnd());
-                Debug.LogError("Standard Error: " + myProcess.StandardError.ReadToEnd());
+                // Both streams are read at once and waited for over frames, so neither the updater nor the app blocks
+                System.Threading.Tasks.Task<string> standardOutput = myProcess.StandardOutput.ReadToEndAsync();
+                System.Threading.Tasks.Task<string> standardError = myProcess.StandardError.ReadToEndAsync();
+                yield return new WaitUntil(() => myProcess.HasExited && standardOutput.IsCompleted && standardError.IsCompleted);
 
-                myProcess.WaitForExit();
+                Debug.Log("Standard Output: " + standardOutput.Result);
+                Debug.LogError("Standard Error: " + standardError.Result);
+
                 Debug.Log("Updater process exited with code: " + myProcess.ExitCode);
 
                 if (Application.platform == RuntimePlatform.OSXPlayer)
@@ -468,10 +475,12 @@ public class UpdateManager : MonoBehaviour
         if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
         {
             Debug.LogError("Error fetching release notes: " + request.error);
+            request.Dispose();
             yield break;
         }
 
         ReleaseNotesResponse response = JsonUtility.FromJson<ReleaseNotesResponse>(request.downloadHandler.text);
+        request.Dispose();
         DisplayReleaseNotes(response);
     }
     void DisplayReleaseNotes(ReleaseNotesResponse releaseNotes)
@@ -534,6 +543,7 @@ public class UpdateManager : MonoBehaviour
 
         while (attempt < maxRetries)
         {
+            req?.Dispose();
             req = UnityWebRequest.Get(updaterVersionUrl);
             yield return req.SendWebRequest();
 
@@ -548,11 +558,13 @@ public class UpdateManager : MonoBehaviour
         if (req == null || req.result != UnityWebRequest.Result.Success)
         {
             Debug.LogWarning("[Updater] Could not connect after retries.");
+            req?.Dispose();
             onUpdaterUpdated?.Invoke(false);
             yield break;
         }
 
         string responseText = req.downloadHandler.text;
+        req.Dispose();
         UpdaterVersionResponse response = null;
 
         try
@@ -717,7 +729,7 @@ public class UpdateManager : MonoBehaviour
     {
         try
         {
-            // --- Handle Windows updater zip ---
+            // --- Handle the updater zip (Windows: Updater beside the executable; Mac: Updater.app in the data folder) ---
             string updaterZipPath = Path.Combine(Application.temporaryCachePath, "UpdaterUpdate.zip");
 
             if (!File.Exists(updaterZipPath))
@@ -727,7 +739,9 @@ public class UpdateManager : MonoBehaviour
             }
 
             string drainPlanDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-            string updaterFolder = Path.Combine(drainPlanDirectory, "Updater");
+            string updaterFolder = SystemInfo.operatingSystemFamily == OperatingSystemFamily.MacOSX
+                ? Path.Combine(Application.dataPath, "Updater.app")
+                : Path.Combine(drainPlanDirectory, "Updater");
 
             // Only remove the Updater folder now
             if (Directory.Exists(updaterFolder))
@@ -741,6 +755,11 @@ public class UpdateManager : MonoBehaviour
         catch (System.Exception e)
         {
             Debug.LogError("[Updater] Replacement failed: " + e);
+
+            // Not replaced: the next start checks for the updater again and claims no success
+            PlayerPrefs.DeleteKey(UpdaterVersionKey);
+            PlayerPrefs.DeleteKey("UpdaterJustUpdated");
+            PlayerPrefs.Save();
         }
 
         RelaunchDrainPlanAfterUpdate();
