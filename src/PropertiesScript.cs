@@ -236,7 +236,7 @@ public class PropertiesScript : MonoBehaviour
 
         bool wasAlreadySelected = isILSelected;
         isILSelected = true;
-        textscript.SendInputField(RefInputField);
+        textscript.SendInputField(ILInputField);
         SetInteracting(true);
 
         cmproperties.Borders.SetActive(true);

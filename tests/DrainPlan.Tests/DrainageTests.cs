@@ -136,6 +136,23 @@ public class DrainageTests
     }
 
     [Fact]
+    public void AnEmptyInvertLevelFieldSelectedGoesToTheTextEditor()
+    {
+        ChamberProperties fw0 = null;
+        TMPro.TMP_InputField edited = null;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\npress TMP_InputField.ActivateInputField @IL\nwait 0.2\n"
+            + "press TextEditorScript.IncreaseSize\nwait 0.2\n", () =>
+        {
+            fw0 = Chambers()[0];
+            edited = Find<TextEditorScript>().CurrentInputField;
+        });
+
+        // The size goes up from the global 10px to 12px (chamber texts are ten times their shown size).
+        Assert.Equal((fw0.ILInputField, 120f), (edited, fw0.ILInputField.textComponent.fontSize));
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void AChambersLabelMovesWithAMouseDrag()
     {
         Vector3 label = Vector3.zero;
