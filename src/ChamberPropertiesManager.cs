@@ -11,6 +11,7 @@ public class ChamberPropertiesManager : MonoBehaviour
     private ChamberStyleManager styleManager;
     private SaveManager saveManager;
     private bool colourMode;
+    private GameObject colourChamber; // the chamber the picker was opened for
 
     public void Awake()
     {
@@ -61,15 +62,16 @@ public class ChamberPropertiesManager : MonoBehaviour
     public void ChangeChamberColour()
     {
         colorSelector.OpenColorPicker(ChamberPropertiesUI.transform.position, CurrentChamber.GetComponent<ChamberProperties>().GetChamberColor(), false);
+        colourChamber = CurrentChamber;
         colourMode = true;
         saveManager.hasUnsavedChanges = true;
     }
 
     public void Update()
     {
-        if (colourMode && colorSelector.gameObject.activeSelf && CurrentChamber != null)
+        if (colourMode && colorSelector.gameObject.activeSelf && colourChamber != null)
         {
-            CurrentChamber.GetComponent<ChamberProperties>().SetChamberColor(colorSelector.selectedCol);
+            colourChamber.GetComponent<ChamberProperties>().SetChamberColor(colorSelector.selectedCol);
         }
     }
 }

@@ -153,6 +153,18 @@ public class DrainageTests
     }
 
     [Fact]
+    public void AnotherChambersInvertLevelSelectedWhileThePickerIsOpenKeepsItsColour()
+    {
+        List<string> colours = null;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 0 708 306\nwait 0.3\npress Toolbar.OpenChamberProperties\n"
+            + "press ChamberPropertiesManager.ChangeChamberColour\npress TMP_InputField.ActivateInputField @HexInput\ntype 00FF00\nkey Return\nwait 0.2\n"
+            + "click 0 1104 441\ntype MH9\nkey Tab\nwait 0.3\n", () => colours = Chambers().Select(c => c.name + c.GetChamberColorAsHexCode()).ToList());
+
+        Assert.Equal(new[] { "FW0#CC1A1A", "FW1#00FF00", "MH9#CC1A1A" }, colours);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void AChambersLabelMovesWithAMouseDrag()
     {
         Vector3 label = Vector3.zero;
