@@ -182,16 +182,17 @@ public class TextEditorScript : MonoBehaviour
                     colorPicker.SetColor(TextColor, true);
                 }
 
+                if (CurrentInputField.gameObject.tag == "DefectLabel")
+                {
+                    isHighlight = true;
+                }
+
                 // Update UI elements
                 UpdateBoldOption();
                 UpdateItalicOption();
                 UpdateUnderlineOption();
                 SetOption(isHighlight, HighlightOption.gameObject);
 
-                if (CurrentInputField.gameObject.tag == "DefectLabel")
-                {
-                    isHighlight = true;
-                }
                 if (CurrentInputField.gameObject.CompareTag("ChamberText"))
                 {
                     fontSize /= 10f;
@@ -256,7 +257,7 @@ public class TextEditorScript : MonoBehaviour
         }
         else
         {
-            Image imageComponent = CurrentInputField.gameObject.GetComponent<Image>();
+            Image imageComponent = CurrentInputField.transform.parent.gameObject.GetComponent<DefectScript>().TextBoxFill.GetComponent<Image>();
             highlightColor = imageComponent.color;
         }
            
@@ -361,7 +362,7 @@ public class TextEditorScript : MonoBehaviour
     }
     public void IncreaseSize()
     {
-        float fontSizeValue = float.Parse(TextSize.text.Replace("px", "").Trim());
+        if (!float.TryParse(TextSize.text.Replace("px", "").Trim(), out float fontSizeValue)) { return; }
         int roundedTo2 = RoundToEven(Mathf.Round(fontSizeValue) + 2);
         TextSize.text = roundedTo2.ToString() + "px";
 
@@ -374,7 +375,7 @@ public class TextEditorScript : MonoBehaviour
 
     public void DecreaseSize()
     {
-        float fontSizeValue = float.Parse(TextSize.text.Replace("px", "").Trim());
+        if (!float.TryParse(TextSize.text.Replace("px", "").Trim(), out float fontSizeValue)) { return; }
         int roundedDown = RoundToEven(Mathf.Round(fontSizeValue) - 2);
         roundedDown = Mathf.Max(roundedDown, 0); // Clamps to at least 0
 
@@ -495,6 +496,10 @@ public class TextEditorScript : MonoBehaviour
                         propertiesScript.Selected.SetActive(true);
                         propertiesScript.Selected.GetComponent<Image>().color = prevcol;
                     }
+                }
+                else if (CurrentInputField.gameObject.tag == "DefectLabel")
+                {
+                    CurrentInputField.transform.parent.gameObject.GetComponent<DefectScript>().TextBoxFill.transform.gameObject.GetComponent<Image>().color = prevcol;
                 }
                 else
                 {

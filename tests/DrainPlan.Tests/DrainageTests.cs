@@ -237,6 +237,32 @@ public class DrainageTests
     }
 
     [Fact]
+    public void ARevertedHighlightColourComesBackOnTheDefectLabelsFill()
+    {
+        Color reverted = Color.clear;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 1 501 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\n"
+            + "move 400 330\nwait 0.2\nclick 0 400 330\nwait 0.3\n", () =>
+        {
+            // The label's field, tagged as the defect prefab's is, with text and a yellow fill; red is picked, then reverted.
+            DefectScript defect = Find<DrainageTool>().DefectParent.GetComponentInChildren<DefectScript>();
+            TMPro.TMP_InputField field = defect.Textbox.GetComponent<TMPro.TMP_InputField>();
+            field.gameObject.tag = "DefectLabel";
+            field.text = "Crack";
+            defect.TextBoxFill.GetComponent<UnityEngine.UI.Image>().color = Color.yellow;
+            TextEditorScript editor = Find<TextEditorScript>();
+            editor.SendInputField(field);
+            editor.HighlightColorClick();
+            editor.colorPicker.SetColor(Color.red, true);
+            editor.Update();
+            editor.RevertColor();
+            reverted = defect.TextBoxFill.GetComponent<UnityEngine.UI.Image>().color;
+        });
+
+        Assert.Equal(Color.yellow, reverted);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void ASplitOffPipesLabelKeepsTheTextSizeAndARightPressLeavesItInPlace()
     {
         lineController split = null;
