@@ -318,7 +318,7 @@ public class LegendKeyScript : MonoBehaviour
 
         if (keySprite == "DefaultLine" || keySprite == "DashedLine" || keySprite == "DottedLine" || keySprite == "DashDotLine")
         { 
-            keySprite = legendscript.GetKeyForLineStyle(keySprite, Icon.color);
+            keySprite = legendscript.GetKeyForLineStyle(keySprite, keyColor);
         }
 
 

@@ -279,6 +279,7 @@ public class LegendScript : MonoBehaviour
                             
                             
                             AddKey(sprite, color, text, iconsize);
+                            LegendList[LegendList.Count - 1].name = ChamberName; // the key goes with its style, whatever icon it shows
                             
                         }
                     }
@@ -399,7 +400,7 @@ public class LegendScript : MonoBehaviour
         float totalheightadjustMentU = 0;
         foreach (GameObject item in LegendList)
         {
-            if (item.GetComponent<LegendKeyScript>().Icon.sprite.name == sprite)
+            if (item.name == sprite)
             {
                 KeysToRemove.Add(item);
                 totalheightadjustMentU += item.GetComponent<RectTransform>().sizeDelta.y;

@@ -206,6 +206,19 @@ public class ExportTests
     }
 
     [Fact]
+    public void ASinkGullyKeyGoesWhenItsChamberNoLongerHasThatStyle()
+    {
+        string Style(string type) => "click 0 294 306\nwait 0.3\npress Toolbar.OpenChamberProperties\npress ChamberPropertiesManager.SetChamberStyle " + type
+            + "\npress ChamberPropertiesManager.CloseChamberProperties\n";
+        List<string> keys = null;
+        PlayerRun run = PlayerRun.Start(FoulLine + Style("SinkGully") + EnterExportMode + "press MenuManager.ExitExportMode\nwait 0.3\n" + Style("FMH.Circle")
+            + EnterExportMode + "press LegendScript.ConfigureLegend\nwait 0.5\n", () => keys = Keys(Menu.legendScript));
+
+        Assert.Equal(new[] { "Foul", "FMH" }, keys);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void LegendHasAKeyPerLineStyleAndChamberStyleAndFollowsRecolouring()
     {
         List<string> recoloured = null;
