@@ -166,7 +166,7 @@ public class LinePropertiesManager : MonoBehaviour
                 line.disabledColor = col;
                 LineColorButton.colors = line;
 
-                linetypescript.CurrentLineType.color = col;
+                linetypescript.CurrentLineType.color = transColor;
 
                 SetLineColour(CurrentLineRenderer, transColor);
             }
@@ -537,8 +537,8 @@ public class LinePropertiesManager : MonoBehaviour
                 temp.Material = Material;
                 temp.Length = Length;
                 temp.UpdateReferences();
+                CurrentOverlay = temp.BindedOverlay;
             }
-            CurrentOverlay = temp.BindedOverlay;
         }
     }
 

@@ -146,6 +146,10 @@ public class LineTypeScript : MonoBehaviour
                 {
                     t.gameObject.SetActive(true);
                 }
+                else
+                {
+                    t.gameObject.SetActive(false);
+                }
             }
 
         }
@@ -194,6 +198,7 @@ public class LineTypeScript : MonoBehaviour
         }
         matToApply.SetColor("_EmissionColor", lc.ThisLineRenderer.startColor);
         matToApply.EnableKeyword("_EMISSION");
+        Destroy(lc.ThisLineRenderer.material);
         lc.ThisLineRenderer.material = matToApply;
         lc.RebuildOverlays();
     }
