@@ -65,7 +65,7 @@ public class HelperTextScript : MonoBehaviour
 
         if (flash)
         {
-            StartCoroutine(UnHighlightAfter(0.3f));
+            StartCoroutine(UnHighlightAfter(key, 0.3f));
         }
     }
 
@@ -77,10 +77,17 @@ public class HelperTextScript : MonoBehaviour
         }
     }
 
-    private IEnumerator UnHighlightAfter(float seconds)
+    private IEnumerator UnHighlightAfter(Sprite key, float seconds)
     {
         yield return new WaitForSeconds(seconds);
-        UnHighlightAll();
+        foreach (GameObject row in rows)
+        {
+            Image icon = row.GetComponentInChildren<Image>();
+            if (icon.sprite == key)
+            {
+                icon.color = NormalColor;
+            }
+        }
     }
 
     private void RemoveRows()
