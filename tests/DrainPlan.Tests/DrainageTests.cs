@@ -136,6 +136,35 @@ public class DrainageTests
     }
 
     [Fact]
+    public void AnEmptyInvertLevelFieldSelectedGoesToTheTextEditor()
+    {
+        ChamberProperties fw0 = null;
+        TMPro.TMP_InputField edited = null;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\npress TMP_InputField.ActivateInputField @IL\nwait 0.2\n"
+            + "press TextEditorScript.IncreaseSize\nwait 0.2\n", () =>
+        {
+            fw0 = Chambers()[0];
+            edited = Find<TextEditorScript>().CurrentInputField;
+        });
+
+        // The size goes up from the global 10px to 12px (chamber texts are ten times their shown size).
+        Assert.Equal((fw0.ILInputField, 120f), (edited, fw0.ILInputField.textComponent.fontSize));
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void AnotherChambersInvertLevelSelectedWhileThePickerIsOpenKeepsItsColour()
+    {
+        List<string> colours = null;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 0 708 306\nwait 0.3\npress Toolbar.OpenChamberProperties\n"
+            + "press ChamberPropertiesManager.ChangeChamberColour\npress TMP_InputField.ActivateInputField @HexInput\ntype 00FF00\nkey Return\nwait 0.2\n"
+            + "click 0 1104 441\ntype MH9\nkey Tab\nwait 0.3\n", () => colours = Chambers().Select(c => c.name + c.GetChamberColorAsHexCode()).ToList());
+
+        Assert.Equal(new[] { "FW0#CC1A1A", "FW1#00FF00", "MH9#CC1A1A" }, colours);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
     public void AChambersLabelMovesWithAMouseDrag()
     {
         Vector3 label = Vector3.zero;
@@ -204,6 +233,32 @@ public class DrainageTests
         Assert.Equal("FW2,FW3", second);
         Assert.Equal(-130f, defect.y);
         Assert.InRange(defect.x, -370f, -140f);
+        Assert.Empty(run.Exceptions);
+    }
+
+    [Fact]
+    public void ARevertedHighlightColourComesBackOnTheDefectLabelsFill()
+    {
+        Color reverted = Color.clear;
+        PlayerRun run = PlayerRun.Start(FoulLineOf3 + "key Return\nwait 0.3\nclick 1 501 306\nwait 0.3\npress LinePropertiesManager.AddLineDefect\n"
+            + "move 400 330\nwait 0.2\nclick 0 400 330\nwait 0.3\n", () =>
+        {
+            // The label's field, tagged as the defect prefab's is, with text and a yellow fill; red is picked, then reverted.
+            DefectScript defect = Find<DrainageTool>().DefectParent.GetComponentInChildren<DefectScript>();
+            TMPro.TMP_InputField field = defect.Textbox.GetComponent<TMPro.TMP_InputField>();
+            field.gameObject.tag = "DefectLabel";
+            field.text = "Crack";
+            defect.TextBoxFill.GetComponent<UnityEngine.UI.Image>().color = Color.yellow;
+            TextEditorScript editor = Find<TextEditorScript>();
+            editor.SendInputField(field);
+            editor.HighlightColorClick();
+            editor.colorPicker.SetColor(Color.red, true);
+            editor.Update();
+            editor.RevertColor();
+            reverted = defect.TextBoxFill.GetComponent<UnityEngine.UI.Image>().color;
+        });
+
+        Assert.Equal(Color.yellow, reverted);
         Assert.Empty(run.Exceptions);
     }
 
