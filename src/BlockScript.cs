@@ -20,7 +20,7 @@ public class BlockScript : MonoBehaviour
 
     public void AddBlock(GameObject block)
     {
-        if ((Object)block != (Object)null && this.titleblockscript.blocks.Count < 8)
+        if (block != null && this.titleblockscript.blocks.Count < 8)
             this.titleblockscript.AddBlock(block);
     }
 
@@ -28,33 +28,33 @@ public class BlockScript : MonoBehaviour
 
     public void RemoveBlock(GameObject block)
     {
-        if (this.titleblockscript.blocks.Count < 2 || this.titleblockscript.blocks.Count == 2 && this.titleblockscript.blocks.Any<GameObject>((System.Func<GameObject, bool>)(b => b.CompareTag("Legend"))))
+        if (this.titleblockscript.blocks.Count < 2 || this.titleblockscript.blocks.Count == 2 && this.titleblockscript.blocks.Any(b => b.CompareTag("Legend")))
             return;
         this.titleblockscript.blocks.Remove(block);
         this.titleblockscript.Repositionblocks();
-        Object.Destroy((Object)block);
+        Object.Destroy(block);
     }
 
     public void AdjustRow()
     {
-        float num1 = this.ContentText.textComponent.GetPreferredValues().y + this.ContentText.textComponent.fontSize + 14f;
-        float y = this.rect.sizeDelta.y;
-        float num2 = Mathf.Max(num1, 30f);
-        this.rect.sizeDelta = new Vector2(80f, num2);
-        RectTransform component = ((Component)this.ContentText.textComponent).gameObject.GetComponent<RectTransform>();
-        component.offsetMin = new Vector2(0.0f, 0.0f);
-        component.offsetMax = new Vector2(0.0f, 0.0f);
-        if ((double)y == (double)num2)
+        float textHeight = this.ContentText.textComponent.GetPreferredValues().y + this.ContentText.textComponent.fontSize + 14f;
+        float previousHeight = this.rect.sizeDelta.y;
+        float rowHeight = Mathf.Max(textHeight, 30f);
+        this.rect.sizeDelta = new Vector2(80f, rowHeight);
+        RectTransform textRect = this.ContentText.textComponent.gameObject.GetComponent<RectTransform>();
+        textRect.offsetMin = new Vector2(0.0f, 0.0f);
+        textRect.offsetMax = new Vector2(0.0f, 0.0f);
+        if (previousHeight == rowHeight)
             return;
-        TitleBlockScript componentInParent = this.GetComponentInParent<TitleBlockScript>();
-        if (!((Object)componentInParent != (Object)null))
+        TitleBlockScript titleBlock = this.GetComponentInParent<TitleBlockScript>();
+        if (titleBlock == null)
             return;
-        componentInParent.Repositionblocks();
+        titleBlock.Repositionblocks();
     }
 
     public void Update()
     {
-        if ((Object)this.ContentText != (Object)null && (this.HeaderText.isFocused || this.ContentText.isFocused))
+        if (this.ContentText != null && (this.HeaderText.isFocused || this.ContentText.isFocused))
         {
             if (Input.GetKeyDown(KeyCode.Tab))
             {
@@ -94,7 +94,7 @@ public class BlockScript : MonoBehaviour
             else if (Input.GetKey(KeyCode.Return) || Input.GetKey(KeyCode.Backspace))
                 this.AdjustRow();
         }
-        if (!((Object)this.ContentText != (Object)null) || !((Object)this.ContentText.placeholder != (Object)null))
+        if (this.ContentText == null || this.ContentText.placeholder == null)
             return;
         if (string.IsNullOrWhiteSpace(this.ContentText.text))
         {
@@ -112,29 +112,29 @@ public class BlockScript : MonoBehaviour
             this.ContentText.placeholder.enabled = true;
         else
             this.ContentText.placeholder.enabled = false;
-        int index1 = this.titleblockscript.blocks.IndexOf(this.gameObject);
-        int index2 = (index1 - 1 + this.titleblockscript.blocks.Count) % this.titleblockscript.blocks.Count;
-        if (index1 == 0)
-            index2 = this.titleblockscript.blocks.IndexOf(this.titleblockscript.blocks[this.titleblockscript.blocks.Count - 2]);
-        Debug.Log((object)index1);
-        BlockScript component = this.titleblockscript.blocks[index2].GetComponent<BlockScript>();
-        if (!((Object)component != (Object)null))
+        int currentIndex = this.titleblockscript.blocks.IndexOf(this.gameObject);
+        int targetIndex = (currentIndex - 1 + this.titleblockscript.blocks.Count) % this.titleblockscript.blocks.Count;
+        if (currentIndex == 0)
+            targetIndex = this.titleblockscript.blocks.IndexOf(this.titleblockscript.blocks[this.titleblockscript.blocks.Count - 2]);
+        Debug.Log(currentIndex);
+        BlockScript targetBlock = this.titleblockscript.blocks[targetIndex].GetComponent<BlockScript>();
+        if (targetBlock == null)
             return;
-        component.HeaderText.ActivateInputField();
+        targetBlock.HeaderText.ActivateInputField();
     }
 
     public void PreviousBlockField()
     {
         this.HeaderText.DeactivateInputField(false);
-        int index1 = this.titleblockscript.blocks.IndexOf(this.gameObject);
-        int index2 = (index1 + 1 + this.titleblockscript.blocks.Count) % this.titleblockscript.blocks.Count;
-        if (index1 == this.titleblockscript.blocks.IndexOf(this.titleblockscript.blocks[this.titleblockscript.blocks.Count - 2]))
-            index2 = this.titleblockscript.blocks.IndexOf(this.titleblockscript.blocks[0]);
-        Debug.Log((object)index1);
-        BlockScript component = this.titleblockscript.blocks[index2].GetComponent<BlockScript>();
-        if (!((Object)component != (Object)null))
+        int currentIndex = this.titleblockscript.blocks.IndexOf(this.gameObject);
+        int targetIndex = (currentIndex + 1 + this.titleblockscript.blocks.Count) % this.titleblockscript.blocks.Count;
+        if (currentIndex == this.titleblockscript.blocks.IndexOf(this.titleblockscript.blocks[this.titleblockscript.blocks.Count - 2]))
+            targetIndex = this.titleblockscript.blocks.IndexOf(this.titleblockscript.blocks[0]);
+        Debug.Log(currentIndex);
+        BlockScript targetBlock = this.titleblockscript.blocks[targetIndex].GetComponent<BlockScript>();
+        if (targetBlock == null)
             return;
-        component.ContentText.ActivateInputField();
+        targetBlock.ContentText.ActivateInputField();
     }
 
     public void Select() => this.titleblockscript.isEditing = true;
