@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The drainage jobs (J9-J13) through the player's scene, and the rules they rest on. Clicks at screen x = 300, 700, 1100,
+// The drainage jobs through the player's scene, and the rules they rest on. Clicks at screen x = 300, 700, 1100,
 // 1500, y = 300 place chambers at x = -370, -140, 80, 300, y = -130 (screen x 294, 708, 1104, 1500, y 306; pipe middles at
 // x 501, 906, 1302; chamber labels 135 px above).
 [Collection("Player")]
@@ -39,7 +39,7 @@ public class DrainageTests
     }
 
     [Fact]
-    public void J9_ClicksPlaceAFoulLineReturnEndsItAndABranchLeavesTheMiddleChamber()
+    public void ClicksPlaceAFoulLineReturnEndsItAndABranchLeavesTheMiddleChamber()
     {
         string line = null, branch = null;
         bool lineModeAfter = true, branched = false, flowsIn = false, savePrompt = true;
@@ -73,7 +73,7 @@ public class DrainageTests
     }
 
     [Fact]
-    public void J10_PressingAnotherPipeWhileDrawingJoinsItThroughABlindPoint()
+    public void PressingAnotherPipeWhileDrawingJoinsItThroughABlindPoint()
     {
         string foul = null, storm = null;
         Vector3 blind = Vector3.zero;
@@ -94,7 +94,7 @@ public class DrainageTests
     }
 
     [Fact]
-    public void J11_EachFittingButtonPlacesItsFittingWithItsStyleAndTag()
+    public void EachFittingButtonPlacesItsFittingWithItsStyleAndTag()
     {
         List<string> placed = null;
         int lines = -1;
@@ -115,7 +115,7 @@ public class DrainageTests
     }
 
     [Fact]
-    public void J12_ThePanelSetsTheChamberStyleAndColourAndTheLabelTakesTheReferenceAndInvertLevel()
+    public void ThePanelSetsTheChamberStyleAndColourAndTheLabelTakesTheReferenceAndInvertLevel()
     {
         ChamberProperties fw1 = null;
         string type = null, colour = null, reference = null, invert = null;
@@ -212,7 +212,7 @@ public class DrainageTests
     }
 
     [Fact]
-    public void J13_SegmentPropertiesLabelThePipeDeleteSplitsTheLineAndADefectGoesOnThePipe()
+    public void SegmentPropertiesLabelThePipeDeleteSplitsTheLineAndADefectGoesOnThePipe()
     {
         string label = null, first = null, second = null;
         Vector3 defect = Vector3.one;

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
-// The drawing core (J3-J8) through the player's scene, then the rules they rest on. At zoom 300 a screen pixel is
+// The drawing core through the player's scene, then the rules they rest on. At zoom 300 a screen pixel is
 // 600/1080 drawing units and the screen's middle (960, 540) is the drawing's origin.
 [Collection("Player")]
 public class DrawingCoreTests

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
-// The environment tools (J14-J20) through the player's scene, and the rules they rest on. Screen to drawing: 1.8 pixels a
+// The environment tools through the player's scene, and the rules they rest on. Screen to drawing: 1.8 pixels a
 // unit from the middle (960, 540), snapped to the 10-unit grid.
 [Collection("Player")]
 public class EnvironmentTests
@@ -43,7 +43,7 @@ public class EnvironmentTests
     private static readonly string Plot = "press Toolbar.Plottool\n" + Clicks(600, 306, 798, 306, 798, 504, 600, 504) + "key Return\nwait 0.3\n";
 
     [Fact]
-    public void J14RectangleIsDrawnFilledRedLockedAndDuplicated()
+    public void RectangleIsDrawnFilledRedLockedAndDuplicated()
     {
         List<ShapeScript> shapes = new List<ShapeScript>();
         Run(Rectangle + "press ShapeEditorScript.SetInfilColour\npress TMP_InputField.ActivateInputField @HexInput\ntype FF0000\nkey Return\nwait 0.2\n"
@@ -108,7 +108,7 @@ public class EnvironmentTests
     }
 
     [Fact]
-    public void J15LineOfFourPointsGetsACurvePointOnARightClick()
+    public void LineOfFourPointsGetsACurvePointOnARightClick()
     {
         LineDrawController line = null;
         // Return ends the line; a click on its first segment selects it and shows the points; a right click on the third curves it.
@@ -140,7 +140,7 @@ public class EnvironmentTests
     }
 
     [Fact]
-    public void J16PlotOfFourPointsIsFilledAndLocked()
+    public void PlotOfFourPointsIsFilledAndLocked()
     {
         LineGenerator plot = null;
         Run(Plot + Clicks(700, 400) + "wait 0.2\npress ShapeEditorScript.ToggleLockPosition\nwait 0.2\n"
@@ -189,7 +189,7 @@ public class EnvironmentTests
     }
 
     [Fact]
-    public void J17TextBoxTakesTextBoldAndATypedSize()
+    public void TextBoxTakesTextBoldAndATypedSize()
     {
         TextBoxScript box = null;
         Run("press Toolbar.TextBox\nmove 600 600\ndown 0 600 600\nmove 800 700\nup 0 800 700\nwait 0.3\ntype Hello\nwait 0.1\n"
@@ -204,7 +204,7 @@ public class EnvironmentTests
     }
 
     [Fact]
-    public void J18DimensionJoinsTwoPlotPointsWithItsLength()
+    public void DimensionJoinsTwoPlotPointsWithItsLength()
     {
         DimensionScript dimension = null;
         Run(Plot + "press Toolbar.DimensionTool\nwait 0.1\n" + Clicks(600, 306, 798, 306) + "press Toolbar.DimensionTool\n",
@@ -265,7 +265,7 @@ public class EnvironmentTests
     }
 
     [Fact]
-    public void J19RoadIsPlacedTurnedWithItsStyle()
+    public void RoadIsPlacedTurnedWithItsStyle()
     {
         List<Transform> roads = new List<Transform>();
         Run("press Toolbar.Road_Straight Tarmac\nmove 700 400\nwait 0.1\nkey R\nclick 0 700 400\nwait 0.1\nmove 900 400\nwait 0.1\nkey Return\nwait 0.1\n",
@@ -295,7 +295,7 @@ public class EnvironmentTests
     }
 
     [Fact]
-    public void J20TreeIsPlantedAndMovedABushPlantedAndDeleted()
+    public void TreeIsPlantedAndMovedABushPlantedAndDeleted()
     {
         List<Transform> plants = new List<Transform>();
         Run("press Toolbar.AddTree\n" + Clicks(700, 400, 700, 400) + "down 0 700 400\nwait 0.1\nmove 800 400\nwait 0.1\nup 0 800 400\n"

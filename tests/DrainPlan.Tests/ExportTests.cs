@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Export mode (J25) and the PDF (J26) through the player's scene, and the rules they rest on.
+// Export mode and the PDF through the player's scene, and the rules they rest on.
 [Collection("Player")]
 public class ExportTests
 {

@@ -11,7 +11,7 @@ using UnityEngine.Networking;
 using UnityStandIn;
 using Xunit;
 
-// The licence (J29) and the updates (J30) through the player's scene, against the stand-in servers on loopback, and the
+// The licence and the updates through the player's scene, against the stand-in servers on loopback, and the
 // rules they rest on. The licence server refuses every key: nothing here gets past the licence check.
 [Collection("Player")]
 public class LicenceAndUpdateTests
@@ -89,7 +89,7 @@ public class LicenceAndUpdateTests
     }
 
     [Fact]
-    public void J29TypedKeyIsFormattedPostedAndRefusedAndADueLicenceIsRefusedOnItsCheck()
+    public void TypedKeyIsFormattedPostedAndRefusedAndADueLicenceIsRefusedOnItsCheck()
     {
         using (new Servers(ReleasesFile()))
         {
@@ -142,7 +142,7 @@ public class LicenceAndUpdateTests
     }
 
     [Fact]
-    public async System.Threading.Tasks.Task J30NewerVersionShowsItsNotesIsRememberedAndStartsTheUpdater()
+    public async System.Threading.Tasks.Task NewerVersionShowsItsNotesIsRememberedAndStartsTheUpdater()
     {
         using (Servers servers = new Servers(ReleasesFile()))
         {

@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
-// The reference image (J27) and the map (J28) through the player's scene, and the rules they rest on. The PDFs are
+// The reference image and the map through the player's scene, and the rules they rest on. The PDFs are
 // written here as text and rendered by pdfium; the map comes from the map service stand-in on loopback.
 [Collection("Player")]
 public class OverlayTests
@@ -85,7 +85,7 @@ public class OverlayTests
     }
 
     [Fact]
-    public void J27PngAddedAndRemovedThenPdfPageAddedTurnedFlippedScaledAndFaded()
+    public void PngAddedAndRemovedThenPdfPageAddedTurnedFlippedScaledAndFaded()
     {
         RawImage image = null;
         Texture viewed = null;
@@ -117,7 +117,7 @@ public class OverlayTests
     }
 
     [Fact]
-    public void J27GridSliderFadesTheGridToItsValueAndItsGuideLinesToTheRest()
+    public void GridSliderFadesTheGridToItsValueAndItsGuideLinesToTheRest()
     {
         float grid = 0, lines = 0;
         PlayerRun run = PlayerRun.Start("press Slider.set_value 0.3 @GridSlider\n", () =>
@@ -132,7 +132,7 @@ public class OverlayTests
     }
 
     [Fact]
-    public void J28MapDrawingAtATypedLocationTakesPipesMovesWithThePanAndIsSavedAndRestored()
+    public void MapDrawingAtATypedLocationTakesPipesMovesWithThePanAndIsSavedAndRestored()
     {
         WebApplication service = MapServer.Start(0);
         lock (UnityWebRequest.HostMap)

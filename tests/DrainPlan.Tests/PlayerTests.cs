@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The start (J1) and the quit (J2) through the player's scene, and the rules they rest on.
+// The start and the quit through the player's scene, and the rules they rest on.
 [Collection("Player")]
 public class PlayerTests
 {
