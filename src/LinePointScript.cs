@@ -390,23 +390,23 @@ public class LinePointScript : MonoBehaviour
         }
         if (linedrawscript.islooped == true && linedrawscript.Points.Count > 3)
         {
-            int data = linedrawscript.Points.IndexOf(gameObject);
+            int currentIndex = linedrawscript.Points.IndexOf(gameObject);
             int lastpointIndex = linedrawscript.Points.Count - 1;
             bool FirstPointCheck = linedrawscript.Points[0].GetComponent<LinePointScript>().IsCurvePoint;
             bool LastPointCheck = linedrawscript.Points[lastpointIndex].GetComponent<LinePointScript>().IsCurvePoint;
-            if (data == 0 && linedrawscript.Points[1].GetComponent<LinePointScript>().IsCurvePoint)
+            if (currentIndex == 0 && linedrawscript.Points[1].GetComponent<LinePointScript>().IsCurvePoint)
             {
                 return false;
             }
-            else if (data == 1 && FirstPointCheck)
+            else if (currentIndex == 1 && FirstPointCheck)
             {
                 return false;
             }
-            else if (data == lastpointIndex && linedrawscript.Points[lastpointIndex - 1].GetComponent<LinePointScript>().IsCurvePoint)
+            else if (currentIndex == lastpointIndex && linedrawscript.Points[lastpointIndex - 1].GetComponent<LinePointScript>().IsCurvePoint)
             {
                 return false;
             }
-            else if (data == lastpointIndex - 1 && LastPointCheck)
+            else if (currentIndex == lastpointIndex - 1 && LastPointCheck)
             {
                 return false;
             }
