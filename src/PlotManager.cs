@@ -77,12 +77,12 @@ public class PlotManager : MonoBehaviour
 
             if (LockPlotOption != null)
             {
-                var image = LockPlotOption.GetComponent<Button>();
-                image.image.sprite = locked;
+                var button = LockPlotOption.GetComponent<Button>();
+                button.image.sprite = locked;
                 lockprompt.text = "Unlock Plot";
-                ColorBlock colors = image.colors;
+                ColorBlock colors = button.colors;
                 colors.normalColor = Color.white;
-                image.colors = colors;
+                button.colors = colors;
             }
              
             toolBar.objectSelect.Selected = null;
@@ -108,14 +108,14 @@ public class PlotManager : MonoBehaviour
 
             if (LockPlotOption != null)
             {
-                var image = LockPlotOption.GetComponent<Button>();
-                image.image.sprite = unlocked;
+                var button = LockPlotOption.GetComponent<Button>();
+                button.image.sprite = unlocked;
                 Color nc = Color.white;
                 nc.a = 0.3f;
                 lockprompt.text = "Lock Plot";
-                ColorBlock colors = image.colors;
+                ColorBlock colors = button.colors;
                 colors.normalColor = nc;
-                image.colors = colors;
+                button.colors = colors;
             }
             
             currentplot.GetComponent<MeshClickHandler>().shape_editor.SendShape(currentplot.gameObject);
@@ -129,14 +129,14 @@ public class PlotManager : MonoBehaviour
             if (islocked)
             {
                 islocked = false;
-                var image = LockPlotOption.GetComponent<Button>();
-                image.image.sprite = unlocked;
+                var button = LockPlotOption.GetComponent<Button>();
+                button.image.sprite = unlocked;
                 Color color = Color.white;
                 color.a = 0.3f;
                 lockprompt.text = "Lock Plot";
-                ColorBlock colors = image.colors;
+                ColorBlock colors = button.colors;
                 colors.normalColor = color;
-                image.colors = colors;
+                button.colors = colors;
             }
             
         }
@@ -149,12 +149,12 @@ public class PlotManager : MonoBehaviour
             if (!islocked)
             {
                 islocked = true;
-                var image = LockPlotOption.GetComponent<Button>();
-                image.image.sprite = locked;
+                var button = LockPlotOption.GetComponent<Button>();
+                button.image.sprite = locked;
                 lockprompt.text = "Unlock Plot";
-                ColorBlock colors = image.colors;
+                ColorBlock colors = button.colors;
                 colors.normalColor = Color.white;
-                image.colors = colors;
+                button.colors = colors;
                 toolBar.panner.InteractingObj = null;
                 toolBar.objectSelect.Selected = null;
             }
