@@ -287,9 +287,9 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
                     innerHalfHeight = halfHeight;
                 }
 
-                bool insideOuterRect = Mathf.Abs(local.x) < innerHalfWidth && Mathf.Abs(local.y) < innerHalfHeight;
+                bool insideInnerRect = Mathf.Abs(local.x) < innerHalfWidth && Mathf.Abs(local.y) < innerHalfHeight;
 
-                return !insideOuterRect && Mathf.Abs(local.x) <= outerRx && Mathf.Abs(local.y) <= outerRy;
+                return !insideInnerRect && Mathf.Abs(local.x) <= outerRx && Mathf.Abs(local.y) <= outerRy;
             default:
                 return false;
         }
