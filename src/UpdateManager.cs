@@ -12,7 +12,7 @@ using Debug = UnityEngine.Debug;
 
 public class UpdateManager : MonoBehaviour
 {
-    [Header(header: "Version Manager")]
+    [Header("Version Manager")]
     public string Windows_Version = "1.0";
     public string Mac_Version = "1.0";
     private string firebaseVersionUrl = "https://updates.example/getLatestAppVersion";
@@ -106,8 +106,8 @@ public class UpdateManager : MonoBehaviour
             LocalVersion = Mac_Version;
             osName = "Mac";
 
-            string appName = Path.Combine(new string[] { Application.dataPath });
-            updaterExePath = Path.Combine(new string[] { appName, "Updater.app", "Contents", "MacOS", "DrainPlanUpdater" });
+            string dataPath = Path.Combine(Application.dataPath);
+            updaterExePath = Path.Combine(dataPath, "Updater.app", "Contents", "MacOS", "DrainPlanUpdater");
         }
         else
         {
