@@ -106,7 +106,7 @@ public class UpdateManager : MonoBehaviour
             LocalVersion = Mac_Version;
             osName = "Mac";
 
-            string dataPath = Path.Combine(Application.dataPath);
+            string dataPath = Application.dataPath;
             updaterExePath = Path.Combine(dataPath, "Updater.app", "Contents", "MacOS", "DrainPlanUpdater");
         }
         else
