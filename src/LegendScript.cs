@@ -88,11 +88,10 @@ public class LegendScript : MonoBehaviour
 
             foreach (Transform child in DrainTool.lineparent.transform)
             {
-                Component comp = child;
 
-                Color color = comp.GetComponent<LineRenderer>().startColor;
+                Color color = child.GetComponent<LineRenderer>().startColor;
 
-                var lineScript = comp.gameObject.GetComponent<lineController>();
+                var lineScript = child.gameObject.GetComponent<lineController>();
 
 
                 Sprite lineSprite = DefaultLine;
@@ -389,8 +388,8 @@ public class LegendScript : MonoBehaviour
         contentRect.sizeDelta = new Vector2(clampedWidth, legendListHeight);
 
 
-        float QLegendListHeight = Mathf.Clamp(gameObject.GetComponent<RectTransform>().sizeDelta.x, 0, 80);
-        gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2( QLegendListHeight, legendListHeight + 20);
+        float legendWidth = Mathf.Clamp(gameObject.GetComponent<RectTransform>().sizeDelta.x, 0, 80);
+        gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2( legendWidth, legendListHeight + 20);
     }
 
     void removeUsingSprite(string sprite)
