@@ -34,8 +34,8 @@ public static class LineCurveManager
 
                     if (i < points.Count - 1 && !isCurvePointFunc(points[i + 1]))
                     {
-                        Vector3 startPos = GetPos(points, i + 1);
-                        positions.AddRange(GenerateInterpolatedPositions(currentPos, startPos, 2));
+                        Vector3 nextPos = GetPos(points, i + 1);
+                        positions.AddRange(GenerateInterpolatedPositions(currentPos, nextPos, 2));
                     }
                     i++;
                 }
