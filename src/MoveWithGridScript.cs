@@ -43,13 +43,13 @@ public class MoveWithGridScript : MonoBehaviour
         saveManager = FindFirstObjectByType<SaveManager>();
         objManager = FindFirstObjectByType<ObjectSelectManager>();
         
-        // Only subscribe if base.gameObject is not null
-        if (base.gameObject != null)
+        // Only subscribe if gameObject is not null
+        if (gameObject != null)
         {
             pencanvas.OnPenCanvasLeftClickEvent += DeselectAll;
         }
 
-        recttransform = base.gameObject.GetComponent<RectTransform>();
+        recttransform = gameObject.GetComponent<RectTransform>();
         OriginalPivot = recttransform.pivot;
         meshhandler = transform.parent.gameObject.GetComponent<MeshClickHandler>();
         tb = FindFirstObjectByType<Toolbar>();
