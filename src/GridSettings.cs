@@ -32,7 +32,7 @@ public class GridSettings : MonoBehaviour
     public Color Selected;
     public Color Disabled;
 
-    ShapeTool plotTool;
+    ShapeTool shapeTool;
 
     [Header("")]
     public TMP_InputField Height;
@@ -191,8 +191,8 @@ public class GridSettings : MonoBehaviour
             grid.UpdateGrid();
 
             grid.AddGridPoints();
-            plotTool = FindFirstObjectByType<ShapeTool>();
-            plotTool.AnchorFloat = 0.04f * size;
+            shapeTool = FindFirstObjectByType<ShapeTool>();
+            shapeTool.AnchorFloat = 0.04f * size;
         }
     }
 
@@ -259,8 +259,7 @@ public class GridSettings : MonoBehaviour
         grid = FindFirstObjectByType<GridManager>();
         if (grid != null)
         {
-            bool isSquare = grid.isSqaure;
-            if (isSquare)
+            if (grid.isSqaure)
             {
                 SetSquareGrid();
                 return;
