@@ -248,9 +248,9 @@ public class ShapeTool : MonoBehaviour
 
                     newPoint.transform.SetParent(ThisLineBase.transform, true);
 
-                    Vector3 scale = newPoint.transform.position;
-                    scale.z = 0f;
-                    newPoint.transform.position = scale;
+                    Vector3 pointPosition = newPoint.transform.position;
+                    pointPosition.z = 0f;
+                    newPoint.transform.position = pointPosition;
 
                     LinePointScript linePointScript = newPoint.GetComponent<LinePointScript>();
                     lineCurrentLine.linebttnParent.gameObject.SetActive(false);
