@@ -406,8 +406,8 @@ public class TextEditorScript : MonoBehaviour
         {
             Color colorpalette = CurrentInputField.textComponent.color;
             prevcol = colorpalette;
-            Vector3 worldPosition = Camera.main.WorldToScreenPoint(CurrentInputField.transform.position);
-            worldPosition.z = 0;
+            Vector3 screenPosition = Camera.main.WorldToScreenPoint(CurrentInputField.transform.position);
+            screenPosition.z = 0;
 
             if (!colorPicker.gameObject.activeSelf)
             {
@@ -441,13 +441,13 @@ public class TextEditorScript : MonoBehaviour
         if (CurrentInputField != null)
         {
             prevcol = highlightColor;
-            Vector3 worldPosition = Camera.main.WorldToScreenPoint(CurrentInputField.transform.position);
-            worldPosition.z = 0;
+            Vector3 screenPosition = Camera.main.WorldToScreenPoint(CurrentInputField.transform.position);
+            screenPosition.z = 0;
             Highlightcol.transform.GetChild(0).GetComponent<Image>().color = highlightColor;
 
             if (!colorPicker.gameObject.activeSelf)
             {
-                colorPicker.OpenColorPicker(worldPosition, highlightColor, false);
+                colorPicker.OpenColorPicker(screenPosition, highlightColor, false);
             }
             else
             {
