@@ -54,14 +54,7 @@ public class HelperTextScript : MonoBehaviour
     // Highlights the rows of the given key; a flash goes off again by itself, otherwise it stays until UnHighlightAll.
     public void HighlightPrompt(Sprite key, bool flash)
     {
-        foreach (GameObject row in rows)
-        {
-            Image icon = row.GetComponentInChildren<Image>();
-            if (icon.sprite == key)
-            {
-                icon.color = HighlightColor;
-            }
-        }
+        ColourRows(key, HighlightColor);
 
         if (flash)
         {
@@ -80,12 +73,17 @@ public class HelperTextScript : MonoBehaviour
     private IEnumerator UnHighlightAfter(Sprite key, float seconds)
     {
         yield return new WaitForSeconds(seconds);
+        ColourRows(key, NormalColor);
+    }
+
+    private void ColourRows(Sprite key, Color colour)
+    {
         foreach (GameObject row in rows)
         {
             Image icon = row.GetComponentInChildren<Image>();
             if (icon.sprite == key)
             {
-                icon.color = NormalColor;
+                icon.color = colour;
             }
         }
     }
